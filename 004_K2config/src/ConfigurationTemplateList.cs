@@ -1,0 +1,456 @@
+namespace K2config
+    {
+    using System.Collections.Generic;
+    using System.Drawing;
+    using System.IO;
+    using System.IO.Compression;
+    using System.Xml;
+    using K2config.Controls;
+
+    /// <summary>
+    /// Represents a list of Configuration templates.
+    /// </summary>
+    public class ConfigurationTemplateList
+        {
+        /// <summary>
+        /// Templates for one section, keyed by item address; SortedList keeps them in ascending
+        /// item order, which is the order they are written to XML.
+        /// </summary>
+        private sealed class ConfItemConfigurationTemplateList : SortedList<int, ConfigurationTemplate>
+            {
+            }
+
+        /// <summary>
+        /// Item lists for one configuration type, keyed by section address in ascending order.
+        /// </summary>
+        private sealed class ConfSectionConfItemConfigurationTemplateList : SortedList<int, ConfItemConfigurationTemplateList>
+            {
+            }
+        private string caption = string.Empty;
+        private string name = string.Empty;
+        private string description = string.Empty;
+
+        /// <summary>
+        /// Three-level index: configuration type, then section address, then item address. Empty
+        /// inner lists are pruned by RemoveTemplate, so every level present holds at least one
+        /// template.
+        /// </summary>
+        private SortedList<int /*(int)ConfigurationType*/ /*confType*/, ConfSectionConfItemConfigurationTemplateList> list = new SortedList<int, ConfSectionConfItemConfigurationTemplateList>();
+        /// <summary>
+        /// Shared pictures keyed by resource name; templates refer to them by name through
+        /// ImageName, and names are unique because they are dictionary keys.
+        /// </summary>
+        private SortedList<string /*resource name*/, System.Drawing.Image> images = new SortedList<string, System.Drawing.Image>();
+
+        /// <summary>
+        /// Gets or sets the caption of this configuration template.
+        /// </summary>
+        /// <value>The caption.</value>
+        public string Caption
+            {
+            get
+                {
+                return this.caption;
+                }
+            set
+                {
+                this.caption = value;
+                }
+            }
+
+        /// <summary>
+        /// Gets or sets the name of this configuration template.
+        /// </summary>
+        /// <value>The name.</value>
+        public string Name
+            {
+            get
+                {
+                return this.name;
+                }
+            set
+                {
+                this.name = value;
+                }
+            }
+
+        /// <summary>
+        /// Gets or sets the description of this configuration template.
+        /// </summary>
+        /// <value>The description.</value>
+        public string Description
+            {
+            get
+                {
+                return this.description;
+                }
+            set
+                {
+                this.description = value;
+                }
+            }
+
+        /// <summary>
+        /// Apply/Retrieve a Configuration template.
+        /// </summary>
+        /// <param name="confType">Value representing the Configutation Type.</param>
+        /// <param name="sectionAddress">Section address.</param>
+        /// <param name="itemAddress">Item address.</param>
+        /// <returns>Configuratiuon Template.</returns>
+        public ConfigurationTemplate this[int confType, int sectionAddress, int itemAddress]
+            {
+            // Returns null when any of the three keys is missing instead of throwing, so callers
+            // can probe for a template.
+            get
+                {
+                ConfSectionConfItemConfigurationTemplateList listByConfType;
+                if (list.TryGetValue(confType, out listByConfType))
+                    {
+                    ConfItemConfigurationTemplateList listBySectionAddress;
+                    if (listByConfType.TryGetValue(sectionAddress, out listBySectionAddress))
+                        {
+                        ConfigurationTemplate template;
+                        listBySectionAddress.TryGetValue(itemAddress, out template);
+                        return template;
+                        }
+                    else
+                        {
+                        return null;
+                        }
+                    }
+                else
+                    {
+                    return null;
+                    }
+                }
+            set
+                {
+                // Assigning null removes the template and prunes emptied levels rather than
+                // storing a null entry.
+                if (value == null)
+                    {
+                    this.RemoveTemplate(confType, sectionAddress, itemAddress);
+                    return;
+                    }
+                // Missing intermediate levels are created on demand, so a single assignment can
+                // add a new type and section at once.
+                ConfSectionConfItemConfigurationTemplateList listByConfType;
+                if (!list.TryGetValue(confType, out listByConfType))
+                    {
+                    listByConfType = new ConfSectionConfItemConfigurationTemplateList();
+                    list[confType] = listByConfType;
+                    }
+                ConfItemConfigurationTemplateList listBySectionAddress;
+                if (!listByConfType.TryGetValue(sectionAddress, out listBySectionAddress))
+                    {
+                    listBySectionAddress = new ConfItemConfigurationTemplateList();
+                    listByConfType[sectionAddress] = listBySectionAddress;
+                    }
+                // An existing template at the same address is replaced, not duplicated.
+                listBySectionAddress[itemAddress] = value;
+                }
+            }
+        /// <summary>
+        /// Gets the images.
+        /// </summary>
+        /// <value>The images.</value>
+        public SortedList<string, System.Drawing.Image> Images
+            {
+            get
+                {
+                return this.images;
+                }
+            }
+        
+        /// <summary>
+        /// Generates a unique image name.
+        /// </summary>
+        /// <param name="name">The name.</param>
+        /// <returns></returns>
+        public string GenerateUniqueImageName(string name)
+            {
+            string imagename = name;
+            int i = 1;
+            while (this.Images.ContainsKey(imagename))
+                {
+                imagename = name + " (" + (i++) + ")";
+                }
+            return imagename;
+            }
+
+        /// <summary>
+        /// Removes the template.
+        /// </summary>
+        /// <param name="confType">Value representing the Configutation Type ( EEPROM_Config, EEPROM_Setup,...).</param>
+        /// <param name="sectionAddress">Section address.</param>
+        /// <param name="itemAddress">Item address.</param>
+        /// <returns>True in case of success, false otherwise.</returns>
+        public bool RemoveTemplate(int confType, int sectionAddress, int itemAddress)
+            {
+            ConfSectionConfItemConfigurationTemplateList listByConfType;
+            if (!list.TryGetValue(confType, out listByConfType))
+                {
+                return false;
+                }
+            ConfItemConfigurationTemplateList listBySectionAddress;
+            if (!listByConfType.TryGetValue(sectionAddress, out listBySectionAddress))
+                {
+                return false;
+                }
+            // The result reports only whether the item existed; the pruning below runs either way.
+            bool success = listBySectionAddress.Remove(itemAddress);
+            // Empty section and type lists are removed so the saved XML and the nested
+            // enumerations never meet empty groups.
+            if (listBySectionAddress.Count == 0)
+                {
+                listByConfType.Remove(sectionAddress);
+                if (listByConfType.Count == 0)
+                    {
+                    list.Remove(confType);
+                    }
+                }
+            return success;
+            }
+
+        /// <summary>
+        /// Removes the unused images.
+        /// </summary>
+        public void RemoveUnusedImages()
+            {
+            List<string> usedimages = new List<string>();
+            foreach (KeyValuePair<int, ConfSectionConfItemConfigurationTemplateList> kvp in list)
+                {
+                foreach (KeyValuePair<int, ConfItemConfigurationTemplateList> kvp1 in kvp.Value)
+                    {
+                    foreach (KeyValuePair<int, ConfigurationTemplate> kvp2 in kvp1.Value)
+                        {
+                        if (kvp2.Value.ImageName != null)
+                            {
+                            usedimages.Add(kvp2.Value.ImageName);
+                            }
+                        }
+                    }
+                }
+            // Keys are gathered first and removed afterwards, because removing from Images while
+            // enumerating it would invalidate the enumerator.
+            List<string> tbr = new List<string>();
+            foreach (KeyValuePair<string, Image> kvp in this.Images)
+                {
+                if (usedimages.IndexOf(kvp.Key) < 0)
+                    {
+                    tbr.Add(kvp.Key);
+                    }
+                }
+            foreach (string s in tbr)
+                {
+                this.Images.Remove(s);
+                }
+            }
+        
+        /// <summary>
+        /// Creates the XML document.
+        /// </summary>
+        /// <returns></returns>
+        public XmlDocument CreateXmlDocument()
+            {
+            XmlDocument document = new XmlDocument();
+            document.AppendChild(
+                document.CreateXmlDeclaration("1.0", "utf-8", string.Empty));
+            XmlNode nav = document.CreateElement("templatelist");
+            XmlAttribute att1 = document.CreateAttribute("caption");
+            att1.Value = this.Caption;
+            nav.Attributes.Append(att1);
+            att1 = document.CreateAttribute("name");
+            att1.Value = this.Name;
+            nav.Attributes.Append(att1);
+            att1 = document.CreateAttribute("description");
+            att1.Value = this.Description;
+            nav.Attributes.Append(att1);
+            document.AppendChild(nav);
+
+            XmlNode imagesNode = document.CreateElement("images");
+            //save all images
+            foreach (KeyValuePair<string, System.Drawing.Image> kvp in this.Images)
+                {
+                XmlNode imageNode = document.CreateElement("image");
+                XmlText text = document.CreateTextNode(string.Empty);
+                att1 = document.CreateAttribute("name");
+                att1.Value = kvp.Key;
+                imageNode.Attributes.Append(att1);
+                System.IO.MemoryStream ms = new MemoryStream();
+                // Every image is re-encoded as PNG whatever its source format, so loading always
+                // reads PNG data back.
+                kvp.Value.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                text.Value = System.Convert.ToBase64String(ms.ToArray());
+                ms.Close();
+                imageNode.AppendChild(text);
+                imagesNode.AppendChild(imageNode);
+                }
+            nav.AppendChild(imagesNode);
+
+            //save all templates
+            XmlNode templatesNode = document.CreateElement("templates");
+            foreach (KeyValuePair<int, ConfSectionConfItemConfigurationTemplateList> kvp in list)
+                {
+                foreach (KeyValuePair<int, ConfItemConfigurationTemplateList> kvp1 in kvp.Value)
+                    {
+                    foreach (KeyValuePair<int, ConfigurationTemplate> kvp2 in kvp1.Value)
+                        {
+                        XmlNode templateNode = document.CreateElement("template");
+                        att1 = document.CreateAttribute("definition");
+                        // The type, section and item keys go into the definition, section and item
+                        // attributes, which ParseXmlDocument reads back as the three indexer keys.
+                        att1.Value = kvp.Key.ToString();
+                        templateNode.Attributes.Append(att1);
+                        att1 = document.CreateAttribute("section");
+                        att1.Value = kvp1.Key.ToString();
+                        templateNode.Attributes.Append(att1);
+                        att1 = document.CreateAttribute("item");
+                        att1.Value = kvp2.Key.ToString();
+                        templateNode.Attributes.Append(att1);
+                        // The template writes its own size, position, image name, colour and
+                        // controls onto this element.
+                        kvp2.Value.Save(templateNode);
+                        templatesNode.AppendChild(templateNode);
+                        }
+                    }
+                }
+            nav.AppendChild(templatesNode);
+
+            //return
+            return document;
+            }
+
+        /// <summary>
+        /// Parses the XML document.
+        /// </summary>
+        /// <param name="document">The document.</param>
+        public void ParseXmlDocument(XmlDocument document)
+            {
+            this.Images.Clear();
+            this.list.Clear();
+
+            XmlNode templatelistNode = document["templatelist"];
+            if (templatelistNode == null)
+                {
+                return;
+                }
+            XmlAttribute att;
+            att = templatelistNode.Attributes["caption"];
+            if (att != null && att.Value != null)
+                {
+                this.Caption = att.Value;
+                }
+            else
+                {
+                // A missing caption or name stops parsing here, leaving the set empty of images
+                // and templates. A missing description falls back to empty.
+                return;
+                }
+            att = templatelistNode.Attributes["name"];
+            if (att != null && att.Value != null)
+                {
+                this.Name = att.Value;
+                }
+            else
+                {
+                return;
+                }
+            att = templatelistNode.Attributes["description"];
+            if (att != null && att.Value != null)
+                {
+                this.Description = att.Value;
+                }
+            else
+                {
+                this.Description = string.Empty;
+                }
+
+            //read images
+            XmlNode imagesNode = templatelistNode["images"];
+            if (imagesNode != null)
+                {
+                for (XmlNode imageNode = imagesNode.FirstChild; imageNode != null; imageNode = imageNode.NextSibling)
+                    {
+                    att = imageNode.Attributes["name"];
+                    // Images without a name are skipped. Invalid base64 or picture data throws out
+                    // of this method with the set partly filled.
+                    if (att != null && att.Value != null && att.Value.Length > 0)
+                        {
+                        string imagename = att.Value;
+                        System.IO.MemoryStream ms = new MemoryStream(System.Convert.FromBase64String(imageNode.InnerText));
+                        Image image = new Bitmap(ms);
+                        // The stream is closed right after the Bitmap is built from it.
+                        ms.Close();
+                        // A repeated name overwrites the earlier image.
+                        this.Images[imagename] = image;
+                        }
+                    }
+                }
+
+            //read templates
+            XmlNode templatesNode = templatelistNode["templates"];
+            if (templatesNode != null)
+                {
+                // Walks every sibling after the first template element; a node missing any of the
+                // three numeric attributes, or one whose Load fails, is skipped silently.
+                for (XmlNode templateNode = templatesNode["template"]; templateNode != null;
+                    templateNode = templateNode.NextSibling)
+                    {
+                    att = templateNode.Attributes["definition"];
+                    int definition;
+                    if (att != null && int.TryParse(att.Value, out definition))
+                        {
+                        att = templateNode.Attributes["section"];
+                        int section;
+                        if (att != null && int.TryParse(att.Value, out section))
+                            {
+                            att = templateNode.Attributes["item"];
+                            int item;
+                            if (att != null && int.TryParse(att.Value, out item))
+                                {
+                                // Images are read before templates so that Load can resolve image
+                                // names against this list through SetImage.
+                                ConfigurationTemplate temp = new ConfigurationTemplate(this);
+                                if (temp.Load(templateNode))
+                                    {
+                                    this[definition, section, item] = temp;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+
+        /// <summary>
+        /// Creates the information XML document.
+        /// </summary>
+        /// <returns></returns>
+        public XmlDocument CreateInformationXmlDocument()
+            {
+            XmlDocument document = new XmlDocument();
+            document.AppendChild(
+                document.CreateXmlDeclaration("1.0", "utf-8", string.Empty));
+            XmlNode rootnode = document.CreateElement("information");
+
+            XmlNode node = document.CreateElement("caption");
+            XmlText text = document.CreateTextNode(this.Caption);
+            node.AppendChild(text);
+            rootnode.AppendChild(node);
+
+            node = document.CreateElement("name");
+            text = document.CreateTextNode(this.Name);
+            node.AppendChild(text);
+            rootnode.AppendChild(node);
+
+            node = document.CreateElement("description");
+            text = document.CreateTextNode(this.Description);
+            node.AppendChild(text);
+            rootnode.AppendChild(node);
+
+            document.AppendChild(rootnode);
+            return document;
+            }
+        }
+    }
