@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using Evrivik.Classes;
 
 namespace Evrivik.K2config.Updater
 {

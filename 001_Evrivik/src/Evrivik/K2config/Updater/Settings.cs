@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 
-namespace Evrivik.K2config.Updater
+namespace Evrivik.Classes
 {
 	/// <summary>Parameter with "Value" value.</summary>
 	public class Parameter
@@ -186,6 +186,15 @@ namespace Evrivik.K2config.Updater
 		public virtual bool SectionExists(string sectionName)
 		{
 			return sections.ContainsKey(sectionName);
+		}
+
+		/// <summary>Checks if parameter exists in the section.</summary>
+		/// <param name="sectionName">Section name.</param>
+		/// <param name="paramName">Parameter name.</param>
+		/// <returns>True if the section holds the parameter, otherwise - false.</returns>
+		public virtual bool ParameterExists(string sectionName, string paramName)
+		{
+			return GetParameter(sectionName, paramName, false) != null;
 		}
 
 		/// <summary>Erases section.</summary>
