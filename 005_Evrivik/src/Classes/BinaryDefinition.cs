@@ -903,12 +903,12 @@ namespace Evrivik.Classes
 				} 
 
 				if (Format.Contains(FormatTypes.KeyEvrivikTime) && Utils.IsNumericType(value)) {
-          encStr = Formats.FormatEvrivikTime(Format.DisplayFormat, Convert.ToDouble(value));
+          encStr = Conversion.Formats.FormatEvrivikTime(Format.DisplayFormat, Convert.ToDouble(value));
 					return encStr;
 				} 
 				
 				if (Format.Contains(FormatTypes.KeyTime) && Utils.IsNumericType(value)) {
-          encStr = Formats.FormatTimeout(Format[FormatTypes.KeyTime, 0], Convert.ToUInt64(value));
+          encStr = Conversion.Formats.FormatTimeout(Format[FormatTypes.KeyTime, 0], Convert.ToUInt64(value));
           return encStr;
         } 
 
@@ -967,7 +967,7 @@ namespace Evrivik.Classes
 						} 
 						
 						if (Format.DisplayFormat != String.Empty) {
-              encStr = Formats.FormatFloat(Format.DisplayFormat, Convert.ToDouble(value));
+              encStr = Conversion.Formats.FormatFloat(Format.DisplayFormat, Convert.ToDouble(value));
 							return encStr;
 						}
 						break;
@@ -975,7 +975,7 @@ namespace Evrivik.Classes
     			case BinaryParameterType.Integer:
     			case BinaryParameterType.String: {
 		        if (Format.DisplayFormat != String.Empty) {
-              encStr = Formats.FormatString(Format.DisplayFormat, value);
+              encStr = Conversion.Formats.FormatString(Format.DisplayFormat, value);
 			    			return encStr;
 			      } 
 						break;
@@ -983,12 +983,12 @@ namespace Evrivik.Classes
     			case BinaryParameterType.Binary: {
 		        if (Format.DisplayFormat != string.Empty) {
               if (value is BinaryBuffer) {
-                encStr = Formats.FormatBinary(Format.DisplayFormat, (BinaryBuffer)value);
+                encStr = Conversion.Formats.FormatBinary(Format.DisplayFormat, (BinaryBuffer)value);
 				        return encStr;
 							}
               
               if (value is Array && value.GetType().GetElementType() == typeof(byte)) {
-                encStr = Formats.FormatBinary(Format.DisplayFormat, (byte[])value, Converter);
+                encStr = Conversion.Formats.FormatBinary(Format.DisplayFormat, (byte[])value, Converter);
 				        return encStr;
 							}
 			      } else {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using Evrivik.ComPort;
 
 namespace Evrivik.Classes
 {

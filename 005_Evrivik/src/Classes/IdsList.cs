@@ -12,6 +12,10 @@ namespace Evrivik.Classes
     {
         #region Public methods
 
+        public IdsList() : this(default(T))
+        {
+        }
+
         public IdsList(T DefaultValue)
         {
             ids = new IntList();

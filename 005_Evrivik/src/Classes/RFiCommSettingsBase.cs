@@ -1,5 +1,4 @@
 using System;
-using Evrivik.ComPort;
 
 namespace Evrivik.Classes
 {

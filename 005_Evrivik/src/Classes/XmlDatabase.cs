@@ -842,9 +842,9 @@ namespace Evrivik.Classes
 
                     // Create a new entry inside the archive
                     if (zip.EntryFileNames.Contains(filename))
-                        zip.UpdateEntry(filename, string.Empty, outStream.ToArray());
+                        zip.UpdateEntry(filename, outStream.ToArray());
                     else
-                        zip.AddEntry(filename, string.Empty, outStream.ToArray());
+                        zip.AddEntry(filename, outStream.ToArray());
                     zip.Save();
                 }
             }
@@ -918,7 +918,7 @@ namespace Evrivik.Classes
                     // The stored text is the decimal number in invariant culture.
                     if (zip.EntryFileNames.Contains(IdFileName))
                         zip.RemoveEntry(IdFileName);
-                    zip.AddEntry(IdFileName, string.Empty, outStream.ToArray());
+                    zip.AddEntry(IdFileName, outStream.ToArray());
                     zip.Save();
                 }
             }

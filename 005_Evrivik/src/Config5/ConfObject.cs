@@ -447,7 +447,7 @@ namespace Evrivik.Config5
                             {
                                 if (ValidationInfo != null)
                                 {
-                                    ValidationInfo.Set(this, parameter, ConfigurationValidationState.InvalidValue);
+                                    ValidationInfo.Set(this, parameter, ConfigurationValidationInfo.StateKeyViolation);
 
                                     List<String> keys = parameter.Format[FormatTypes.KeyKey];
                                     if (keys != null)

@@ -7,7 +7,6 @@ using Evrivik.Classes;
 using Format = Evrivik.Classes.Formats.Format;
 using Evrivik.Encoding;
 using Evrivik.Devices.SPLInterpreter;
-using Evrivik.Exceptions;
 
 namespace Evrivik.Config5
 {

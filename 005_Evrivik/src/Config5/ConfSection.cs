@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Evrivik.Classes;
-using Evrivik.Exceptions;
 
 namespace Evrivik.Config5
 {

@@ -249,7 +249,7 @@ namespace Evrivik.Devices
                         double d = Convert.ToDouble(value);
                         if (!double.IsNaN(d) && !double.IsInfinity(d))
                         {
-                            DateTime t = Utils.EvrivikTimeToDateTime(Convert.ToDouble(value));
+                            DateTime t = Evrivik.Utils.EvrivikTimeToDateTime(Convert.ToDouble(value));
                             if (format == ValueFormat.AsDate)
                             {
                                 return t.ToLongDateString();
@@ -293,7 +293,7 @@ namespace Evrivik.Devices
                 decimal m =  Round(Convert.ToDecimal(value));
                 return m.ToString(valueFormatDecimal);
             }
-            if (Utils.IsIntegerType(value))
+            if (Evrivik.Utils.IsIntegerType(value))
             {
                 if (Type == DataPointType.Digital)
                 {

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Collections.Generic;
 using Evrivik.Classes;
+using Enum = System.Enum;
 
 namespace Evrivik.Devices
 {

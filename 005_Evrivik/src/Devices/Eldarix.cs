@@ -539,8 +539,8 @@ namespace Evrivik.Devices
                     // The second format reads the 7 bytes that begin just past the terminating
                     // zero. Those bytes are not checked, so the caller must know that layout.
                     if (!SwVersion2)
-                        return Encoding.ASCII.GetString(Data, i, 11);
-                    else return Encoding.ASCII.GetString(Data, i + 12, 7);
+                        return System.Text.Encoding.ASCII.GetString(Data, i, 11);
+                    else return System.Text.Encoding.ASCII.GetString(Data, i + 12, 7);
                 }
             }
             return String.Empty;
@@ -699,7 +699,7 @@ namespace Evrivik.Devices
                 BinaryWriter bw = new BinaryWriter(new MemoryStream(RecordSize));
                 try
                 {
-                    bw.Write(Utils.DateTimeToEvrivikTime(DateTime));
+                    bw.Write(Evrivik.Utils.DateTimeToEvrivikTime(DateTime));
                     // The double fields are narrowed to float for storage, so reading back gives
                     // only single precision. NaN values are kept as NaN.
                     bw.Write(Convert.ToSingle(Voltage));
@@ -728,7 +728,7 @@ namespace Evrivik.Devices
                 BinaryReader br = new BinaryReader(new MemoryStream(buffer, offset, CalibrationRecord.RecordSize));
                 try
                 {
-                    DateTime = Utils.EvrivikTimeToDateTime(br.ReadUInt32());
+                    DateTime = Evrivik.Utils.EvrivikTimeToDateTime(br.ReadUInt32());
                     Voltage = br.ReadSingle();
                     ADValue = br.ReadInt32();
                     Temperature = br.ReadSingle();
