@@ -79,7 +79,7 @@ namespace Evrivik.Classes
 		{
 			get
 			{
-				return "server=" + Server + ";databse=" + Database + ";uid=" + Login + "";
+				return "server=" + Server + ";database=" + Database + ";uid=" + Login + "";
 			}
 		}
 
