@@ -488,3 +488,153 @@ namespace Evrivik.Tests
         }
     }
 }
+
+namespace Evrivik.Tests
+{
+    /// <summary>The rules, branches and error paths that the jobs of Evrivik.dll rest on.</summary>
+    public class EvrivikRuleTests
+    {
+        [Fact]
+        public void FormatTextSplitsIntoKeysWithArgumentsAndDisplayFormats()
+        {
+            Evrivik.Classes.Formats.Format format = new Evrivik.Classes.Formats.Format("0.00| Range(0, 100,200,300) |required|list(4,Id)|enum(|{0:X4} h", true);
+            Assert.Equal(new[] { "0", "100", "200", "300" }, format[FormatTypes.KeyRange]);
+            Assert.Equal("Id", format[FormatTypes.KeyList, 1]);
+            Assert.Null(format[FormatTypes.KeyList, 2]);
+            Assert.True(format.Contains(FormatTypes.KeyRequired));
+            Assert.Empty(format[FormatTypes.KeyRequired]);
+            Assert.Null(format[FormatTypes.KeyTime]);
+            // An item that names a key but does not close its parentheses is a display format.
+            Assert.Equal(new[] { "0.00", "enum(", "{0:X4} h" }, format.Formats);
+            Assert.Equal("0.00", format.DisplayFormat);
+            Assert.False(new Evrivik.Classes.Formats.Format("Range(0,1)", false).Contains(FormatTypes.KeyRange));
+            Assert.Equal(string.Empty, new Evrivik.Classes.Formats.Format(null, true).DisplayFormat);
+        }
+
+        [Fact]
+        public void FormatsTurnValuesIntoText()
+        {
+            Assert.Equal("1.01:00:00", Formats.FormatTimeout("m", 1500));
+            Assert.Equal("002A h", Formats.FormatString("{0:X4} h", 42));
+            Assert.Equal("002A", Formats.FormatString("X4", 42));
+            Assert.Equal("text", Formats.FormatString("X4", "text"));
+            Assert.Equal(new DateTime(2000, 1, 2).ToString("yyyy-MM-dd"), Formats.FormatEvrivikTime("yyyy-MM-dd", 86400));
+            byte[] bytes = { 0x01, 0x02, 0x7F, 0x00, 0x00, 0x01, 0x41, 0x42, 0x00, 0xFF };
+            Assert.Equal("513 / 127.0.0.1 / AB / 0xFF", Formats.FormatBinary("{u16} / {ip} / {str3} / {hex}", bytes, EndianBitConverter.Little));
+            Assert.Equal("0102", Formats.FormatBinary("{u16:X4}", bytes, EndianBitConverter.Big));
+            Assert.Equal("0x01027F", Formats.FormatBinary(string.Empty, new byte[] { 1, 2, 0x7F }, EndianBitConverter.Big));
+            // A field past the end of the bytes gives no text rather than an error.
+            Assert.Equal("513 ", Formats.FormatBinary("{u16} {u32}", new byte[] { 1, 2, 3 }, EndianBitConverter.Little));
+        }
+
+        [Fact]
+        public void DeviceTimeIsClampedToItsRange()
+        {
+            DateTime epoch = new DateTime(2000, 1, 1);
+            Assert.Equal(epoch, Utils.MinEvrivikDateTime);
+            Assert.Equal(0u, Utils.DateTimeToEvrivikTime(epoch.AddDays(-1)));
+            Assert.Equal(uint.MaxValue, Utils.DateTimeToEvrivikTime(Utils.MaxEvrivikDateTime.AddDays(1)));
+            Assert.Equal(90061u, Utils.DateTimeToEvrivikTime(epoch.AddSeconds(90061.9)));
+            Assert.Equal(epoch.AddSeconds(90061), Utils.EvrivikTimeToDateTime(90061u));
+            Assert.Equal(epoch, Utils.EvrivikTimeToDateTime(-5.0));
+            Assert.Equal(Utils.MaxEvrivikDateTime, Utils.EvrivikTimeToDateTime(1e12));
+        }
+
+        [Fact]
+        public void Crc16IsModbusAndStopsAtTheEnd()
+        {
+            byte[] data = System.Text.Encoding.ASCII.GetBytes("0123456789");
+            Assert.Equal(0x4B37, CRC16.Get(data, 1, 9));
+            using (MemoryStream stream = new MemoryStream(data))
+            {
+                stream.Position = 4;
+                Assert.Equal(0x4B37, CRC16.Get(stream, 1, 100));
+                Assert.Equal(4, stream.Position);
+                Assert.Equal(0xFFFF, CRC16.Get(stream, 20, 5));
+            }
+            Assert.Equal(0x4B37, CRC16.Get(new BinaryBuffer(data), 1, 100));
+        }
+
+        [Fact]
+        public void EndianBitConverterKeepsEachByteOrder()
+        {
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, EndianBitConverter.Big.GetBytes(0x01020304));
+            Assert.Equal(new byte[] { 4, 3, 2, 1 }, EndianBitConverter.Little.GetBytes(0x01020304u));
+            Assert.Equal(-2, EndianBitConverter.Big.ToInt16(new byte[] { 0xFF, 0xFE }, 0));
+            Assert.Equal(0x0807060504030201ul, EndianBitConverter.Little.ToUInt64(new byte[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 }, 1));
+            Assert.Equal(new byte[] { 0x3F, 0xF8, 0, 0, 0, 0, 0, 0 }, EndianBitConverter.Big.GetBytes(1.5));
+            Assert.Equal(-1.25f, EndianBitConverter.Big.ToSingle(EndianBitConverter.Big.GetBytes(-1.25f), 0));
+            byte[] buffer = new byte[3];
+            Assert.Throws<ArgumentOutOfRangeException>(() => EndianBitConverter.Little.CopyBytes(7, buffer, 0));
+            Assert.Throws<ArgumentOutOfRangeException>(() => EndianBitConverter.Little.ToUInt16(buffer, 2));
+        }
+
+        [Fact]
+        public void UtilsRoundTripBitSetsAddressesSuidsAndTimeSpans()
+        {
+            EnumList enums = new EnumList();
+            Evrivik.Classes.Enum flags = enums.Add(1, "Flags", "Flags", string.Empty);
+            flags.Values.Add(0, "Door", "Door", -1, Color.Empty, Color.Empty, string.Empty, null);
+            flags.Values.Add(2, "Alarm", "Alarm", -1, Color.Empty, Color.Empty, string.Empty, null);
+            Assert.Equal("Door, Alarm, 4", Utils.BitsToString(flags, 0x15));
+            Assert.Equal(0x15u, Utils.StringToBits(flags, "door, Alarm, 4, nonsense"));
+            Assert.Equal("0, 31", Utils.BitsToString(null, 0x80000001));
+
+            Assert.Equal(new byte[] { 192, 168, 1, 2 }, Utils.StringToIPv4("192.168.1.2"));
+            Assert.Equal(new byte[4], Utils.StringToIPv4("::1"));
+            Assert.Equal("::1", Utils.IPv6ToString(Utils.StringToIPv6("::1")));
+
+            Assert.Equal("1234.05.06.07.0890", Utils.SUIDToString(Utils.StringToSUID("1234.05.06.07.0890")));
+            Assert.Equal("0012.03.0456.0A0B0C0D0E0F", Utils.SUID2ToString(Utils.StringToSUID2("12.3.456.0a0b0c0d0e0f")));
+            Assert.Equal("v01.02.0003", Utils.VerziaSWToString(0x01020003));
+            Assert.Equal("0101", Utils.IntToBin(5, 4));
+            Assert.Equal("Prilis zlutoucky", Utils.RemoveAccents("Příliš žluťoučký"));
+            Assert.Equal("AB", Utils.NullStringToString(new byte[] { 0x41, 0x42, 0, 0x43 }));
+
+            Assert.Equal(90ul, Utils.StringToTimeout("s", "90"));
+            Assert.Equal(DayOfWeek.Monday, Utils.Enum.TryParse("monday", DayOfWeek.Sunday));
+            Assert.Equal(DayOfWeek.Sunday, Utils.Enum.TryParse("9", DayOfWeek.Sunday));
+            Assert.Equal("Files (*.bin)|*.bin|All files (*.*)|*.*", Utils.CreateDialogFilter("Files", "*.bin", true, true));
+        }
+
+        [Fact]
+        public void ParameterFormatKeysEncodeAndDecodeValues()
+        {
+            ConfDefinition definition = EvrivikJobTests.InputsDefinition();
+            ConfSection section = definition.Sections[1];
+            Evrivik.Classes.Enum flags = definition.EnumList.GetById(5);
+            ConfItem item = section.Items[20];
+            ConfParameter ip = section.AddParameter(30, "Ip", "Ip", (int)ConfParameterType.Integer, 4, 0, 3, "ipv4", string.Empty);
+            ConfParameter bits = section.AddParameter(31, "Bits", "Bits", (int)ConfParameterType.Integer, 4, 5, 3, "bits", string.Empty);
+            ConfParameter time = section.AddParameter(32, "Delay", "Delay", (int)ConfParameterType.Integer, 4, 0, 3, "time(ms)", string.Empty);
+            ConfParameter stamp = section.AddParameter(33, "Stamp", "Stamp", (int)ConfParameterType.Integer, 4, 0, 3, "datetime|yyyy-MM-dd HH:mm", string.Empty);
+            ConfParameter password = section.AddParameter(34, "Password", "Password", (int)ConfParameterType.String, 8, 0, 3, "password(8)", string.Empty);
+            foreach (ConfParameter p in new[] { ip, bits, time, stamp, password })
+                item.AddParameter(p, null);
+            ConfObject obj = new Configuration(definition).AddObject(4, 1);
+
+            obj.Values[30].TextValue = "10.0.0.1";
+            Assert.Equal("10.0.0.1", obj.Values[30].TextValue);
+            Assert.Equal(Utils.StringToIPv4UInt("10.0.0.1"), obj.Values[30].UIntValue);
+            obj.Values[31].TextValue = "On, 3";
+            Assert.Equal(0x0Au, obj.Values[31].UIntValue);
+            obj.Values[31].UIntValue = 3;
+            Assert.Equal("Off, On", obj.Values[31].TextValue);
+            obj.Values[32].SetValue("0.00:00:02.250");
+            Assert.Equal(2250u, obj.Values[32].UIntValue);
+            Assert.Equal("0.00:00:02.250", obj.Values[32].TextValue);
+            obj.Values[33].SetValue("2001-01-01 12:00");
+            Assert.Equal(Utils.DateTimeToEvrivikTime(new DateTime(2001, 1, 1, 12, 0, 0)), obj.Values[33].UIntValue);
+            Assert.Equal("2001-01-01 12:00", obj.Values[33].TextValue);
+            obj.Values[34].TextValue = "1234";
+            Assert.Equal("GJANDCFP", obj.Values[34].TextValue);
+
+            BinaryBuffer binary = new BinaryBuffer();
+            obj.ToBinary(binary);
+            ConfObject read = new ConfObject(obj.Configuration);
+            read.FromBinary(binary, 0);
+            Assert.Equal(new[] { "10.0.0.1", "Off, On", "0.00:00:02.250", "2001-01-01 12:00", "GJANDCFP" },
+                new[] { read.Values[30].TextValue, read.Values[31].TextValue, read.Values[32].TextValue, read.Values[33].TextValue, read.Values[34].TextValue });
+        }
+    }
+}

@@ -22,10 +22,11 @@ namespace Evrivik.CRC
             return crc;
         }
 
-        /// <summary>CRC of count bytes of the buffer from offset.</summary>
+        /// <summary>CRC of count bytes of the buffer from offset; a count past the end of the buffer stops at the end.</summary>
         public static ushort Get(BinaryBuffer buffer, long offset, long count)
         {
-            return Get(buffer.GetBlock(offset, (int)count), 0, (int)count);
+            byte[] block = buffer.GetBlock(offset, (int)count);
+            return Get(block, 0, block.Length);
         }
 
         /// <summary>

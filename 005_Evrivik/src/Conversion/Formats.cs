@@ -62,25 +62,33 @@ namespace Evrivik.Conversion
                 int rest = Math.Max(0, value.Length - offset);
                 int size = m.Groups["size"].Value.Length > 0 && (type == "hex" || type == "str") ? Math.Min(rest, int.Parse(m.Groups["size"].Value)) : rest;
                 object field;
-                switch (type + m.Groups["size"].Value)
+                try
                 {
-                    case "u8": field = value[offset]; size = 1; break;
-                    case "i8": field = (sbyte)value[offset]; size = 1; break;
-                    case "u16": field = converter.ToUInt16(value, offset); size = 2; break;
-                    case "i16": field = converter.ToInt16(value, offset); size = 2; break;
-                    case "u32": field = converter.ToUInt32(value, offset); size = 4; break;
-                    case "i32": field = converter.ToInt32(value, offset); size = 4; break;
-                    case "u64": field = converter.ToUInt64(value, offset); size = 8; break;
-                    case "i64": field = converter.ToInt64(value, offset); size = 8; break;
-                    case "f32": field = converter.ToSingle(value, offset); size = 4; break;
-                    case "f64": field = converter.ToDouble(value, offset); size = 8; break;
-                    case "time": field = Utils.EvrivikTimeToDateTime(converter.ToUInt32(value, offset)); size = 4; break;
-                    case "ip": field = Utils.IPv4ToString(converter.ToUInt32(value, offset)); size = 4; break;
-                    default:
-                        if (type == "hex") field = HexEncoding.ToString(value, offset, size);
-                        else if (type == "str") field = Utils.NullStringToString(new BinaryBuffer(value, offset, size).ToArray());
-                        else return m.Value;
-                        break;
+                    switch (type + m.Groups["size"].Value)
+                    {
+                        case "u8": field = value[offset]; size = 1; break;
+                        case "i8": field = (sbyte)value[offset]; size = 1; break;
+                        case "u16": field = converter.ToUInt16(value, offset); size = 2; break;
+                        case "i16": field = converter.ToInt16(value, offset); size = 2; break;
+                        case "u32": field = converter.ToUInt32(value, offset); size = 4; break;
+                        case "i32": field = converter.ToInt32(value, offset); size = 4; break;
+                        case "u64": field = converter.ToUInt64(value, offset); size = 8; break;
+                        case "i64": field = converter.ToInt64(value, offset); size = 8; break;
+                        case "f32": field = converter.ToSingle(value, offset); size = 4; break;
+                        case "f64": field = converter.ToDouble(value, offset); size = 8; break;
+                        case "time": field = Utils.EvrivikTimeToDateTime(converter.ToUInt32(value, offset)); size = 4; break;
+                        case "ip": field = Utils.IPv4ToString(converter.ToUInt32(value, offset)); size = 4; break;
+                        default:
+                            if (type == "hex") field = HexEncoding.ToString(value, offset, size);
+                            else if (type == "str") field = Utils.NullStringToString(new BinaryBuffer(value, offset, size).ToArray());
+                            else return m.Value;
+                            break;
+                    }
+                }
+                catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException)
+                {
+                    // A field past the end of the bytes shows nothing.
+                    return string.Empty;
                 }
                 offset += size;
                 return FormatString(fmt, field);
