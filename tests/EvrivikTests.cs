@@ -86,10 +86,10 @@ namespace Evrivik.Tests
             Assert.Equal(1u, first.Id);
             Assert.Equal(2u, second.Id);
             Assert.Equal("Input", first.Caption);
-            first.Values[11].TextValue = "Boiler";
+            first.Values[11].TextValue = "Größe";
             first.Values[12].FloatValue = 12.5;
             first.Values[13].TextValue = "Off";
-            first.Values[14].TextValue = "a note";
+            first.Values[14].TextValue = "à côté";
             first.Values[15].TextValue = "0x01020304";
             second.IsActive = false;
 
@@ -118,10 +118,10 @@ namespace Evrivik.Tests
             Assert.Equal(3, loaded.Objects.Count);
             ConfObject copy = loaded.Objects[0];
             Assert.True(copy.IsOK);
-            Assert.Equal("Boiler", copy.Caption);
+            Assert.Equal("Größe", copy.Caption);
             Assert.Equal(12.5, copy.Values[12].FloatValue);
             Assert.Equal("Off", copy.Values[13].TextValue);
-            Assert.Equal("a note", copy.Values[14].TextValue);
+            Assert.Equal("à côté", copy.Values[14].TextValue);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, copy.Values[15].Data);
             Assert.False(loaded.Objects[1].IsActive);
             Assert.True(loaded.Objects[2].IsUnknown);
@@ -142,7 +142,7 @@ namespace Evrivik.Tests
             copy.Values[11].TextValue = string.Empty;
             Assert.False(loaded.Validate(info));
             Assert.Equal(ConfigurationValidationInfo.StateRequired, info.State);
-            copy.Values[11].TextValue = "Boiler";
+            copy.Values[11].TextValue = "Größe";
             loaded.Objects[1].IsActive = true;
             loaded.Objects[1].Values[10].UIntValue = 1;
             Assert.False(loaded.Validate(info));

@@ -39,7 +39,9 @@ namespace Evrivik.Classes
 		{
 		}
 
-		private System.Text.Encoding encoding = System.Text.Encoding.Default;
+		// Texts take one byte per character (the ANSI code page on Windows); where the default is
+		// multi-byte (UTF-8 under Mono), Latin-1 keeps that layout and every byte value.
+		private System.Text.Encoding encoding = System.Text.Encoding.Default.IsSingleByte ? System.Text.Encoding.Default : System.Text.Encoding.GetEncoding(28591);
 		private byte[] buffer = new byte[MinCacheSize];
 
 		/// <summary>
