@@ -249,7 +249,8 @@ namespace Evrivik.Tests
         static Configuration Reload(Configuration configuration)
         {
             Configuration result = new Configuration(configuration.Definition);
-            result.FromBinary(configuration.ToBinary(), 0, configuration.ToBinary().Length);
+            byte[] binary = configuration.ToBinary();
+            result.FromBinary(binary, 0, binary.Length);
             return result;
         }
 
