@@ -162,7 +162,7 @@ namespace Evrivik.SPL.ASM
                     zipFile.CompressionLevel = CompressionLevel.Level9;
                     // The content is read from the stream when Save runs, so the stream has to
                     // stay open until that point.
-                    zipFile.AddEntry(ZippedSourceFileName, String.Empty, source);
+                    zipFile.AddEntry(ZippedSourceFileName, source);
                     zipFile.Save(zippedData);
                     
                     // write block
@@ -269,9 +269,9 @@ namespace Evrivik.SPL.ASM
             }
             else
             {
-                // Any explicit type other than String8 is written as a version 3 record with the
+                // Any explicit type other than Short is written as a version 3 record with the
                 // 64-byte field.
-                this.AddResource((str.StringType == CompilerStringType.String8) ? (byte)2 : (byte)3, (int)str.Id, str.Value);
+                this.AddResource((str.StringType == CompilerStringType.Short) ? (byte)2 : (byte)3, (int)str.Id, str.Value);
             }
         }
 

@@ -213,7 +213,7 @@ namespace Evrivik.SPL.ASM
             try
             {
                 s = settings.GetString(CompilerOptions.SectionSplac, CompilerOptions.ParameterDefaultStringType, this.StringType.ToString());
-                this.StringType = (CompilerStringType)Enum.Parse(typeof(CompilerStringType), s, true);
+                this.StringType = (CompilerStringType)System.Enum.Parse(typeof(CompilerStringType), s, true);
             }
             catch
             {
