@@ -15,6 +15,10 @@ namespace Evrivik.Tests
 
         public void Dispose()
         {
+            // The started K2config may still be writing its mark: wait for it before deleting.
+            for (int i = 0; i < 100 && dir != null && File.Exists(Path.Combine(dir, "K2config.exe")) && !File.Exists(Path.Combine(dir, "started.txt")); i++)
+                Thread.Sleep(100);
+            Thread.Sleep(200);
             if (dir != null) Directory.Delete(dir, true);
         }
 
