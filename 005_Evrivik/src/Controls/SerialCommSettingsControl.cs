@@ -1,5 +1,6 @@
 using Evrivik.Classes;
 using System;
+using Enum = System.Enum;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;

@@ -248,6 +248,8 @@ using System;
  				ctrl = new ConfigurationTemplateParameterControl(Parent);
  			} else if (controlnode.Name.Equals("linkcontrol", StringComparison.InvariantCultureIgnoreCase)) {
  				ctrl = new ConfigurationTemplateLinkControl(Parent);
+ 			} else if (controlnode.Name.Equals("appendfilecontrol", StringComparison.InvariantCultureIgnoreCase)) {
+ 				ctrl = new ConfigurationTemplateAppendFileControl(Parent);
  			} else if (controlnode.Name.Equals("parameterinstancecontrol", StringComparison.InvariantCultureIgnoreCase)) {
  				ctrl = new ConfigurationTemplateParameterInstanceControl(Parent);
  			} else if (controlnode.Name.Equals("numericvaluecontrol", StringComparison.InvariantCultureIgnoreCase)) {

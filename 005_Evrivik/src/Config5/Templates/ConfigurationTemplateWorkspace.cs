@@ -610,7 +610,7 @@ namespace Evrivik.Config5.Templates
 				Type dType = templateControl.GetType();
 
 				#region ConfigurationTemplateLinkPanel
-				if (dType == typeof(ConfigurationTemplateLinkControl)) {
+				if (dType == typeof(ConfigurationTemplateLinkControl) || dType == typeof(ConfigurationTemplateAppendFileControl)) {
 					 ConfigurationTemplateLinkPanel p = new ConfigurationTemplateLinkPanel();
 					 p.SetTemplateControl(this, templateControl);
 					 toRet = p;
@@ -858,7 +858,7 @@ namespace Evrivik.Config5.Templates
 					 return;
 				}
 
-				ConfigurationTemplateLinkControl control = editPanel.TemplateControl as ConfigurationTemplateLinkControl;
+				ConfigurationTemplateAppendFileControl control = editPanel.TemplateControl as ConfigurationTemplateAppendFileControl;
 
 				if (control == null || control.Template == null) {
 					 return;

@@ -224,7 +224,7 @@ namespace Evrivik.Config5.Templates
 					stream.SetLength(0L);
 					stream.Position = 0L;
 					document2.Save(stream);
-					file.AddEntry("Information.xml", string.Empty, stream.ToArray());
+					file.AddEntry("Information.xml", stream.ToArray());
 					if (!string.IsNullOrEmpty(password))
 					{
 						file.Password = password;
@@ -250,12 +250,12 @@ namespace Evrivik.Config5.Templates
 						pair.Value.Save(stream, format);
 						// Images go in the "images" folder, which matches the folder Load searches
 						// for .png and .jpg entries.
-						file.AddEntry(string.Format("{0}.{1}", pair.Key, str), "images", stream.ToArray());
+						file.AddEntry(string.Format("images/{0}.{1}", pair.Key, str), stream.ToArray());
 					}
 					stream.SetLength(0L);
 					stream.Position = 0L;
 					xmlDocument.Save(stream);
-					file.AddEntry("Template.xml", string.Empty, stream.ToArray());
+					file.AddEntry("Template.xml", stream.ToArray());
 					file.Save(filename);
 				}
 			}

@@ -1,11 +1,11 @@
-namespace K2config
+namespace Evrivik.Config5.Templates
     {
+    using System;
     using System.Collections.Generic;
     using System.Drawing;
     using System.IO;
     using System.IO.Compression;
     using System.Xml;
-    using K2config.Controls;
 
     /// <summary>
     /// Represents a list of Configuration templates.
@@ -29,6 +29,13 @@ namespace K2config
         private string caption = string.Empty;
         private string name = string.Empty;
         private string description = string.Empty;
+        private Guid guid = Guid.NewGuid();
+        private ConfigurationTemplateListType type = ConfigurationTemplateListType.Configuration;
+
+        /// <summary>
+        /// Templates kept by name (ConfigurationTemplate.Name), the way every list type but Items finds them.
+        /// </summary>
+        private SortedList<string, ConfigurationTemplate> templates = new SortedList<string, ConfigurationTemplate>();
 
         /// <summary>
         /// Three-level index: configuration type, then section address, then item address. Empty
@@ -87,6 +94,59 @@ namespace K2config
             set
                 {
                 this.description = value;
+                }
+            }
+
+        /// <summary>
+        /// Gets or sets the Guid that identifies this template list; a new list gets a new one.
+        /// </summary>
+        public Guid Guid
+            {
+            get { return this.guid; }
+            set { this.guid = value; }
+            }
+
+        /// <summary>
+        /// Gets or sets the type of this template list.
+        /// </summary>
+        public ConfigurationTemplateListType Type
+            {
+            get { return this.type; }
+            set { this.type = value; }
+            }
+
+        /// <summary>
+        /// Gets the names of the templates kept by name, in order.
+        /// </summary>
+        public IList<string> TemplateNames
+            {
+            get { return this.templates.Keys; }
+            }
+
+        /// <summary>
+        /// Apply/Retrieve a template by its name; null when there is none, and assigning null removes it.
+        /// </summary>
+        public ConfigurationTemplate this[string templateName]
+            {
+            get
+                {
+                ConfigurationTemplate template = null;
+                if (templateName != null)
+                    {
+                    this.templates.TryGetValue(templateName, out template);
+                    }
+                return template;
+                }
+            set
+                {
+                if (value == null)
+                    {
+                    this.templates.Remove(templateName);
+                    }
+                else
+                    {
+                    this.templates[templateName] = value;
+                    }
                 }
             }
 
@@ -231,6 +291,13 @@ namespace K2config
                         }
                     }
                 }
+            foreach (ConfigurationTemplate template in this.templates.Values)
+                {
+                if (template.ImageName != null)
+                    {
+                    usedimages.Add(template.ImageName);
+                    }
+                }
             // Keys are gathered first and removed afterwards, because removing from Images while
             // enumerating it would invalidate the enumerator.
             List<string> tbr = new List<string>();
@@ -266,27 +333,15 @@ namespace K2config
             att1 = document.CreateAttribute("description");
             att1.Value = this.Description;
             nav.Attributes.Append(att1);
+            att1 = document.CreateAttribute("guid");
+            att1.Value = this.Guid.ToString();
+            nav.Attributes.Append(att1);
+            att1 = document.CreateAttribute("type");
+            att1.Value = this.Type.ToString();
+            nav.Attributes.Append(att1);
             document.AppendChild(nav);
-
-            XmlNode imagesNode = document.CreateElement("images");
-            //save all images
-            foreach (KeyValuePair<string, System.Drawing.Image> kvp in this.Images)
-                {
-                XmlNode imageNode = document.CreateElement("image");
-                XmlText text = document.CreateTextNode(string.Empty);
-                att1 = document.CreateAttribute("name");
-                att1.Value = kvp.Key;
-                imageNode.Attributes.Append(att1);
-                System.IO.MemoryStream ms = new MemoryStream();
-                // Every image is re-encoded as PNG whatever its source format, so loading always
-                // reads PNG data back.
-                kvp.Value.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                text.Value = System.Convert.ToBase64String(ms.ToArray());
-                ms.Close();
-                imageNode.AppendChild(text);
-                imagesNode.AppendChild(imageNode);
-                }
-            nav.AppendChild(imagesNode);
+            // The images are not written here: ConfigurationTemplatesManager keeps them as files of
+            // the archive's "images" folder.
 
             //save all templates
             XmlNode templatesNode = document.CreateElement("templates");
@@ -315,6 +370,15 @@ namespace K2config
                         }
                     }
                 }
+            foreach (KeyValuePair<string, ConfigurationTemplate> kvp in this.templates)
+                {
+                XmlNode templateNode = document.CreateElement("template");
+                att1 = document.CreateAttribute("name");
+                att1.Value = kvp.Key;
+                templateNode.Attributes.Append(att1);
+                kvp.Value.Save(templateNode);
+                templatesNode.AppendChild(templateNode);
+                }
             nav.AppendChild(templatesNode);
 
             //return
@@ -327,8 +391,10 @@ namespace K2config
         /// <param name="document">The document.</param>
         public void ParseXmlDocument(XmlDocument document)
             {
-            this.Images.Clear();
+            // Images are kept: ConfigurationTemplatesManager loads them from the archive before the
+            // templates, which look their images up by name.
             this.list.Clear();
+            this.templates.Clear();
 
             XmlNode templatelistNode = document["templatelist"];
             if (templatelistNode == null)
@@ -365,6 +431,13 @@ namespace K2config
                 {
                 this.Description = string.Empty;
                 }
+            att = templatelistNode.Attributes["guid"];
+            if (att == null || !Guid.TryParse(att.Value, out this.guid))
+                {
+                this.guid = Guid.Empty;
+                }
+            att = templatelistNode.Attributes["type"];
+            this.Type = Evrivik.Utils.Enum.TryParse<ConfigurationTemplateListType>(att != null ? att.Value : null, ConfigurationTemplateListType.Configuration);
 
             //read images
             XmlNode imagesNode = templatelistNode["images"];
@@ -397,6 +470,16 @@ namespace K2config
                 for (XmlNode templateNode = templatesNode["template"]; templateNode != null;
                     templateNode = templateNode.NextSibling)
                     {
+                    att = templateNode.Attributes["name"];
+                    if (att != null)
+                        {
+                        ConfigurationTemplate named = new ConfigurationTemplate(this, att.Value);
+                        if (named.Load(templateNode))
+                            {
+                            this[named.Name] = named;
+                            }
+                        continue;
+                        }
                     att = templateNode.Attributes["definition"];
                     int definition;
                     if (att != null && int.TryParse(att.Value, out definition))
@@ -411,7 +494,7 @@ namespace K2config
                                 {
                                 // Images are read before templates so that Load can resolve image
                                 // names against this list through SetImage.
-                                ConfigurationTemplate temp = new ConfigurationTemplate(this);
+                                ConfigurationTemplate temp = new ConfigurationTemplate(this, definition, section, item);
                                 if (temp.Load(templateNode))
                                     {
                                     this[definition, section, item] = temp;
@@ -447,6 +530,14 @@ namespace K2config
             node = document.CreateElement("description");
             text = document.CreateTextNode(this.Description);
             node.AppendChild(text);
+            rootnode.AppendChild(node);
+
+            node = document.CreateElement("guid");
+            node.AppendChild(document.CreateTextNode(this.Guid.ToString()));
+            rootnode.AppendChild(node);
+
+            node = document.CreateElement("type");
+            node.AppendChild(document.CreateTextNode(this.Type.ToString()));
             rootnode.AppendChild(node);
 
             document.AppendChild(rootnode);

@@ -1,5 +1,6 @@
-namespace K2config
+namespace Evrivik.Config5.Templates
     {
+    using System;
     using System.Xml;
 
     /// <summary>
@@ -11,6 +12,8 @@ namespace K2config
         string caption = string.Empty;
         string name = string.Empty;
         string description = string.Empty;
+        Guid guid;
+        ConfigurationTemplateListType type;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ConfigurationTemplateListInformation"/> class.
@@ -61,6 +64,34 @@ namespace K2config
             }
 
         /// <summary>
+        /// Gets or sets the Guid of the template list.
+        /// </summary>
+        public Guid Guid
+            {
+            get { return this.guid; }
+            set { this.guid = value; }
+            }
+
+        /// <summary>
+        /// Gets or sets the type of the template list.
+        /// </summary>
+        public ConfigurationTemplateListType Type
+            {
+            get { return this.type; }
+            set { this.type = value; }
+            }
+
+        /// <summary>
+        /// Gets or sets the size of the template list file, in bytes.
+        /// </summary>
+        public long Size { get; set; }
+
+        /// <summary>
+        /// Gets or sets the tag of the folder the file was found in.
+        /// </summary>
+        public object Tag { get; set; }
+
+        /// <summary>
         /// Parses the information XML document.
         /// </summary>
         /// <param name="document">The document.</param>
@@ -98,6 +129,14 @@ namespace K2config
                 {
                 this.description = string.Empty;
                 }
+            // A missing or unreadable Guid or type reads as Guid.Empty or the first type.
+            node = rootnode["guid"];
+            if (node == null || !Guid.TryParse(node.InnerText, out this.guid))
+                {
+                this.guid = Guid.Empty;
+                }
+            node = rootnode["type"];
+            this.type = Evrivik.Utils.Enum.TryParse<ConfigurationTemplateListType>(node != null ? node.InnerText : null, default(ConfigurationTemplateListType));
             }
         }
     }
