@@ -163,5 +163,197 @@ namespace Evrivik.Tests
             Assert.Equal(2, links.Count);
             Assert.All(links, l => { Assert.Same(template, l.CurrentTemplate); Assert.Same(linked, l.NewTemplate); });
         }
+
+        /// <summary>A Monitoring list whose template shows data points 100 (analog) and 200 (digital) of a device.</summary>
+        ConfigurationTemplateWorkspace ShowMonitoring(params MonitoringTemplateDataPointBaseControl[] controls)
+        {
+            ConfigurationTemplateList list = new ConfigurationTemplateList { Type = ConfigurationTemplateListType.Monitoring };
+            ConfigurationTemplate template = new ConfigurationTemplate(list, "plant");
+            list["plant"] = template;
+            int y = 0;
+            foreach (MonitoringTemplateDataPointBaseControl control in controls)
+            {
+                control.Y = y += 130;
+                template.Controls.Add(control);
+            }
+            EldarixConfiguration device = new EldarixConfiguration();
+            device.DataPoints.Add(new DeviceDataPoint(true, 1, "Temperature", "temp", 100, false, DataPointType.Analog, ValueFormat.Default, "C", null, null));
+            device.DataPoints.Add(new DeviceDataPoint(true, 2, "Door", "door", 200, false, DataPointType.Digital, ValueFormat.Default, null, "closed", "open"));
+            ConfigurationTemplateWorkspace workspace = ShowWorkspace();
+            workspace.SetDeviceConfiguration(device);
+            workspace.SetTemplate(template);
+            return workspace;
+        }
+
+        [Fact]
+        public void MonitoringPanelsShowDataPointValues()
+        {
+            ConfigurationTemplateWorkspace workspace = ShowMonitoring(
+                new MonitoringTemplateNumericValueControl(null) { IOA = 100 },
+                new MonitoringTemplateProgressControl(null) { IOA = 100, Minimum = 0, Maximum = 50 },
+                new MonitoringTemplateCheckBoxControl(null) { IOA = 200, CheckedValue = "1", CheckedText = "Open", UncheckedValue = "0", UncheckedText = "Closed" });
+            DateTime time = new DateTime(2022, 1, 2, 3, 4, 5);
+            workspace.SetDataPointValue(100, DataPointType.Analog, 25.0, time, 0);
+            workspace.SetDataPointValue(200, DataPointType.Digital, (byte)1, time, 0);
+
+            MonitoringTemplateNumericValuePanel numeric = Panel<MonitoringTemplateNumericValuePanel>(workspace);
+            Assert.Equal("Temperature", numeric.Label.Text);
+            Assert.Equal(workspace.DeviceConfiguration.DataPoints.FindDataPoint(100).ValueToString(25.0, time, null) + " C", numeric.LabelValue.Text);
+            Assert.Equal(50, Panel<MonitoringTemplateProgressBarPanel>(workspace).ProgressBar.Value);
+            Assert.True(Panel<MonitoringTemplateCheckBoxPanel>(workspace).CheckBox.Checked);
+            Assert.Equal("Open", Panel<MonitoringTemplateCheckBoxPanel>(workspace).CheckBox.Text);
+        }
+
+        static void Mouse(Control control, string handler, int x, int y)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
+        [Fact]
+        public void DesignPanelIsMovedAndResizedWithTheMouse()
+        {
+            ConfigurationTemplate template = new ConfigurationTemplate(new ConfigurationTemplateList(), "design");
+            ConfigurationTemplateGraphicControl control = new ConfigurationTemplateGraphicControl(template) { X = 10, Y = 10, Width = 100, Height = 50, Text = "Title" };
+            ConfigurationTemplateDesignPanel panel = control.CreateControl(true);
+            panel.Parent = form;
+            form.Show();
+            List<MouseOperationFinishedEventArgs> finished = new List<MouseOperationFinishedEventArgs>();
+            panel.MouseOperationFinished += (s, e) => finished.Add(e);
+
+            // A press in the middle moves the panel with the mouse (client coordinates move with it).
+            Mouse(panel, "OnMouseDown", 50, 25);
+            Mouse(panel, "OnMouseMove", 60, 30);
+            Mouse(panel, "OnMouseMove", 50, 25);
+            Mouse(panel, "OnMouseUp", 50, 25);
+            Assert.Equal(new Rectangle(20, 15, 100, 50), panel.Bounds);
+            Assert.True(finished[0].IsMoving);
+            Assert.False(finished[0].IsResizing);
+
+            // A press at the lower right corner resizes it, one at the left edge moves that edge.
+            Mouse(panel, "OnMouseDown", 98, 48);
+            Mouse(panel, "OnMouseMove", 108, 58);
+            Mouse(panel, "OnMouseUp", 108, 58);
+            Mouse(panel, "OnMouseDown", 2, 25);
+            Mouse(panel, "OnMouseMove", -8, 25);
+            Mouse(panel, "OnMouseUp", 2, 25);
+            Assert.Equal(new Rectangle(10, 15, 120, 60), panel.Bounds);
+            Assert.Equal(new[] { ResizePosition.SE, ResizePosition.W }, finished.Skip(1).Select(f => f.ResizePosition).ToArray());
+            Assert.All(finished.Skip(1), f => Assert.True(f.IsResizing));
+        }
+
+        string TempFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "templates-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            files.Add(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void TemplateLibraryIsSavedLoadedAndFoundByGuid()
+        {
+            ConfigurationTemplateList list = new ConfigurationTemplateList { Type = ConfigurationTemplateListType.Monitoring, Caption = "Plant", Name = "plant", Description = "All of it" };
+            list.Images.Add("logo", new Bitmap(8, 4));
+            ConfigurationTemplate main = new ConfigurationTemplate(list, "main") { Caption = "Main", Width = 300, Height = 200 };
+            main.SetImage("logo");
+            list["main"] = main;
+            main.Controls.Add(new ConfigurationTemplateGraphicControl(main) { Text = "Hello", ImageName = "logo", Width = 50, Height = 20, Font = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold | FontStyle.Italic) });
+            main.Controls.Add(new MonitoringTemplateProgressControl(main) { IOA = 9, Minimum = 1, Maximum = 9, IsVertical = true, DataPointType = DataPointType.Counter });
+            main.Controls.Add(new ConfigurationTemplateLinkControl(main) { TemplateName = "main", Style = LinkControlStyle.FlatButton });
+            ConfigurationTemplate item = new ConfigurationTemplate(list, DefinitionType, SectionAddress, ItemAddress);
+            list[DefinitionType, SectionAddress, ItemAddress] = item;
+            item.Controls.Add(new ConfigurationTemplateParameterInstanceControl(item) { ParameterName = "Name", DefinitionType = 2, SectionAddress = 3, ItemId = 4, Readonly = true });
+            string dir = TempFolder();
+            string file = Path.Combine(dir, "plant" + ConfigurationTemplatesManager.FileExtension);
+            ConfigurationTemplatesManager.Save(file, list);
+
+            ConfigurationTemplatesManager manager = new ConfigurationTemplatesManager();
+            manager.AddDirectory(dir, "system");
+            ConfigurationTemplateListInformation information = manager.FindGuid(list.Guid, ConfigurationTemplateListType.Monitoring);
+            Assert.Equal(new object[] { "Plant", "plant", "All of it", file, "system", new FileInfo(file).Length },
+                new object[] { information.Caption, information.Name, information.Description, information.Filename, information.Tag, information.Size });
+            Assert.Null(manager.FindGuid(list.Guid, ConfigurationTemplateListType.Items));
+
+            ConfigurationTemplateList loaded = ConfigurationTemplatesManager.Load(information.Filename);
+            Assert.Equal(list.Guid, loaded.Guid);
+            Assert.Equal(ConfigurationTemplateListType.Monitoring, loaded.Type);
+            Assert.Equal(new[] { "main" }, loaded.TemplateNames);
+            ConfigurationTemplate loadedMain = loaded["main"];
+            Assert.Equal(new object[] { "Main", 300, 200, "logo", new Size(8, 4) }, new object[] { loadedMain.Caption, loadedMain.Width, loadedMain.Height, loadedMain.ImageName, loadedMain.Image.Size });
+            ConfigurationTemplateGraphicControl graphic = (ConfigurationTemplateGraphicControl)loadedMain.Controls[0];
+            Assert.Equal(new object[] { "Hello", 12f, FontStyle.Bold | FontStyle.Italic }, new object[] { graphic.Text, graphic.Font.Size, graphic.Font.Style });
+            Assert.Same(loaded.Images["logo"], graphic.Image);
+            MonitoringTemplateProgressControl progress = (MonitoringTemplateProgressControl)loadedMain.Controls[1];
+            Assert.Equal(new object[] { 9u, 1.0, 9.0, true, DataPointType.Counter }, new object[] { progress.IOA, progress.Minimum, progress.Maximum, progress.IsVertical, progress.DataPointType });
+            Assert.Same(loadedMain, ((ConfigurationTemplateLinkControl)loadedMain.Controls[2]).Template);
+            Assert.Equal(LinkControlStyle.FlatButton, ((ConfigurationTemplateLinkControl)loadedMain.Controls[2]).Style);
+            ConfigurationTemplateParameterInstanceControl instance = (ConfigurationTemplateParameterInstanceControl)loaded[DefinitionType, SectionAddress, ItemAddress].Controls.Single();
+            Assert.Equal(new object[] { "Name", 2, 3, 4u, true }, new object[] { instance.ParameterName, instance.DefinitionType, instance.SectionAddress, instance.ItemId, instance.Readonly });
+        }
+
+        [Fact]
+        public void TemplatesBinaryHeaderIsWrittenAndReadBack()
+        {
+            TemplatesBinaryHeader header = new TemplatesBinaryHeader
+            {
+                MonitoringTemplateGuid = Guid.NewGuid(),
+                MonitoringTemplateHash = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray(),
+                ConfigurationTemplateGuid = Guid.NewGuid(),
+                ConfigurationTemplateHash = Enumerable.Range(101, 16).Select(i => (byte)i).ToArray()
+            };
+            BinaryBuffer buffer = new BinaryBuffer(new byte[] { 0xEE });
+            header.WriteToBuffer(buffer, 1);
+
+            TemplatesBinaryHeader read = TemplatesBinaryHeader.FromBuffer(buffer, 1);
+            Assert.Equal(1 + header.DataOffset, buffer.Size);
+            Assert.Equal(66, read.DataOffset);
+            Assert.Equal(header.MonitoringTemplateGuid, read.MonitoringTemplateGuid);
+            Assert.Equal(header.MonitoringTemplateHash, read.MonitoringTemplateHash);
+            Assert.Equal(header.ConfigurationTemplateGuid, read.ConfigurationTemplateGuid);
+            Assert.Equal(header.ConfigurationTemplateHash, read.ConfigurationTemplateHash);
+            Assert.True(read.ContainsMonitoringTemplate && read.ContainsConfigurationTemplate);
+        }
+
+        static void Check(ListViewItem item, bool check)
+        {
+            item.Checked = check;
+        }
+
+        [Fact]
+        public void EditorBoxesAndBitEditorColumnGiveBackWhatWasTypedOrChecked()
+        {
+            ConfObject obj;
+            EvrivikEnum flags = BuildConfiguration(out obj).Definition.EnumList.GetById(6);
+            BinaryEditorBox binary = new BinaryEditorBox { MaxSize = 2, Parent = form };
+            MonthCalendarEditorBox calendar = new MonthCalendarEditorBox { Parent = form };
+            BitEditorBox bits = new BitEditorBox { Enum = flags, Parent = form };
+            DataGridView grid = new DataGridView { Parent = form, AllowUserToAddRows = false };
+            BitEditorColumn column = new BitEditorColumn { Enum = flags, Name = "flags" };
+            grid.Columns.Add(column);
+            grid.Rows.Add("B");
+            form.Show();
+
+            binary.TextBox.Text = "0a-0b 0c";
+            Assert.Equal("0x0A0B", binary.Value);
+            calendar.TextBox.Text = new DateTime(2023, 4, 5, 6, 7, 8).ToString();
+            Assert.Equal(new DateTime(2023, 4, 5, 6, 7, 8), calendar.Value);
+            Check(bits.ItemsListView.Items[0], true);
+            Check(bits.ItemsListView.Items[2], true);
+            Assert.Equal("A, C", bits.Text);
+            Assert.Equal(5u, bits.Value);
+
+            // Mono's DataGridViewTextBoxCell edits with its own text box whatever the cell's EditType says, so the
+            // editing session is driven here the way DataGridView.BeginEdit and EndEdit drive it on .NET.
+            BitEditorCell cell = (BitEditorCell)grid.Rows[0].Cells[0];
+            BitEditorCellControl editor = (BitEditorCellControl)Activator.CreateInstance(cell.EditType);
+            editor.EditingControlDataGridView = grid;
+            editor.Enum = cell.Enum;
+            editor.EditingControlFormattedValue = cell.Value;
+            Assert.True(editor.ItemsListView.Items[1].Checked);
+            Check(editor.ItemsListView.Items[2], true);
+            Assert.True(editor.EditingControlValueChanged);
+            Assert.Equal("B, C", editor.GetEditingControlFormattedValue(DataGridViewDataErrorContexts.Commit));
+        }
     }
 }

@@ -11,7 +11,12 @@ namespace Evrivik.Controls {
         public BitEditorCell() { }
 
         public override object Clone() {
-            return base.Clone();
+            // The base clone makes a new cell and copies only the base members; the enum and the
+            // images are copied here, or the cells of the rows would edit no bits.
+            BitEditorCell cell = (BitEditorCell)base.Clone();
+            cell.evrivikEnum = evrivikEnum;
+            cell.imageList = imageList;
+            return cell;
         }
 
         public override void InitializeEditingControl(

@@ -455,7 +455,9 @@ namespace Evrivik.Config5.Templates
                 //Исходное значение
                 startLocation = this.Location;
                 wasLocationChanged |= startLocation != initLocation;
-                wasSizeChanged |= startSize != initSize;
+                // startSize stays the size at the press (the right and bottom edges are measured from it), so the
+                // current size tells whether the size changed.
+                wasSizeChanged |= this.Size != initSize;
                 this.Invalidate();
             }
             else
