@@ -261,6 +261,7 @@ namespace Evrivik.Tests
             main.Controls.Add(new ConfigurationTemplateGraphicControl(main) { Text = "Hello", ImageName = "logo", Width = 50, Height = 20, Font = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold | FontStyle.Italic) });
             main.Controls.Add(new MonitoringTemplateProgressControl(main) { IOA = 9, Minimum = 1, Maximum = 9, IsVertical = true, DataPointType = DataPointType.Counter });
             main.Controls.Add(new ConfigurationTemplateLinkControl(main) { TemplateName = "main", Style = LinkControlStyle.FlatButton });
+            main.Controls.Add(new ConfigurationTemplateAppendFileControl(main) { TemplateName = "main", ConfigFilePath = "extra.cfg", LinkText = "Add" });
             ConfigurationTemplate item = new ConfigurationTemplate(list, DefinitionType, SectionAddress, ItemAddress);
             list[DefinitionType, SectionAddress, ItemAddress] = item;
             item.Controls.Add(new ConfigurationTemplateParameterInstanceControl(item) { ParameterName = "Name", DefinitionType = 2, SectionAddress = 3, ItemId = 4, Readonly = true });
@@ -288,6 +289,8 @@ namespace Evrivik.Tests
             Assert.Equal(new object[] { 9u, 1.0, 9.0, true, DataPointType.Counter }, new object[] { progress.IOA, progress.Minimum, progress.Maximum, progress.IsVertical, progress.DataPointType });
             Assert.Same(loadedMain, ((ConfigurationTemplateLinkControl)loadedMain.Controls[2]).Template);
             Assert.Equal(LinkControlStyle.FlatButton, ((ConfigurationTemplateLinkControl)loadedMain.Controls[2]).Style);
+            ConfigurationTemplateAppendFileControl appendFile = (ConfigurationTemplateAppendFileControl)loadedMain.Controls[3];
+            Assert.Equal(new object[] { typeof(ConfigurationTemplateAppendFileControl), "extra.cfg", "Add" }, new object[] { appendFile.GetType(), appendFile.ConfigFilePath, appendFile.LinkText });
             ConfigurationTemplateParameterInstanceControl instance = (ConfigurationTemplateParameterInstanceControl)loaded[DefinitionType, SectionAddress, ItemAddress].Controls.Single();
             Assert.Equal(new object[] { "Name", 2, 3, 4u, true }, new object[] { instance.ParameterName, instance.DefinitionType, instance.SectionAddress, instance.ItemId, instance.Readonly });
         }
@@ -313,6 +316,139 @@ namespace Evrivik.Tests
             Assert.Equal(header.ConfigurationTemplateGuid, read.ConfigurationTemplateGuid);
             Assert.Equal(header.ConfigurationTemplateHash, read.ConfigurationTemplateHash);
             Assert.True(read.ContainsMonitoringTemplate && read.ContainsConfigurationTemplate);
+        }
+
+        [Fact]
+        public void ConfigurationListFindsObjectsByIdAndKeepsReadOnlyValuesReadOnly()
+        {
+            ConfObject obj;
+            Configuration configuration = BuildConfiguration(out obj);
+            ConfigurationTemplateList list = new ConfigurationTemplateList { Type = ConfigurationTemplateListType.Configuration };
+            ConfigurationTemplate template = new ConfigurationTemplate(list, "all");
+            list["all"] = template;
+            foreach (object[] c in new[] { new object[] { "Name", 7u, false, DefinitionType }, new object[] { "Name", 8u, false, DefinitionType }, new object[] { "Name", 7u, false, 2 },
+                new object[] { "Fixed", 7u, false, DefinitionType }, new object[] { "Time", 7u, true, DefinitionType }, new object[] { "Custom", 7u, false, DefinitionType } })
+                template.Controls.Add(new ConfigurationTemplateParameterInstanceControl(template)
+                {
+                    ParameterName = (string)c[0], ItemId = (uint)c[1], Readonly = (bool)c[2], DefinitionType = (int)c[3], SectionAddress = SectionAddress, Width = 300, Y = template.Controls.Count * 30
+                });
+            ConfigurationTemplateWorkspace workspace = ShowWorkspace();
+            List<CustomValueEventArgs> edits = new List<CustomValueEventArgs>();
+            List<ConfValueEventArgs> changes = new List<ConfValueEventArgs>();
+            workspace.CustomValueEdit += (s, e) => edits.Add(e);
+            workspace.ValueChanged += (s, e) => changes.Add(e);
+            workspace.SetConfigurations(configuration);
+            workspace.SetTemplate(template);
+
+            // No panel for an Id with no object or for another definition type; read-only where the parameter or the control says so.
+            Assert.Equal(4, workspace.Controls.Count);
+            Assert.False(Panel<ConfigurationTemplateTextBoxPanel>(workspace, "Name").TextBox.ReadOnly);
+            Assert.True(Panel<ConfigurationTemplateTextBoxPanel>(workspace, "Fixed").TextBox.ReadOnly);
+            Assert.False(Panel<ConfigurationTemplateMonthCalendarEditorBoxPanel>(workspace).MonthCalendarEditorBox.Enabled);
+
+            // A custom value is not written by the workspace: the host is asked to edit it.
+            LinkLabel link = Panel<ConfigurationTemplateLinkLabelPanel>(workspace).LinkLabel;
+            typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+            Assert.Same(obj, edits.Single().Object);
+            Assert.Equal("Custom", edits.Single().Parameter.Name);
+            Assert.Empty(changes);
+        }
+
+        [Fact]
+        public void MonitoringValuesFollowTypeStateAndRange()
+        {
+            ConfigurationTemplateWorkspace workspace = ShowMonitoring(
+                new MonitoringTemplateNumericValueControl(null) { IOA = 100, DataPointType = DataPointType.Analog },
+                new MonitoringTemplateProgressControl(null) { IOA = 100, Minimum = 10, Maximum = 30 },
+                new MonitoringTemplateCheckBoxControl(null) { IOA = 200, DataPointType = DataPointType.Digital, CheckedValue = "1", CheckedText = "Open", UncheckedValue = "0", UncheckedText = "Closed" });
+            List<TechnologyCommandRequestEventArgs> commands = new List<TechnologyCommandRequestEventArgs>();
+            workspace.TechnologyCommandRequest += (s, e) => commands.Add(e);
+            MonitoringTemplateNumericValuePanel numeric = Panel<MonitoringTemplateNumericValuePanel>(workspace);
+            ProgressBar progress = Panel<MonitoringTemplateProgressBarPanel>(workspace).ProgressBar;
+            CheckBox checkBox = Panel<MonitoringTemplateCheckBoxPanel>(workspace).CheckBox;
+            DateTime time = DateTime.Now;
+
+            // A value of another point type at the IOA reaches only the panels that name no type; past the range it is clamped.
+            workspace.SetDataPointValue(100, DataPointType.Counter, 99.0, time, 0);
+            Assert.Equal(string.Empty, numeric.LabelValue.Text);
+            Assert.Equal(100, progress.Value);
+            // NaN shows as such, crossed out when its state says invalid; the bar cannot show it.
+            workspace.SetDataPointValue(100, DataPointType.Analog, double.NaN, time, 128);
+            Assert.Equal("NaN", numeric.LabelValue.Text);
+            Assert.True(numeric.LabelValue.Font.Strikeout);
+            Assert.False(progress.Enabled);
+            workspace.SetDataPointValue(100, null, 25.0, time, 0);
+            Assert.False(numeric.LabelValue.Font.Strikeout);
+            Assert.Equal(75, progress.Value);
+            Assert.True(progress.Enabled);
+
+            // An unknown digital value is undefined; the operator's click asks for a command, with the configured value.
+            workspace.SetDataPointValue(200, DataPointType.Digital, (byte)5, time, 0);
+            Assert.Equal(new System.Resources.ResourceManager("Evrivik.Strings", typeof(ConfigurationTemplate).Assembly).GetString("UndefinedValue"), checkBox.Text);
+            Assert.False(checkBox.Checked);
+            Assert.Empty(commands);
+            checkBox.Checked = true;
+            Assert.Equal("Open", checkBox.Text);
+            Assert.Equal(new object[] { 200u, DataPointType.Digital, "1" }, new object[] { commands.Single().IOA, commands.Single().DataPointType, commands.Single().Value });
+        }
+
+        [Fact]
+        public void DesignPanelIgnoresTheMouseInDisplayModeAndFlipsAnEdgeDraggedPastTheOther()
+        {
+            ConfigurationTemplate template = new ConfigurationTemplate(new ConfigurationTemplateList(), "design");
+            ConfigurationTemplateDesignPanel panel = new MonitoringTemplateNumericValueControl(template) { X = 10, Y = 10, Width = 100, Height = 50 }.CreateControl(true);
+            panel.Parent = form;
+            form.Show();
+            panel.DisplayMode = true;
+            Mouse(panel, "OnMouseDown", 50, 25);
+            Mouse(panel, "OnMouseMove", 70, 45);
+            Mouse(panel, "OnMouseUp", 70, 45);
+            Assert.Equal(new Rectangle(10, 10, 100, 50), panel.Bounds);
+
+            panel.DisplayMode = false;
+            Mouse(panel, "OnMouseDown", 98, 25);
+            Mouse(panel, "OnMouseMove", -12, 25);
+            Assert.Equal(new Rectangle(-1, 10, 11, 50), panel.Bounds);
+        }
+
+        [Fact]
+        public void PasswordLibraryShowsItsInformationButLoadsOnlyWithThePassword()
+        {
+            ConfigurationTemplateList list = new ConfigurationTemplateList { Caption = "Secret" };
+            list.Images.Add("logo", new Bitmap(2, 2));
+            list["main"] = new ConfigurationTemplate(list, "main") { Caption = "Main" };
+            string dir = TempFolder();
+            string file = Path.Combine(dir, "secret.templx");
+            ConfigurationTemplatesManager.Save(file, list, "pass");
+            File.WriteAllText(Path.Combine(dir, "broken.templx"), "not a zip");
+
+            ConfigurationTemplatesManager manager = new ConfigurationTemplatesManager();
+            manager.AddDirectory(dir);
+            Assert.Equal("Secret", manager.FindGuid(list.Guid).Caption);
+            Assert.Equal(1, manager.Count);
+            Assert.ThrowsAny<Exception>(() => ConfigurationTemplatesManager.Load(file));
+            Assert.ThrowsAny<Exception>(() => ConfigurationTemplatesManager.Load(file, "wrong"));
+            Assert.Equal("Main", ConfigurationTemplatesManager.Load(file, "pass")["main"].Caption);
+            Assert.ThrowsAny<Exception>(() => manager.AddDirectory(dir, null, false));
+
+            // Refresh reads the folders again.
+            File.Copy(file, Path.Combine(dir, "copy.templx"));
+            manager.Refresh();
+            Assert.Equal(2, manager.Count);
+        }
+
+        [Fact]
+        public void TemplatesBinaryHeaderRefusesWhatItCannotRead()
+        {
+            BinaryBuffer buffer = new BinaryBuffer(new byte[70]);
+            Assert.Null(TemplatesBinaryHeader.FromBuffer(buffer, 0));
+            buffer.SetByte(0, 65);
+            buffer.SetByte(1, 1);
+            Assert.Null(TemplatesBinaryHeader.FromBuffer(buffer, 0));
+            Assert.Throws<ArgumentOutOfRangeException>(() => TemplatesBinaryHeader.FromBuffer(buffer, 70));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new TemplatesBinaryHeader().WriteToBuffer(buffer, 71));
+            Assert.Throws<ArgumentException>(() => new TemplatesBinaryHeader().ConfigurationTemplateHash = new byte[15]);
         }
 
         static void Check(ListViewItem item, bool check)
