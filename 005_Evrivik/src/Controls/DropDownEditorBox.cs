@@ -20,7 +20,7 @@ namespace Evrivik.Controls
             textBox.TextChanged += delegate(object sender, EventArgs e) { OnTextChanged(e); };
             button.Text = "...";
             button.Dock = DockStyle.Right;
-            button.Width = textBox.PreferredHeight + 4;
+            button.Width = textBox.PreferredHeight + 8;
             button.Click += delegate { ShowDropDown(); };
             Controls.Add(textBox);
             Controls.Add(button);

@@ -26,7 +26,11 @@ namespace Evrivik.Controls
             if (editor == null)
             {
                 editor = new MonthCalendarEditor();
-                editor.Calendar.DateSelected += delegate { editor.Hide(); };
+                editor.Calendar.DateSelected += delegate
+                {
+                    editor.DialogResult = DialogResult.OK;
+                    editor.Hide();
+                };
                 editor.Deactivate += delegate { editor.Hide(); };
                 editor.VisibleChanged += delegate
                 {

@@ -125,6 +125,7 @@ namespace Evrivik.Config5.Templates
 		  /// Initializes a new instance of the <see cref="ConfigurationTemplateWorkspace"/> class.
 		  /// </summary>
 		  public ConfigurationTemplateWorkspace() {
+				InitializeComponent();
 				DoubleBuffered = true;
 		  }
 
