@@ -15,14 +15,14 @@ using EvrivikEnum = Evrivik.Classes.Enum;
 
 namespace Evrivik.Tests
 {
-    /// <summary>The WinForms tests share one collection, so they never run in parallel with each other.</summary>
-    [CollectionDefinition("WinForms", DisableParallelization = true)]
-    public class WinFormsCollection
+    /// <summary>The template tests make WinForms controls: their collection runs alone, never beside another.</summary>
+    [CollectionDefinition("Templates", DisableParallelization = true)]
+    public class TemplatesCollection
     {
     }
 
     /// <summary>Templates (Evrivik.Config5.Templates) and the editor controls (Evrivik.Controls), under Xvfb.</summary>
-    [Collection("WinForms")]
+    [Collection("Templates")]
     public class TemplatesTests : IDisposable
     {
         const int DefinitionType = 1, SectionAddress = 10, ItemAddress = 20;
