@@ -125,6 +125,7 @@ namespace Evrivik.Config5.Templates
 		  /// Initializes a new instance of the <see cref="ConfigurationTemplateWorkspace"/> class.
 		  /// </summary>
 		  public ConfigurationTemplateWorkspace() {
+				InitializeComponent();
 				DoubleBuffered = true;
 		  }
 
@@ -610,7 +611,7 @@ namespace Evrivik.Config5.Templates
 				Type dType = templateControl.GetType();
 
 				#region ConfigurationTemplateLinkPanel
-				if (dType == typeof(ConfigurationTemplateLinkControl)) {
+				if (dType == typeof(ConfigurationTemplateLinkControl) || dType == typeof(ConfigurationTemplateAppendFileControl)) {
 					 ConfigurationTemplateLinkPanel p = new ConfigurationTemplateLinkPanel();
 					 p.SetTemplateControl(this, templateControl);
 					 toRet = p;
@@ -858,7 +859,7 @@ namespace Evrivik.Config5.Templates
 					 return;
 				}
 
-				ConfigurationTemplateLinkControl control = editPanel.TemplateControl as ConfigurationTemplateLinkControl;
+				ConfigurationTemplateAppendFileControl control = editPanel.TemplateControl as ConfigurationTemplateAppendFileControl;
 
 				if (control == null || control.Template == null) {
 					 return;
