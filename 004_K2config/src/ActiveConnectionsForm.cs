@@ -6,17 +6,9 @@ using System.Drawing.Drawing2D;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
-using EvrivikSP;
 
 using Evrivik;
-using Evrivik.EvrivikCSLib;
-using Evrivik.Configuration;
-using Evrivik.Configuration.Software;
-using Evrivik.Configuration.Product;
-using Evrivik.GSM;
-using Evrivik.Designer;
 using Evrivik.Controls;
-using Evrivik.SitelineOnline;
 
 namespace K2config
 {

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using Evrivik;
 using Evrivik.Classes;
-using Evrivik.Tools;
 
 namespace K2config
 {

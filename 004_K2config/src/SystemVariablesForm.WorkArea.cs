@@ -176,13 +176,13 @@ namespace K2config
             // Deletion and refresh need the device online; a form loaded from file shows the data
             // but cannot change it.
             this.buttonDeleteOneVariable.Enabled = this.Connection != null
-                && this.Connection.State == ConnectionState.Online;
+                && this.Connection.State == ConnectionState.Connected;
 
             this.separatorRefresh.Visible = isAvailableOne;
 
             // Availability to refresh
             this.buttonRefresh.Enabled = this.Connection != null
-                && this.Connection.State == ConnectionState.Online;
+                && this.Connection.State == ConnectionState.Connected;
 		
 			// Update caption.
 			UpdateCaption();
@@ -193,7 +193,7 @@ namespace K2config
 		{
 			// Offline, the caption shows the loaded file name when there is one, otherwise the
 			// default caption.
-			if (this.Connection != null && this.Connection.State == ConnectionState.Online)
+			if (this.Connection != null && this.Connection.State == ConnectionState.Connected)
 			{
 				// Form is connected.
 				this.Text = String.Format(Strings.FormTextWithConnection, this.caption, this.Connection.Text);
@@ -399,7 +399,7 @@ namespace K2config
 		{
 			// Only successful reads replace the grid; on failure the displayed data stays as it
 			// was.
-			if (this.IsHandleCreated && action.State == ActionState.Success)
+			if (this.IsHandleCreated && action.State == ActionState.CompletedOK)
 				this.BeginInvoke(new SystemVariablesInvoker(this.ParseSystemVariables), action.Buffer);
 		}
 
@@ -560,7 +560,7 @@ namespace K2config
 
 							// Callbacks can run off the UI thread; BeginInvoke moves the grid
 							// update onto it, and needs a created handle.
-							if (this.IsHandleCreated && action.State == ActionState.Success)
+							if (this.IsHandleCreated && action.State == ActionState.CompletedOK)
 								this.BeginInvoke(new MethodInvoker<int>(this.EraseActionCompleted),
 									systemVariableID);
 						}));

@@ -108,6 +108,19 @@ namespace Evrivik.Classes
         }
     }
 
+    /// <summary>Byte sizes of a layer 7 information object address (SSPCommSettings.Layer7IOASize).</summary>
+    public static class Layer7IOASize
+    {
+        public const int Size_2 = 2;
+    }
+
+    /// <summary>Speed codes of an RFi link (RFiCommSettings.Speed).</summary>
+    public static class RFiSpeed
+    {
+        /// <summary>The code the RFi settings control lists as 38400 Bd.</summary>
+        public const int UserDefined = 7;
+    }
+
     /// <summary>Turns a value read at the given time into text.</summary>
     public delegate string ValueToStringDelegate(object value, System.DateTime time);
 }
