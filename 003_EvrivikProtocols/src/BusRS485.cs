@@ -868,6 +868,13 @@ namespace Evrivik.Protocols {
         }
     }
 
+    /// <summary>
+    /// Error codes of a ConnectionException beyond its Error* constants (1 to 3).
+    /// </summary>
+    public enum ConnectionExceptionErrorCode {
+        COM_PORT_NOT_EXIST = 4
+    }
+
     public class ConnectionLostException : ConnectionException {
 
         /// <summary>

@@ -227,7 +227,7 @@ namespace Evrivik.Protocols
             {
                 switch (packet.Layer2Protocol)
                 {
-                    case 6: // Search
+                    case PacketL2.Protocol2_RFi_Settings:
                         OnError(new ConnectionRFiSettingsException(null));
                         break;
                 }
@@ -1187,12 +1187,12 @@ namespace Evrivik.Protocols
                     Actions.RemoveFirst();                                        
                     if (action.State == ActionState.CompletedError && action.ErrorCode == 0)
                     {
-                        action.ErrorCode = (int)EvrivikActionErrorCode.Unknown;
+                        action.ErrorCode = EvrivikAction.Error_Unknown;
                         action.ErrorMessage = Strings.ErrorUnknown;
                     }
-                    else if (action.State != ActionState.CompletedError)
+                    else if (action.State != ActionState.CompletedError && action.State != ActionState.CompletedOK)
                     {
-                        action.ErrorCode = (int)EvrivikActionErrorCode.Missing;
+                        action.ErrorCode = EvrivikAction.Error_Missing;
                         action.ErrorMessage = string.Format(Strings.ErrorUnknownActionState, action.State);
                     }
                     OnActionCompleted(action);
@@ -1207,7 +1207,7 @@ namespace Evrivik.Protocols
 
             lock (action.SyncRoot)
             {
-                if (action.State == ActionState.NotStarted)
+                if (action.State == ActionState.Waiting)
                     action.State = ActionState.Processing;
 
                 if (!action.IsCompleted && action.Current != null)
@@ -1251,7 +1251,7 @@ namespace Evrivik.Protocols
                                         break;
                                     
                                     default:
-                                        action.ErrorCode = (int)EvrivikActionErrorCode.Timeout;
+                                        action.ErrorCode = EvrivikAction.Error_Timeout;
                                         action.ErrorMessage = Strings.ErrorTimeout;
                                         action.MoveToNextSubAction(ActionState.CompletedError);
                                         layer4.RemovePackets();
@@ -1269,7 +1269,7 @@ namespace Evrivik.Protocols
                     } 
                     else if (action.Ticks + action.Timeout < Environment.TickCount)
                     {
-                        action.ErrorCode = (int)EvrivikActionErrorCode.Timeout;
+                        action.ErrorCode = EvrivikAction.Error_Timeout;
                         action.ErrorMessage = Strings.ErrorTimeout;
                         action.State = ActionState.CompletedError;
                         layer4.RemovePackets();
@@ -1408,7 +1408,7 @@ namespace Evrivik.Protocols
 
         public bool RemoveAction(EvrivikAction action)
         {
-            if (action != null && action.State == ActionState.NotStarted)
+            if (action != null && action.State == ActionState.Waiting)
             {
                 lock (_syncActions)
                 {
@@ -1679,7 +1679,7 @@ namespace Evrivik.Protocols
                 RFNPacket.COA = 0;
                 PacketL7Data RFNData = new PacketL7Data(RFNPacket);
                 RFNData.IOA = 65;
-                RFNData.Data = Encoding.Default.GetBytes(RemoteFileName + '\0');
+                RFNData.Data = System.Text.Encoding.Default.GetBytes(RemoteFileName + '\0');
                 RFNPacket.Data.Add(RFNData);
                 RFNAction.Packet = RFNPacket;
             }
@@ -1939,7 +1939,7 @@ namespace Evrivik.Protocols
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 65;
-            PacketData.Data = Encoding.Default.GetBytes(SourceFileName + '\0');
+            PacketData.Data = System.Text.Encoding.Default.GetBytes(SourceFileName + '\0');
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
 
@@ -1953,7 +1953,7 @@ namespace Evrivik.Protocols
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA; 
-            PacketData.Data = Encoding.Default.GetBytes(DestFileName + '\0');
+            PacketData.Data = System.Text.Encoding.Default.GetBytes(DestFileName + '\0');
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
 
@@ -2112,7 +2112,7 @@ namespace Evrivik.Protocols
                 Packet.COA = 0;
                 PacketL7Data PacketData = new PacketL7Data(Packet);
                 PacketData.IOA = 67;
-                PacketData.Data = Encoding.Default.GetBytes(n + '\0');
+                PacketData.Data = System.Text.Encoding.Default.GetBytes(n + '\0');
                 Packet.Data.Add(PacketData);
                 LAction.Packet = Packet;
             }
@@ -2133,7 +2133,7 @@ namespace Evrivik.Protocols
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 65;
-            PacketData.Data = Encoding.Default.GetBytes(filename + '\0');
+            PacketData.Data = System.Text.Encoding.Default.GetBytes(filename + '\0');
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
 
@@ -2170,7 +2170,7 @@ namespace Evrivik.Protocols
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 72;
-            PacketData.Data = Encoding.Default.GetBytes(filename + '\0');
+            PacketData.Data = System.Text.Encoding.Default.GetBytes(filename + '\0');
             Packet.Data.Add(PacketData);
             LAction.Timeout = 30000;
             LAction.Packet = Packet;

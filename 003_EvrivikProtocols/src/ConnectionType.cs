@@ -34,6 +34,10 @@ namespace Evrivik.Protocols
 		/// <summary>
 		/// Specifies the client side of a server connection over TCP.
 		/// </summary>
-		TcpServer_Client
+		TcpServer_Client,
+		/// <summary>
+		/// Specifies a serial RS485 bus connection (a serial port that is not used as a terminal).
+		/// </summary>
+		RS485
 	}
 }

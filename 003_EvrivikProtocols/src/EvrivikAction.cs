@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 
 using Evrivik.Protocols;
-using Evrivik.Collections;
 using Evrivik.Classes;
 
 namespace Evrivik.Protocols
@@ -21,9 +20,10 @@ namespace Evrivik.Protocols
         public const int Error_Timeout = 3;
         public const int Error_Unknown = 4;
         public const int Error_Internal = 5;
+        public const int Error_Missing = 6;
 
         private Connection connection;
-        private volatile ActionType type = ActionType.Send;
+        private volatile ActionType type = ActionType.None;
         private List<Layer7Action> childs = new List<Layer7Action>();
         private volatile ActionState state = ActionState.Waiting;
 

@@ -281,7 +281,7 @@ namespace Evrivik.Protocols
                         }
                         // Only RFiSettings packets wait for an acknowledgement; all other packets
                         // are fire-and-forget.
-                        if (pair.First.IsLayer2Header && pair.First.Layer2Protocol == (byte)Layer2Protocol.RFiSettings)
+                        if (pair.First.IsLayer2Header && pair.First.Layer2Protocol == PacketL2.Protocol2_RFi_Settings)
                         {
                             PacketNeedAck = pair;
                             ackPacketTicks = Environment.TickCount;
@@ -357,17 +357,17 @@ namespace Evrivik.Protocols
 
                         switch (pair.First.Layer2Protocol)
                         {
-                            case (byte)Layer2Protocol.Ack:
+                            case PacketL2.Protocol2_ACK:
                                 // Any Ack clears the pending packet; it is not matched against
                                 // what was sent.
                                 PacketNeedAck = null;
                                 break;
 
-                            case (byte)Layer2Protocol.SearchResponse:
+                            case PacketL2.Protocol2_SEARCH_Response:
                                 OnSearchResponse(pair.First);
                                 break;
 
-                            case (byte)Layer2Protocol.Data:
+                            case PacketL2.Protocol2_SSP:
                                 if (ParentLayer != null)
                                 {
                                     ParentLayer.AppendBytes(pair.First.Data, pair.Second);
@@ -451,7 +451,7 @@ namespace Evrivik.Protocols
             if (RFiType == Layer2RFiType.Evrivik)
             {
                 PacketSettings par = new PacketSettings();
-                par.Layer2Protocol = (byte)Layer2Protocol.RFiSettings;
+                par.Layer2Protocol = PacketL2.Protocol2_RFi_Settings;
                 par.SourcePhysicalAddress = SourcePhysicalAddress;
                 par.SourceLogicalAddress = SourceLogicalAddress;
 
@@ -488,7 +488,7 @@ namespace Evrivik.Protocols
                         PacketSettings par = new PacketSettings();
                         par.SourcePhysicalAddress = SourcePhysicalAddress;
                         par.DestinationPhysicalAddress = 0xFFFF;
-                        par.Layer2Protocol = (byte)Layer2Protocol.SearchRequest;
+                        par.Layer2Protocol = PacketL2.Protocol2_SEARCH_Request;
                         SendBytes(null, par);
                     }
                     break;
@@ -497,7 +497,7 @@ namespace Evrivik.Protocols
                         PacketSettings par = new PacketSettings();
                         par.SourcePhysicalAddress = SourcePhysicalAddress;
                         par.DestinationPhysicalAddress = 0xFFFF;
-                        par.Layer2Protocol = (byte)Layer2Protocol.SearchRequest;
+                        par.Layer2Protocol = PacketL2.Protocol2_SEARCH_Request;
                         SendBytes(null, par);
                     }
                     break;
@@ -512,7 +512,7 @@ namespace Evrivik.Protocols
                         PacketSettings par = new PacketSettings();
                         par.SourcePhysicalAddress = SourcePhysicalAddress;
                         par.DestinationPhysicalAddress = destinationPhysicalAddress;
-                        par.Layer2Protocol = (byte)Layer2Protocol.SearchRequest;
+                        par.Layer2Protocol = PacketL2.Protocol2_SEARCH_Request;
                         SendBytes(null, par);
                     }
                     break;
@@ -521,7 +521,7 @@ namespace Evrivik.Protocols
                         PacketSettings par = new PacketSettings();
                         par.SourcePhysicalAddress = SourcePhysicalAddress;
                         par.DestinationPhysicalAddress = destinationPhysicalAddress;
-                        par.Layer2Protocol = (byte)Layer2Protocol.SearchRequest;
+                        par.Layer2Protocol = PacketL2.Protocol2_SEARCH_Request;
                         SendBytes(null, par);
                     }
                     break;
@@ -821,7 +821,7 @@ namespace Evrivik.Protocols
                             // bytes it also overwrites data byte 4, so the response carries the
                             // measured signal strength.
                             parserTelitPacket.RSSI = ((sbyte)b);
-                            if (parserTelitPacket.Packet.IsLayer2Header && parserTelitPacket.Packet.Layer2Protocol == (byte)Layer2Protocol.SearchResponse
+                            if (parserTelitPacket.Packet.IsLayer2Header && parserTelitPacket.Packet.Layer2Protocol == PacketL2.Protocol2_SEARCH_Response
                                 && parserTelitPacket.Packet.DataLength >= 5)
                             {
                                 parserTelitPacket.Packet.Data[4] = b;
@@ -897,14 +897,14 @@ namespace Evrivik.Protocols
             {
                 switch (settings.Layer2Protocol)
                 {
-                    case (byte)Layer2Protocol.SearchRequest:
+                    case PacketL2.Protocol2_SEARCH_Request:
                         packet.Layer2HeaderType = 0x30;
                         packet.DestinationPhysicalAddress = settings.DestinationPhysicalAddress;
                         packet.SourcePhysicalAddress = settings.SourcePhysicalAddress;
                         packet.Layer2Protocol = settings.Layer2Protocol;
                         packet.Layer3HeaderType = 0;
                         break;
-                    case (byte)Layer2Protocol.RFiSettings:
+                    case PacketL2.Protocol2_RFi_Settings:
                         packet.Layer2HeaderType = 0x30;
                         packet.DestinationPhysicalAddress = 0;  // No PHY
                         packet.SourcePhysicalAddress = 0;
@@ -916,7 +916,7 @@ namespace Evrivik.Protocols
                         offset = 0;
                         count = data.Length;
                         break;
-                    case (byte)Layer2Protocol.Data:
+                    case PacketL2.Protocol2_SSP:
                         packet.Layer2HeaderType = 0x30;
                         packet.DestinationPhysicalAddress = settings.DestinationPhysicalAddress;
                         packet.SourcePhysicalAddress = settings.SourcePhysicalAddress;
@@ -940,7 +940,7 @@ namespace Evrivik.Protocols
                 packet.Layer2HeaderType = 0x30;
                 packet.DestinationPhysicalAddress = DestinationPhysicalAddress;
                 packet.SourcePhysicalAddress = SourcePhysicalAddress;
-                packet.Layer2Protocol = (byte)Layer2Protocol.Data;
+                packet.Layer2Protocol = PacketL2.Protocol2_SSP;
                 packet.Layer3HeaderType = 5;
                 packet.DestinationLogicalAddress = DestinationLogicalAddress;
                 packet.SourceLogicalAddress = SourceLogicalAddress;

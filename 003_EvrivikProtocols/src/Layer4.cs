@@ -294,16 +294,16 @@ namespace Evrivik.Protocols
 					{
 						case ControlCommandAuthenticateRequest:
 							break;
-						case PacketL4.ControlCommandInit:
+						case PacketL4.CTR_Reinit:
 							Reinitialize(false, pair.Second);
 							break;
-						case PacketL4.ControlCommandConfirmation:
-							if (packet.Type == PacketL4.ControlCommandConfirmationTypeID)
+						case PacketL4.CTR_Ack:
+							if (packet.Type == PacketL4.ACK_Ok)
 							{
 								if (!RemoveSentPacketsOnACK(packet.Id))
 									Reinitialize(true, pair.Second);
 							}
-							else if (packet.Type == PacketL4.ControlCommandConfirmationTypeNAK)
+							else if (packet.Type == PacketL4.ACK_Error)
 							{
 								// On a NAK the unconfirmed packets must go out again before any
 								// packets that were never sent. DataPackets is emptied aside,
@@ -341,8 +341,8 @@ namespace Evrivik.Protocols
 								}
 							}
 							break;
-						case PacketL4.ControlCommandData:
-						case PacketL4.ControlCommandSetup:
+						case PacketL4.CTR_Data:
+						case PacketL4.CTR_Setup:
 							// Data and setup packets must arrive in order. A gap or a repeat
 							// counts as an error. Right after initialization, or after
 							// CurrentMaxErrorCount errors in a row, the link is reset. Otherwise a
@@ -358,15 +358,15 @@ namespace Evrivik.Protocols
 								else
 								{
 									packet = new PacketL4();
-									packet.Control = PacketL4.ControlCommandConfirmation;
+									packet.Control = PacketL4.CTR_Ack;
 									packet.Id = lastReceivedId;
-									packet.Type = PacketL4.ControlCommandConfirmationTypeNAK;
+									packet.Type = PacketL4.ACK_Error;
 									AckPackets.Enqueue(new PacketL4Pair(packet, pair.Second));
 								}
 							}
 							else // in the right order
 							{
-								if (packet.Control == PacketL4.ControlCommandSetup)
+								if (packet.Control == PacketL4.CTR_Setup)
 								{
 									// A setup packet carries a 1-byte receive window followed by a
 									// 4-byte timeout. It is applied only when it is exactly 5
@@ -397,9 +397,9 @@ namespace Evrivik.Protocols
 									{
 										packet = new PacketL4();
 
-										packet.Control = PacketL4.ControlCommandConfirmation;
+										packet.Control = PacketL4.CTR_Ack;
 										packet.Id = lastReceivedId;
-										packet.Type = PacketL4.ControlCommandConfirmationTypeID;
+										packet.Type = PacketL4.ACK_Ok;
 										AckPackets.Enqueue(new PacketL4Pair(packet, pair.Second));
 
 										receivedCount = 0;
@@ -439,7 +439,7 @@ namespace Evrivik.Protocols
 
 							break;
 
-						case PacketL4.ControlCommandAuthenticateError:
+						case PacketL4.CTR_AuthorizationError:
 							lock (AuthPacketLock)
 								AuthPacket = null;
 
@@ -509,9 +509,9 @@ namespace Evrivik.Protocols
 						if (ChildLayer != null)
 						{
 							packet = new PacketL4();
-							packet.Control = PacketL4.ControlCommandConfirmation;
+							packet.Control = PacketL4.CTR_Ack;
 							packet.Id = lastReceivedId;
-							packet.Type = PacketL4.ControlCommandConfirmationTypeID;
+							packet.Type = PacketL4.ACK_Ok;
 							lastAckId = packet.Id;
 
 							ChildLayer.SendBytes(packet.ToBytes(), null);
@@ -652,7 +652,7 @@ namespace Evrivik.Protocols
 			do
 			{
 				PacketL4 item = ((PacketL4Pair)SentPackets.Dequeue()).First;
-				if (item.Control == PacketL4.ControlCommandData)
+				if (item.Control == PacketL4.CTR_Data)
 					OnIdAck(item.Id);
 
 				sentCount--;
@@ -705,7 +705,7 @@ namespace Evrivik.Protocols
 					break;
 
 				SentPackets.Dequeue();
-				if (item.Control == PacketL4.ControlCommandData)
+				if (item.Control == PacketL4.CTR_Data)
 					OnIdAck(item.Id);
 
 				sentCount--;
@@ -799,7 +799,7 @@ namespace Evrivik.Protocols
 
 				Array.Copy(data, done, buffer, 0, segmentSize);
 
-				packet.Control = PacketL4.ControlCommandData;
+				packet.Control = PacketL4.CTR_Data;
 				packet.Id = IncCurrentId();
 				packet.Data = buffer;
 
@@ -852,7 +852,7 @@ namespace Evrivik.Protocols
 						if (this.IsAuthenticated || this.SkipAuthentication)
 						{
 							PacketL4 packet = new PacketL4();
-							packet.Control = PacketL4.ControlCommandInit;
+							packet.Control = PacketL4.CTR_Reinit;
 
 							// With WaitInitACK the init packet gets an id and goes through the
 							// data window, so it is confirmed and resent like data. Otherwise it
@@ -873,7 +873,7 @@ namespace Evrivik.Protocols
 							if (CurrentMaxSentPacketsCount > 1 || CurrentMaxReceivedPacketsCount > 1)
 							{
 								packet = new PacketL4();
-								packet.Control = PacketL4.ControlCommandSetup;
+								packet.Control = PacketL4.CTR_Setup;
 								packet.Id = IncCurrentId();
 								BinaryBuffer buffer = new BinaryBuffer();
 

@@ -371,7 +371,7 @@ namespace Evrivik.Protocols
                 switch (Type)
                 {
                     case PacketL7ValueType.Digital:
-                        return DigitalValue == Evrivik.Protocols.Consts.DigitalNaNValue;
+                        return DigitalValue == Evrivik.Consts.DigitalNaNValue;
                     case PacketL7ValueType.Double:
                         return double.IsNaN(DoubleValue);
                     default:
@@ -574,7 +574,7 @@ namespace Evrivik.Protocols
         /// </summary>
         public byte[] ToBytes()
         {
-            if (Type == PacketL7ValueType.NoValue)
+            if (Type == PacketL7ValueType.None)
                 return null;
 
             BinaryBuffer buffer = new BinaryBuffer();

@@ -477,7 +477,7 @@ namespace Evrivik.Protocols
 		/// </summary>
 		String SendATRequest(String atcommand, Int32 awaitedCRcount, int timeout = 100)
 		{
-			Byte[] atcommandBinary = Encoding.Default.GetBytes(atcommand);
+			Byte[] atcommandBinary = System.Text.Encoding.Default.GetBytes(atcommand);
 
 			// Drops stale input, so the reply buffer holds only data received after this command.
 			this.serialPort.DiscardInBuffer();
@@ -498,7 +498,7 @@ namespace Evrivik.Protocols
 					String result = null;
 					if (received != null)
 					{
-						result = Encoding.Default.GetString(received);
+						result = System.Text.Encoding.Default.GetString(received);
 						initializationProgress.AppendLine(result.TrimEnd());
 						OnOperationOccured(new DeviceOperationEventArgs(DeviceOperationDirection.Read, result.TrimEnd()));
 						return result;
@@ -522,7 +522,7 @@ namespace Evrivik.Protocols
 		/// </summary>
 		String SendATRequest(String atcommand, String awaitedResponse = null, int timeout = 100)
 		{
-			Byte[] atcommandBinary = Encoding.Default.GetBytes(atcommand);
+			Byte[] atcommandBinary = System.Text.Encoding.Default.GetBytes(atcommand);
 
 			this.serialPort.DiscardInBuffer();
 
@@ -540,7 +540,7 @@ namespace Evrivik.Protocols
 					String result = null;
 					if (received != null)
 					{
-						result = Encoding.Default.GetString(received);
+						result = System.Text.Encoding.Default.GetString(received);
 						initializationProgress.AppendLine(result.TrimEnd());
 						OnOperationOccured(new DeviceOperationEventArgs(DeviceOperationDirection.Read, result.TrimEnd()));
 						if (awaitedResponse != null && awaitedResponse != result.Trim())

@@ -1,5 +1,4 @@
 using System.Threading;
-using Evrivik.CommonSupporter;
 
 namespace Evrivik.Protocols
 {

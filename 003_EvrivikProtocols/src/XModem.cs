@@ -717,6 +717,18 @@ namespace Evrivik.Protocols
 		}
 
         /// <summary>
+        /// Sends the specified part of the data through the child layer.
+        /// </summary>
+        /// <param name="data">The data.</param>
+        /// <param name="offset">The offset.</param>
+        /// <param name="count">The count.</param>
+        /// <param name="settings">The settings.</param>
+		public void SendBytes(byte[] data, int offset, int count, PacketSettings settings)
+		{
+			this.childLayer.SendBytes(data, offset, count, settings);
+		}
+
+        /// <summary>
         /// Reinitializes the specified value.
         /// </summary>
         /// <param name="value">if set to <c>true</c> [value].</param>
