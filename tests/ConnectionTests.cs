@@ -82,7 +82,7 @@ namespace Evrivik.Tests
                 Assert.Equal(ConnectionType.Tcp, link.Connection.Type);
                 Assert.Equal("1", link.Connection.UserName);
                 link.Connection.Disconnect();
-                Assert.Equal(ConnectionState.Disconnected, link.Connection.State);
+                Assert.True(SpinWait.SpinUntil(() => link.Connection.State == ConnectionState.Disconnected, Link.Wait));
                 Assert.Empty(link.Errors);
             }
         }
