@@ -88,6 +88,15 @@ namespace K2config
             connection.AddAction(action);
         }
 
+        /// <summary>Erases one system variable of the device; completed gets the action when it ends.</summary>
+        public void EraseOneSystemVariable(Connection connection, string caption, uint id, ActionEventHandler completed)
+        {
+            EvrivikAction action = connection.SetCounterData(true, PacketL7.IOA_EraseOne_SystemVariable, id);
+            action.Caption = caption;
+            action.Completed += completed;
+            connection.AddAction(action);
+        }
+
         private TreeNode FindNode(Connection connection)
         {
             foreach (TreeNode node in this.treeviewConnections.Nodes)
