@@ -88,11 +88,7 @@ namespace Evrivik
             return (uint)Math.Max(0, Math.Min(UInt32.MaxValue, seconds));
         }
 
-        public static DateTime EvrivikTimeToDateTime(uint time)
-        {
-            return EvrivikEpoch.AddSeconds(time);
-        }
-
+        /// <summary>Takes a UInt32 device time too; other values are clamped to the device's range.</summary>
         public static DateTime EvrivikTimeToDateTime(double time)
         {
             return EvrivikEpoch.AddSeconds(Math.Max(0, Math.Min(UInt32.MaxValue, time)));
