@@ -29,12 +29,17 @@ namespace Evrivik.Tests
         const int IdParam = 1, NameParam = 2, ModeParam = 3, FlagsParam = 4, DataParam = 5, CustomParam = 6, TimeParam = 7, FixedParam = 8;
 
         readonly Form form = new Form();
-        readonly List<string> files = new List<string>();
+        readonly string dir = Path.Combine(Path.GetTempPath(), "templates-test-" + Guid.NewGuid().ToString("N"));
+
+        public TemplatesTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
 
         public void Dispose()
         {
             form.Dispose();
-            foreach (string f in files) if (File.Exists(f)) File.Delete(f);
+            Directory.Delete(dir, true);
         }
 
         /// <summary>A definition with one section and item holding a parameter of each kind the workspace edits, and one object of it.</summary>
@@ -242,14 +247,6 @@ namespace Evrivik.Tests
             Assert.All(finished.Skip(1), f => Assert.True(f.IsResizing));
         }
 
-        string TempFolder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "templates-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            files.Add(dir);
-            return dir;
-        }
-
         [Fact]
         public void TemplateLibraryIsSavedLoadedAndFoundByGuid()
         {
@@ -265,7 +262,6 @@ namespace Evrivik.Tests
             ConfigurationTemplate item = new ConfigurationTemplate(list, DefinitionType, SectionAddress, ItemAddress);
             list[DefinitionType, SectionAddress, ItemAddress] = item;
             item.Controls.Add(new ConfigurationTemplateParameterInstanceControl(item) { ParameterName = "Name", DefinitionType = 2, SectionAddress = 3, ItemId = 4, Readonly = true });
-            string dir = TempFolder();
             string file = Path.Combine(dir, "plant" + ConfigurationTemplatesManager.FileExtension);
             ConfigurationTemplatesManager.Save(file, list);
 
@@ -418,7 +414,6 @@ namespace Evrivik.Tests
             ConfigurationTemplateList list = new ConfigurationTemplateList { Caption = "Secret" };
             list.Images.Add("logo", new Bitmap(2, 2));
             list["main"] = new ConfigurationTemplate(list, "main") { Caption = "Main" };
-            string dir = TempFolder();
             string file = Path.Combine(dir, "secret.templx");
             ConfigurationTemplatesManager.Save(file, list, "pass");
             File.WriteAllText(Path.Combine(dir, "broken.templx"), "not a zip");
@@ -451,11 +446,6 @@ namespace Evrivik.Tests
             Assert.Throws<ArgumentException>(() => new TemplatesBinaryHeader().ConfigurationTemplateHash = new byte[15]);
         }
 
-        static void Check(ListViewItem item, bool check)
-        {
-            item.Checked = check;
-        }
-
         [Fact]
         public void EditorBoxesAndBitEditorColumnGiveBackWhatWasTypedOrChecked()
         {
@@ -474,8 +464,8 @@ namespace Evrivik.Tests
             Assert.Equal("0x0A0B", binary.Value);
             calendar.TextBox.Text = new DateTime(2023, 4, 5, 6, 7, 8).ToString();
             Assert.Equal(new DateTime(2023, 4, 5, 6, 7, 8), calendar.Value);
-            Check(bits.ItemsListView.Items[0], true);
-            Check(bits.ItemsListView.Items[2], true);
+            bits.ItemsListView.Items[0].Checked = true;
+            bits.ItemsListView.Items[2].Checked = true;
             Assert.Equal("A, C", bits.Text);
             Assert.Equal(5u, bits.Value);
 
@@ -487,7 +477,7 @@ namespace Evrivik.Tests
             editor.Enum = cell.Enum;
             editor.EditingControlFormattedValue = cell.Value;
             Assert.True(editor.ItemsListView.Items[1].Checked);
-            Check(editor.ItemsListView.Items[2], true);
+            editor.ItemsListView.Items[2].Checked = true;
             Assert.True(editor.EditingControlValueChanged);
             Assert.Equal("B, C", editor.GetEditingControlFormattedValue(DataGridViewDataErrorContexts.Commit));
         }
