@@ -22,8 +22,8 @@ namespace Evrivik.Tests
             if (dir != null) Directory.Delete(dir, true);
         }
 
-        /// <summary>Copies Updater.exe with its libraries into a new folder and stages an update in updater/.</summary>
-        string Stage(bool withK2config)
+        /// <summary>Copies Updater.exe with its libraries and a K2config.exe into a new folder and stages an update in updater/.</summary>
+        string Stage()
         {
             dir = Path.Combine(Path.GetTempPath(), "updater-test-" + Guid.NewGuid().ToString("N"));
             string outDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -38,14 +38,11 @@ namespace Evrivik.Tests
                 "<settings><section name=\"a.txt\"><param name=\"Size\">5</param></section>" +
                 "<section name=\"sub\\b.txt\"><param name=\"Size\">5</param></section>" +
                 "<section name=\"..\\x.txt\"><param name=\"Size\">7</param></section></settings>");
-            if (withK2config)
-            {
-                // A managed K2config.exe that only leaves a mark beside itself.
-                CompilerResults r = CodeDomProvider.CreateProvider("CSharp").CompileAssemblyFromSource(
-                    new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(dir, "K2config.exe") },
-                    "class P { static void Main() { System.IO.File.WriteAllText(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, \"started.txt\"), \"started\"); } }");
-                Assert.False(r.Errors.HasErrors);
-            }
+            // A managed K2config.exe that only leaves a mark beside itself.
+            CompilerResults r = CodeDomProvider.CreateProvider("CSharp").CompileAssemblyFromSource(
+                new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(dir, "K2config.exe") },
+                "class P { static void Main() { System.IO.File.WriteAllText(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, \"started.txt\"), \"started\"); } }");
+            Assert.False(r.Errors.HasErrors);
             return dir;
         }
 
@@ -58,9 +55,9 @@ namespace Evrivik.Tests
         }
 
         [Fact]
-        public void InstallsStagedFilesAndSkipsEscapingEntry()
+        public void InstallsStagedFilesSkipsEscapingEntryAndStartsK2config()
         {
-            string dir = Stage(true);
+            string dir = Stage();
             RunUpdater(dir);
             Assert.Equal("new a", File.ReadAllText(Path.Combine(dir, "a.txt")));
             Assert.Equal("new b", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
@@ -68,13 +65,6 @@ namespace Evrivik.Tests
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(dir), "x.txt")) &&
                 File.ReadAllText(Path.Combine(Path.GetDirectoryName(dir), "x.txt")) == "outside");
             Assert.True(File.Exists(Path.Combine(dir, "updater", "x.txt")));
-        }
-
-        [Fact]
-        public void StartsK2configWhenAllSucceeded()
-        {
-            string dir = Stage(true);
-            RunUpdater(dir);
             string mark = Path.Combine(dir, "started.txt");
             for (int i = 0; i < 100 && !File.Exists(mark); i++) Thread.Sleep(100);
             Assert.True(File.Exists(mark));
