@@ -39,20 +39,18 @@ namespace Evrivik.SPL.ASM
         /// <summary>Writes the 4 bytes of the operand: an int or float constant, else the value as uint.</summary>
         public void GenerateByteCode(Evrivik.Classes.BinaryBuffer Code, CompilerOptions Options)
         {
-            byte[] data;
             switch (this.Type)
             {
                 case CompilerOperandType.Int:
-                    data = Options.EndianBitConverter.GetBytes(Convert.ToInt32(this.Value));
+                    Code.SetInt32(Code.Size, Convert.ToInt32(this.Value), Options.EndianBitConverter);
                     break;
                 case CompilerOperandType.Float:
-                    data = Options.EndianBitConverter.GetBytes(Convert.ToSingle(this.Value));
+                    Code.SetSingle(Code.Size, Convert.ToSingle(this.Value), Options.EndianBitConverter);
                     break;
                 default:
-                    data = Options.EndianBitConverter.GetBytes(Convert.ToUInt32(this.Value));
+                    Code.SetUInt32(Code.Size, Convert.ToUInt32(this.Value), Options.EndianBitConverter);
                     break;
             }
-            Code.SetBlock(Code.Size, data);
         }
     }
 }
