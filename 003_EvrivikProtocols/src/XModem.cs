@@ -320,7 +320,7 @@ namespace Evrivik.Protocols
         /// <param name="offset">The offset.</param>
         /// <param name="count">The count.</param>
         /// <returns></returns>
-		private UInt16 CRC_XModem(byte[] data, int offset, int count)
+		public static UInt16 CRC_XModem(byte[] data, int offset, int count)
 		{
 			UInt16 num = 0;
 			int num2 = 0;

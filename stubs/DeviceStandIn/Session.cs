@@ -422,19 +422,12 @@ namespace DeviceStandIn
             }
         }
 
-        /// <summary>The checksum (sum of the data) or the CRC-16/XMODEM (polynomial 0x1021, high byte first) at the end of a block.</summary>
+        /// <summary>The checksum (sum of the data) or XModem's own CRC (high byte first) at the end of a block.</summary>
         private bool CheckXModem(byte[] block, int size)
         {
             if (!xmodemCrc)
                 return block[3 + size] == (byte)block.Skip(3).Take(size).Sum(b => (int)b);
-            int crc = 0;
-            for (int i = 3; i < 3 + size; i++)
-            {
-                crc ^= block[i] << 8;
-                for (int bit = 0; bit < 8; bit++)
-                    crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1;
-            }
-            return (crc & 0xFFFF) == (block[3 + size] << 8 | block[4 + size]);
+            return XModem.CRC_XModem(block, 3, size) == (block[3 + size] << 8 | block[4 + size]);
         }
 
         public void Dispose()
