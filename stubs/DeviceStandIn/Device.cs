@@ -42,7 +42,6 @@ namespace DeviceStandIn
         public TimeSpan ClockOffset;
 
         private readonly List<Session> sessions = new List<Session>();
-        private readonly List<IDisposable> links = new List<IDisposable>();
         private TcpListener listener;
         private Socket udp;
 
@@ -161,7 +160,7 @@ namespace DeviceStandIn
                 {
                     // The peer or Dispose closed the link.
                 }
-                Remove(session, client);
+                Remove(session);
             });
         }
 
@@ -196,24 +195,17 @@ namespace DeviceStandIn
 
         private Session Add(IDisposable link, Action<byte[]> write)
         {
-            Session session = new Session(this, write);
+            Session session = new Session(this, link, write);
             lock (sessions)
-            {
                 sessions.Add(session);
-                links.Add(link);
-            }
             return session;
         }
 
-        private void Remove(Session session, IDisposable link)
+        private void Remove(Session session)
         {
             lock (sessions)
-            {
                 sessions.Remove(session);
-                links.Remove(link);
-            }
             session.Dispose();
-            link.Dispose();
         }
 
         public void Dispose()
@@ -224,12 +216,9 @@ namespace DeviceStandIn
                 udp.Close();
             lock (sessions)
             {
-                foreach (IDisposable link in links)
-                    link.Dispose();
                 foreach (Session session in sessions)
                     session.Dispose();
                 sessions.Clear();
-                links.Clear();
             }
         }
 

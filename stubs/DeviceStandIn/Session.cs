@@ -21,6 +21,8 @@ namespace DeviceStandIn
         private const int SystemVariableLength = 22;
 
         private readonly Device device;
+        /// <summary>The socket or client the peer is reached through; it closes with the session.</summary>
+        private readonly IDisposable link;
         private readonly Action<byte[]> write;
         private readonly Layer2 layer2;
         private readonly Layer4 layer4;
@@ -38,9 +40,10 @@ namespace DeviceStandIn
         private MemoryStream xmodemFile;
         private int xmodemBlock;
 
-        public Session(Device device, Action<byte[]> write)
+        public Session(Device device, IDisposable link, Action<byte[]> write)
         {
             this.device = device;
+            this.link = link;
             this.write = write;
             layer2 = new Layer2(this, null);
             // The device does not log in anywhere itself.
@@ -402,6 +405,7 @@ namespace DeviceStandIn
 
         public void Dispose()
         {
+            link.Dispose();
             layer2.Close();
             layer4.Close();
         }
