@@ -67,8 +67,8 @@ namespace K2config
             node.ContextMenuStrip = this.contextmenuConnection;
             this.treeviewConnections.Nodes.Add(node);
             this.treeviewConnections.SelectedNode = node;
-            connection.StateChanged += ConnectionStateChanged;
-            connection.AccessRightChanged += ConnectionAccessRightChanged;
+            connection.StateChanged += ConnectionChanged;
+            connection.AccessRightChanged += ConnectionChanged;
             connection.Connect(settings);
             UpdateNode(node);
             return connection;
@@ -119,19 +119,13 @@ namespace K2config
             this.buttonLogout.Enabled = selected;
         }
 
-        /// <summary>Connection events come from the connection's thread: the node is updated on the window's.</summary>
-        private void ConnectionStateChanged(object sender, ConnectionEventArgs e)
+        /// <summary>
+        /// A connection's state or access right changed. Connection events come from the connection's thread:
+        /// the node is updated on the window's.
+        /// </summary>
+        private void ConnectionChanged(object sender, EventArgs e)
         {
-            ConnectionChanged((Connection)sender);
-        }
-
-        private void ConnectionAccessRightChanged(object sender, EventArgs e)
-        {
-            ConnectionChanged((Connection)sender);
-        }
-
-        private void ConnectionChanged(Connection connection)
-        {
+            Connection connection = (Connection)sender;
             if (this.IsHandleCreated)
                 this.BeginInvoke(new MethodInvoker(delegate
                 {
@@ -147,8 +141,8 @@ namespace K2config
             TreeNode node = FindNode(connection);
             if (node != null)
                 node.Remove();
-            connection.StateChanged -= ConnectionStateChanged;
-            connection.AccessRightChanged -= ConnectionAccessRightChanged;
+            connection.StateChanged -= ConnectionChanged;
+            connection.AccessRightChanged -= ConnectionChanged;
             if (logout)
                 connection.Logout();
             connection.Dispose();
