@@ -18,10 +18,8 @@ namespace K2config
     /// <summary>A document window that the main window's File > Save to device acts on.</summary>
     public interface IDeviceSaveableForm
     {
-        string DeviceFileName { get; }
         bool IsDeviceSaveable { get; }
         void DeviceSave();
-        void SetDevice(Evrivik.Protocols.Connection connection, string deviceFileName);
     }
 
     /// <summary>The orders in which configuration objects and data points are listed.</summary>

@@ -9,10 +9,9 @@ namespace K2config
     /// <summary>Edits the protocol layers' settings of an SSPCommSettings: layer 2, layer 4 and layer 7.</summary>
     public class SSPCommSettingsControl : UserControl
     {
-        /// <summary>One edited value: its editor and how it is read from and written to the settings.</summary>
+        /// <summary>One edited value: how its editor is filled from the settings and written back to them.</summary>
         private class Row
         {
-            public Control Editor;
             public Action<SSPCommSettings> SetData;
             public Action<SSPCommSettings> GetData;
         }
@@ -60,7 +59,7 @@ namespace K2config
         private void Add(Control editor, Action<SSPCommSettings> setData, Action<SSPCommSettings> getData)
         {
             Controls.Add(editor);
-            this.rows.Add(new Row { Editor = editor, SetData = setData, GetData = getData });
+            this.rows.Add(new Row { SetData = setData, GetData = getData });
         }
 
         public void SetData(SSPCommSettings settings)
