@@ -569,7 +569,7 @@ namespace Evrivik.Protocols
         }
 
         /// <summary>
-        /// Returns null for NoValue and throws for unknown types. The field order here must mirror
+        /// Returns null for None and throws for unknown types. The field order here must mirror
         /// Parse.
         /// </summary>
         public byte[] ToBytes()
