@@ -21,6 +21,8 @@ namespace DeviceStandIn
         private const int SystemVariableLength = 22;
 
         private readonly Device device;
+        /// <summary>The socket or client the peer is reached through; it closes with the session.</summary>
+        private readonly IDisposable link;
         private readonly Action<byte[]> write;
         private readonly Layer2 layer2;
         private readonly Layer4 layer4;
@@ -38,16 +40,15 @@ namespace DeviceStandIn
         private MemoryStream xmodemFile;
         private int xmodemBlock;
 
-        public Session(Device device, Action<byte[]> write)
+        public Session(Device device, IDisposable link, Action<byte[]> write)
         {
             this.device = device;
+            this.link = link;
             this.write = write;
             layer2 = new Layer2(this, null);
             // The device does not log in anywhere itself.
             layer4 = new Layer4(layer2, this) { SkipAuthentication = true };
             layer2.ParentLayer = layer4;
-            layer2.PacketReceived += Layer2Packet;
-            layer2.PacketIntercepted += Layer2Packet;
             layer4.PacketReceived += Layer4Packet;
         }
 
@@ -63,34 +64,6 @@ namespace DeviceStandIn
                 }
             }
             layer2.AppendBytes(buffer, 0, count, null);
-        }
-
-        /// <summary>Layer 2 requests for the RFi modem: a search and its settings.</summary>
-        private void Layer2Packet(object sender, PacketL2 packet)
-        {
-            if (!packet.IsLayer2Header)
-                return;
-            PacketL2 answer = new PacketL2
-            {
-                Layer2HeaderType = PacketL2.CTR_L2_LongUNI,
-                DestinationPhysicalAddress = packet.SourcePhysicalAddress,
-                SourcePhysicalAddress = layer2.SourcePhysicalAddress
-            };
-            if (packet.Layer2Protocol == PacketL2.Protocol2_SEARCH_Request)
-            {
-                // Logical address, then the signal of both sides and the ARP count: there is no radio, so they are 0.
-                answer.Layer2Protocol = PacketL2.Protocol2_SEARCH_Response;
-                answer.Data = BitConverter.GetBytes((ulong)(ushort)layer2.SourceLogicalAddress);
-            }
-            else if (packet.Layer2Protocol == PacketL2.Protocol2_RFi_Settings)
-            {
-                lock (device.Sync)
-                    device.RFiSettings = PacketSettings.ParseRFiSettings(packet.Data);
-                answer.Layer2Protocol = PacketL2.Protocol2_ACK;
-            }
-            else
-                return;
-            layer2.SendPacket(answer, null);
         }
 
         /// <summary>
@@ -422,23 +395,17 @@ namespace DeviceStandIn
             }
         }
 
-        /// <summary>The checksum (sum of the data) or the CRC-16/XMODEM (polynomial 0x1021, high byte first) at the end of a block.</summary>
+        /// <summary>The checksum (sum of the data) or XModem's own CRC (high byte first) at the end of a block.</summary>
         private bool CheckXModem(byte[] block, int size)
         {
             if (!xmodemCrc)
                 return block[3 + size] == (byte)block.Skip(3).Take(size).Sum(b => (int)b);
-            int crc = 0;
-            for (int i = 3; i < 3 + size; i++)
-            {
-                crc ^= block[i] << 8;
-                for (int bit = 0; bit < 8; bit++)
-                    crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1;
-            }
-            return (crc & 0xFFFF) == (block[3 + size] << 8 | block[4 + size]);
+            return XModem.CRC_XModem(block, 3, size) == (block[3 + size] << 8 | block[4 + size]);
         }
 
         public void Dispose()
         {
+            link.Dispose();
             layer2.Close();
             layer4.Close();
         }
