@@ -38,6 +38,7 @@ namespace DeviceStandIn
         public int IOASize = 2;
         public int Restarts;
         public uint ModemState;
+        public RFiCommSettings RFiSettings;
         /// <summary>The device clock runs this far from the machine's.</summary>
         public TimeSpan ClockOffset;
 

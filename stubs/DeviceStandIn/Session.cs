@@ -49,6 +49,8 @@ namespace DeviceStandIn
             // The device does not log in anywhere itself.
             layer4 = new Layer4(layer2, this) { SkipAuthentication = true };
             layer2.ParentLayer = layer4;
+            layer2.PacketReceived += Layer2Packet;
+            layer2.PacketIntercepted += Layer2Packet;
             layer4.PacketReceived += Layer4Packet;
         }
 
@@ -64,6 +66,34 @@ namespace DeviceStandIn
                 }
             }
             layer2.AppendBytes(buffer, 0, count, null);
+        }
+
+        /// <summary>Layer 2 requests for the RFi modem: a search and its settings.</summary>
+        private void Layer2Packet(object sender, PacketL2 packet)
+        {
+            if (!packet.IsLayer2Header)
+                return;
+            PacketL2 answer = new PacketL2
+            {
+                Layer2HeaderType = PacketL2.CTR_L2_LongUNI,
+                DestinationPhysicalAddress = packet.SourcePhysicalAddress,
+                SourcePhysicalAddress = layer2.SourcePhysicalAddress
+            };
+            if (packet.Layer2Protocol == PacketL2.Protocol2_SEARCH_Request)
+            {
+                // Logical address, then the signal of both sides and the ARP count: there is no radio, so they are 0.
+                answer.Layer2Protocol = PacketL2.Protocol2_SEARCH_Response;
+                answer.Data = BitConverter.GetBytes((ulong)(ushort)layer2.SourceLogicalAddress);
+            }
+            else if (packet.Layer2Protocol == PacketL2.Protocol2_RFi_Settings)
+            {
+                lock (device.Sync)
+                    device.RFiSettings = PacketSettings.ParseRFiSettings(packet.Data);
+                answer.Layer2Protocol = PacketL2.Protocol2_ACK;
+            }
+            else
+                return;
+            layer2.SendPacket(answer, null);
         }
 
         /// <summary>
