@@ -3,26 +3,28 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Evrivik.Classes;
+using Evrivik.Config5;
 
 namespace K2config
 {
     /// <summary>
-    /// What every window shares: the enums and icons of the definitions database that ships beside
-    /// K2config.exe, and the build's switches.
+    /// What every window shares: the enums, icons and configuration definitions of the definitions
+    /// database that ships beside K2config.exe, and the build's switches.
     /// </summary>
     public static class Globals
     {
-        /// <summary>The definitions database: XmlDatabase's zip of enums.xml and icons.xml.</summary>
+        /// <summary>The definitions database: XmlDatabase's zip of enums.xml, icons.xml and config-N.xml.</summary>
         public const string DatabaseFileName = "database.zip";
         /// <summary>The language of the captions in the database.</summary>
         public const int LanguageId = 1;
 
+        private static readonly XmlDatabase database;
         private static readonly EnumList enumList = new EnumList();
         private static readonly IconList imlData = new IconList();
 
         static Globals()
         {
-            XmlDatabase database = new XmlDatabase(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DatabaseFileName), LanguageId, LanguageId);
+            database = new XmlDatabase(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DatabaseFileName), LanguageId, LanguageId);
             database.LoadEnums(enumList);
             database.LoadIcons(imlData.Images, Properties.Resources.ImageEmpty);
         }
@@ -47,6 +49,14 @@ namespace K2config
         public static string LicenseEmailAddress
         {
             get { return BuildInfo.DEFAULT_LICENSE_EMAIL; }
+        }
+
+        /// <summary>The configuration definition of the given type, as the database holds it (empty when it holds none).</summary>
+        public static ConfDefinition GetConfDefinition(byte type)
+        {
+            ConfDefinition definition = new ConfDefinition(type, enumList);
+            database.LoadConfDefinition(definition);
+            return definition;
         }
     }
 
