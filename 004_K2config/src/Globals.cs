@@ -51,6 +51,17 @@ namespace K2config
             get { return BuildInfo.DEFAULT_LICENSE_EMAIL; }
         }
 
+        /// <summary>
+        /// The definition that a configuration binary names in its first record (struct type 255, the
+        /// definition type in its version byte); null for a binary that names none.
+        /// </summary>
+        public static ConfDefinition GetConfDefinition(byte[] binary)
+        {
+            if (binary == null || binary.Length < 4 || binary[2] != ConfDefinition.StructTypeConfiguration)
+                return null;
+            return GetConfDefinition(binary[3]);
+        }
+
         /// <summary>The configuration definition of the given type, as the database holds it (empty when it holds none).</summary>
         public static ConfDefinition GetConfDefinition(byte type)
         {
