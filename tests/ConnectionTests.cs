@@ -262,7 +262,7 @@ namespace Evrivik.Tests
                 Packet_RTCSetup back = Packet_RTCSetup.ParseFrom(link.Run(link.Connection.CreateGetDataAction(true, PacketL7.IOA_RTCSetup)).ReceivedData.Single().Data);
                 Assert.Equal(2, back.TimeZone);
                 Assert.True(back.IsDaylightSavingTime);
-                Assert.Equal(time.AddYears(1), back.DateTime);
+                Assert.InRange(back.DateTime, time.AddYears(1), time.AddYears(1).AddSeconds(10));
                 read = Utils.EvrivikTimeToDateTime(link.Run(link.Connection.GetDateTime()).ReceivedData.Single().CounterValue);
                 Assert.InRange(read, time.AddYears(1), time.AddYears(1).AddSeconds(10));
             }
@@ -329,7 +329,7 @@ namespace Evrivik.Tests
                 Assert.Equal(1, link.Device.Restarts);
                 link.Run(c.CreateSetBaudrateAction(5));
                 Assert.Equal(2, link.Device.Restarts);
-                Assert.Equal(5u, link.Device.DataPoints[PacketL7.IOA_PortSpeed].CounterValue);
+                Assert.Equal(5u, link.Device.ServiceValues[PacketL7.IOA_PortSpeed].CounterValue);
                 link.Run(c.CreateSetModemStateAction(false));
                 link.Run(c.CreateCloseConnectionAction());
                 // After the restarts the link still carries requests.

@@ -68,5 +68,52 @@ namespace Evrivik.Tests
         {
             return (string)typeof(MainForm).Assembly.GetType("K2config.Strings").GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
         }
+
+
+        /// <summary>Answers the next message box: text gets what it says, and it closes with the answer.</summary>
+        internal static void OnMessageBox(Action<string> text, DialogResult answer = DialogResult.OK)
+        {
+            OnDialog<Form>(box => { text(Field<string>(box, "msgbox_text")); box.DialogResult = answer; }, box => box.GetType().Name == "MessageBoxForm");
+        }
+
+        /// <summary>Fills the first text box of the next dialog with the given title and confirms it.</summary>
+        internal static void OnInput(string title, string text)
+        {
+            OnDialog<Form>(form =>
+            {
+                AllControls(form).OfType<TextBox>().First().Text = text;
+                AllControls(form).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+            }, form => form.Text == title);
+        }
+
+        /// <summary>
+        /// Picks the file in the file dialog when it shows. The dialog lists the file's folder first and
+        /// takes the pick only once it has listed it (Mono lists a folder on another thread).
+        /// </summary>
+        internal static void OnFileDialog(FileDialog dialog, string fileName)
+        {
+            dialog.InitialDirectory = System.IO.Path.GetDirectoryName(fileName);
+            int shown = 0;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                if (!Field<Form>(dialog, "form").Visible || ++shown < 10)
+                    return;
+                timer.Dispose();
+                Field<ComboBox>(dialog, "fileNameComboBox").Text = System.IO.Path.GetFileName(fileName);
+                Field<Button>(dialog, "openSaveButton").PerformClick();
+            };
+            timer.Start();
+        }
+
+        internal static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                yield return control;
+                foreach (Control child in AllControls(control))
+                    yield return child;
+            }
+        }
     }
 }

@@ -15,6 +15,11 @@ namespace K2config
             this.accessRight = accessRight;
         }
 
+        public AccessRight AccessRight
+        {
+            get { return this.accessRight; }
+        }
+
         public bool HasDeleteSystemVariable
         {
             get { return AccessRightsChecker.HasDeleteSystemVariable(this.accessRight); }

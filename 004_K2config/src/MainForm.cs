@@ -249,7 +249,7 @@ namespace K2config
         private void RunExternalTool(ExternalTool tool)
         {
             string arguments = tool.Arguments;
-            if (tool.PromptForArguments && !AskArguments(tool.Title, ref arguments))
+            if (tool.PromptForArguments && !InputForm.AskText(this, tool.Title, Strings.Label_Arguments, ref arguments, false))
                 return;
             ProcessStartInfo info = new ProcessStartInfo(tool.Command, arguments);
             if (!string.IsNullOrEmpty(tool.InitialDirectory))
@@ -261,28 +261,6 @@ namespace K2config
             catch (Exception ex)
             {
                 MessageBox.Show(this, string.Format(Strings.ErrorToolStart_Format, tool.Command, ex.Message), Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-        }
-
-        private bool AskArguments(string title, ref string arguments)
-        {
-            using (Form form = new Form())
-            {
-                TextBox textbox = new TextBox { Text = arguments, Location = new Point(8, 28), Width = 376 };
-                Button buttonOK = new Button { Text = Strings.OK, DialogResult = DialogResult.OK, Location = new Point(228, 60) };
-                Button buttonCancel = new Button { Text = Strings.Cancel, DialogResult = DialogResult.Cancel, Location = new Point(309, 60) };
-                form.Controls.AddRange(new Control[] { new Label { Text = Strings.Label_Arguments, Location = new Point(8, 8), AutoSize = true }, textbox, buttonOK, buttonCancel });
-                form.Text = title;
-                form.ClientSize = new Size(392, 94);
-                form.FormBorderStyle = FormBorderStyle.FixedDialog;
-                form.MaximizeBox = form.MinimizeBox = form.ShowInTaskbar = false;
-                form.StartPosition = FormStartPosition.CenterParent;
-                form.AcceptButton = buttonOK;
-                form.CancelButton = buttonCancel;
-                if (form.ShowDialog(this) != DialogResult.OK)
-                    return false;
-                arguments = textbox.Text;
-                return true;
             }
         }
 

@@ -18,8 +18,12 @@ namespace DeviceStandIn
     /// <summary>The device: what it stores, its login, and the ports on 127.0.0.1 where it answers.</summary>
     public class Device : IDisposable
     {
-        /// <summary>Size of the file system; its free space is this less the size of its files.</summary>
-        public const int Capacity = 1 << 20;
+        /// <summary>Size of the file system (its data flash); its free space is this less the size of its files.</summary>
+        public const int Capacity = 8 << 20;
+        /// <summary>The data flash's block; none of its blocks is worn.</summary>
+        public const int FlashBlockSize = 4096;
+        /// <summary>Size of the EEPROM.</summary>
+        public const int EepromSize = 1 << 16;
 
         /// <summary>Guards everything below; the sessions take it while they answer.</summary>
         public readonly object Sync = new object();
@@ -29,6 +33,8 @@ namespace DeviceStandIn
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         /// <summary>The last value of each data point by IOA (detached items with their type and time).</summary>
         public readonly Dictionary<uint, PacketL7Data> DataPoints = new Dictionary<uint, PacketL7Data>();
+        /// <summary>The device's own values written to it by IOA (service packets: COA, product, RTC setup, ...).</summary>
+        public readonly Dictionary<uint, PacketL7Data> ServiceValues = new Dictionary<uint, PacketL7Data>();
         /// <summary>Every value the data points took, oldest first.</summary>
         public readonly List<PacketL7Data> Archive = new List<PacketL7Data>();
 
@@ -39,6 +45,11 @@ namespace DeviceStandIn
         public int Restarts;
         public uint ModemState;
         public RFiCommSettings RFiSettings;
+        /// <summary>The software the RFi module runs: what was written to it when it was last changed.</summary>
+        public byte[] RFiSoftware;
+        public uint GlobalError;
+        /// <summary>Bytes written to the data flash (files and binaries).</summary>
+        public uint FlashWritten;
         /// <summary>The device clock runs this far from the machine's.</summary>
         public TimeSpan ClockOffset;
 
@@ -49,6 +60,8 @@ namespace DeviceStandIn
         /// <summary>A device holding the files of dataFolder (if any): "IOA.bin" is the service binary of that IOA, any other file a device file.</summary>
         public Device(string dataFolder)
         {
+            // The users' serial numbers list starts empty.
+            Binaries[PacketL7.IOA_SerialNumbersList] = new byte[0];
             if (dataFolder == null)
                 return;
             foreach (string path in Directory.GetFiles(dataFolder))

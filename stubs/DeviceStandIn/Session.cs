@@ -203,6 +203,28 @@ namespace DeviceStandIn
                 case PacketL7.IOA_EraseOne_SystemVariable:
                     EraseSystemVariable(Convert.ToUInt32(data.Value));
                     break;
+                case PacketL7.IOA_GlobalError:
+                    device.GlobalError = data.CounterValue;
+                    break;
+                case PacketL7.IOA_RFiSoftwareChange:
+                    ok = device.Binaries.TryGetValue(PacketL7.IOA_RFiSoftware, out device.RFiSoftware);
+                    break;
+                case PacketL7.IOA_DeleteArchive:
+                    device.Archive.RemoveAll(value => value.IOA == data.CounterValue);
+                    break;
+                case PacketL7.IOA_DeleteDataPointDefaultValue:
+                    ok = device.DataPoints.Remove(data.CounterValue);
+                    break;
+                case PacketL7.IOA_DeleteAllArchives:
+                    device.Archive.Clear();
+                    break;
+                case PacketL7.IOA_DeleteAllConfiguredArchives:
+                    // The archives of the data points the device has a value of; those of points it no longer knows stay.
+                    device.Archive.RemoveAll(value => device.DataPoints.ContainsKey(value.IOA));
+                    break;
+                case PacketL7.IOA_DeleteAllDefaultValues:
+                    device.DataPoints.Clear();
+                    break;
                 default:
                     if (packet.ValueType == PacketL7ValueType.LongBinaryHeader)
                     {
@@ -210,13 +232,15 @@ namespace DeviceStandIn
                         uploadName = data.LongBinaryHeaderFileName;
                         upload = new MemoryStream();
                     }
-                    else
+                    else if (packet.IsService)
                     {
                         // The RTC setup record may carry a new time for the clock (ChangeDateTime, bit 0 of byte 0).
                         if (data.IOA == PacketL7.IOA_RTCSetup && (data.Data[0] & 1) != 0)
                             device.ClockOffset = Utils.EvrivikTimeToDateTime(BitConverter.ToUInt32(data.Data, 4)) - DateTime.Now;
-                        device.Store(data);
+                        device.ServiceValues[data.IOA] = data.Clone(null);
                     }
+                    else
+                        device.Store(data);
                     break;
             }
             Send(ok ? PacketL7.CreateActivationACKPacket(packet, 0) : PacketL7.CreateActivationErrorPacket(packet, 0));
@@ -236,6 +260,7 @@ namespace DeviceStandIn
                 device.Binaries[uploadIOA] = upload.ToArray();
             else
                 device.Files[uploadName] = upload.ToArray();
+            device.FlashWritten += (uint)upload.Length;
             upload = null;
         }
 
@@ -290,16 +315,12 @@ namespace DeviceStandIn
         private void ReadSpecified(PacketL7 packet, uint ioa, string file)
         {
             byte[] binary = null;
-            PacketL7Data value;
-            if (ioa == PacketL7.IOA_DateTime || ioa == PacketL7.IOA_FreeSpace)
-            {
-                value = new PacketL7Data(null) { Type = PacketL7ValueType.Counter, IOA = ioa };
-                value.CounterValue = ioa == PacketL7.IOA_DateTime ? Utils.DateTimeToEvrivikTime(device.Now) : (uint)(Device.Capacity - device.Files.Values.Sum(f => f.Length));
+            PacketL7Data value = packet.IsService && file == null ? Measure(ioa) : null;
+            if (value != null)
                 value.Time = Utils.DateTimeToEvrivikTime(device.Now);
-            }
             else if (file != null ? device.Files.TryGetValue(file, out binary) : device.Binaries.TryGetValue(ioa, out binary))
                 value = null;
-            else if (!device.DataPoints.TryGetValue(ioa, out value))
+            else if (!(packet.IsService ? device.ServiceValues : device.DataPoints).TryGetValue(ioa, out value))
             {
                 Send(PacketL7.CreateActivationErrorPacket(packet, 0));
                 return;
@@ -312,6 +333,64 @@ namespace DeviceStandIn
                 SendLongBinary(ioa, file, BitConverter.GetBytes((uint)binary.Length), packet.IsService);
             else
                 SendLongBinary(ioa, file, binary, packet.IsService);
+        }
+
+        /// <summary>A value the device works out from its state; null for any other IOA.</summary>
+        private PacketL7Data Measure(uint ioa)
+        {
+            uint free = (uint)(Device.Capacity - device.Files.Values.Sum(f => f.Length));
+            PacketL7Data value = new PacketL7Data(null) { Type = PacketL7ValueType.Counter, IOA = ioa };
+            switch (ioa)
+            {
+                case PacketL7.IOA_DateTime:
+                    value.CounterValue = Utils.DateTimeToEvrivikTime(device.Now);
+                    break;
+                case PacketL7.IOA_FreeSpace:
+                    value.CounterValue = free;
+                    break;
+                case PacketL7.IOA_SWID:
+                    byte[] software;
+                    value.CounterValue = Version(device.Binaries.TryGetValue(PacketL7.IOA_Software, out software) ? software : null);
+                    break;
+                case PacketL7.IOA_RFiSoftwareVersion:
+                    value.CounterValue = Version(device.RFiSoftware);
+                    break;
+                case PacketL7.IOA_EEPROMSize:
+                    value.CounterValue = Device.EepromSize;
+                    break;
+                case PacketL7.IOA_GlobalError:
+                    value.CounterValue = device.GlobalError;
+                    break;
+                case PacketL7.IOA_DataFlashWriteInfo:
+                    value.CounterValue = device.FlashWritten;
+                    break;
+                case PacketL7.IOA_RTCSetup:
+                    // The setup last written, with the clock's time now.
+                    PacketL7Data stored;
+                    Packet_RTCSetup setup = device.ServiceValues.TryGetValue(ioa, out stored) ? Packet_RTCSetup.ParseFrom(stored.Data) : new Packet_RTCSetup();
+                    setup.DateTime = device.Now;
+                    value.Type = PacketL7ValueType.ShortBinary;
+                    value.Data = setup.ToShortBinary();
+                    break;
+                case PacketL7.IOA_DataFlashStatistics:
+                    // Block size, total, reserved, blocks worn up to 20 % and up to 70 % (all free ones), unusable.
+                    uint[] statistics = { Device.FlashBlockSize, Device.Capacity / Device.FlashBlockSize, 0, free / Device.FlashBlockSize, free / Device.FlashBlockSize, 0 };
+                    value.Type = PacketL7ValueType.ShortBinary;
+                    value.Data = statistics.SelectMany(BitConverter.GetBytes).ToArray();
+                    break;
+                default:
+                    return null;
+            }
+            return value;
+        }
+
+        /// <summary>The version vMM.mm.rrrr that a software names in its bytes, as the device reports it (0 for none).</summary>
+        private static uint Version(byte[] software)
+        {
+            string version = software != null ? Evrivik.Devices.Eldarix.GetSoftwareVersion(software, false) : null;
+            if (string.IsNullOrEmpty(version))
+                return 0;
+            return uint.Parse(version.Substring(1, 2)) << 24 | uint.Parse(version.Substring(4, 2)) << 16 | uint.Parse(version.Substring(7, 4));
         }
 
         internal void SendValue(PacketL7Data value, uint cot, bool isService)
