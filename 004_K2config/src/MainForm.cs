@@ -62,7 +62,8 @@ namespace K2config
             this.Controls.Add(this.menuMain);
             this.MainMenuStrip = this.menuMain;
 
-            this.dialogOpenFile.Filter = Evrivik.Utils.CreateDialogFilter(Strings.SystemVariables, "*.atsat", true, true);
+            this.dialogOpenFile.Filter = Evrivik.Utils.CreateDialogFilter(Strings.Configurations, "*" + ConfigurationForm.FileExtension, true, false)
+                + "|" + Evrivik.Utils.CreateDialogFilter(Strings.SystemVariables, "*.atsat", true, true);
             LoadExternalTools();
         }
 
@@ -122,13 +123,24 @@ namespace K2config
                 OpenFile(this.dialogOpenFile.FileName);
         }
 
-        /// <summary>Opens a saved system variables file in a new window.</summary>
-        public SystemVariablesForm OpenFile(string fileName)
+        /// <summary>Opens a configuration file (by its extension) or a saved system variables file in a new window.</summary>
+        public BaseForm OpenFile(string fileName)
         {
-            SystemVariablesForm form = new SystemVariablesForm();
+            BaseForm form = null;
             try
             {
-                form.LoadFile(fileName);
+                if (string.Equals(Path.GetExtension(fileName), ConfigurationForm.FileExtension, StringComparison.OrdinalIgnoreCase))
+                {
+                    ConfigurationForm configurationForm = new ConfigurationForm();
+                    form = configurationForm;
+                    configurationForm.LoadFile(fileName);
+                }
+                else
+                {
+                    SystemVariablesForm systemVariablesForm = new SystemVariablesForm();
+                    form = systemVariablesForm;
+                    systemVariablesForm.LoadFile(fileName);
+                }
             }
             catch (Exception ex)
             {
