@@ -138,5 +138,75 @@ namespace Evrivik.Tests
                 }
             });
         }
+
+        static void Click(ConfigurationForm form, string item)
+        {
+            Field<ToolStripItem>(form, item).PerformClick();
+        }
+
+        /// <summary>Types the text into a cell as the user does: begin editing, type, end editing.</summary>
+        static void Type(DataGridView grid, int column, int row, string text)
+        {
+            grid.CurrentCell = grid[column, row];
+            Assert.True(grid.BeginEdit(true));
+            grid.EditingControl.Text = text;
+            grid.NotifyCurrentCellDirty(true);
+            grid.EndEdit();
+        }
+
+        /// <summary>The text of the next message box, once it is closed.</summary>
+        static Func<string> CloseNextMessageBoxText()
+        {
+            string text = null;
+            OnDialog<Form>(box => { text = Field<string>(box, "msgbox_text"); box.Close(); }, box => box.GetType().Name == "MessageBoxForm");
+            return () => text;
+        }
+
+        static void SelectCells(DataGridView grid, params int[] columnRows)
+        {
+            grid.ClearSelection();
+            for (int i = 0; i < columnRows.Length; i += 2)
+                grid[columnRows[i], columnRows[i + 1]].Selected = true;
+        }
+
+        [Fact]
+        public void GridEditsCopiesConvertsAndDeletesValuesAndRefusesWhatConfValueRefuses()
+        {
+            WithDeviceWindow((link, main, form) =>
+            {
+                TreeView tree = Tree(form);
+                DataGridView grid = Grid(form);
+                tree.SelectedNode = tree.Nodes[2];
+                Func<string> message = CloseNextMessageBoxText();
+                Type(grid, 0, 0, "70000");
+                Assert.EndsWith(string.Format(K2configStrings("Validation_Range_Format"), 0, 65535) + ".", message());
+                message = CloseNextMessageBoxText();
+                Type(grid, 0, 0, "0");
+                Assert.EndsWith(string.Format(K2configStrings("Validation_Range_Format"), 1, 65535) + ".", message());
+                Assert.Equal("1", grid[0, 0].Value);
+                Assert.False(form.IsModified);
+                Type(grid, 0, 0, "7");
+                Assert.Equal("7", grid[0, 0].Value);
+                Assert.True(form.IsModified);
+                Assert.Equal(7u, ((ConfObject)tree.Nodes[2].Nodes[0].Tag).Id);
+
+                SelectCells(grid, 0, 0, 1, 0);
+                Click(form, "menuitemCopySelected");
+                Assert.Equal("7\tInput 1", Clipboard.GetText());
+                Click(form, "menuitemCopySelectedHeaders");
+                Assert.Contains("Id\tCaption", Clipboard.GetText());
+                Assert.Contains("7\tInput 1", Clipboard.GetText());
+
+                SelectCells(grid, 1, 0);
+                Click(form, "deleteToolStripMenuItem");
+                Assert.Equal("Input", grid[1, 0].Value);
+                Assert.Equal("Input", tree.Nodes[2].Nodes[0].Text);
+
+                tree.SelectedNode = tree.Nodes[0];
+                SelectCells(grid, 3, 0);
+                Click(form, "convertIPToolStripMenuItem");
+                Assert.Equal("16777343", Clipboard.GetText());
+            });
+        }
     }
 }
