@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Evrivik.Config5;
@@ -206,6 +207,109 @@ namespace Evrivik.Tests
                 SelectCells(grid, 3, 0);
                 Click(form, "convertIPToolStripMenuItem");
                 Assert.Equal("16777343", Clipboard.GetText());
+            });
+        }
+
+        /// <summary>Chooses the files in the next file dialog as the user types them (several in quotes).</summary>
+        static void OnFileDialog(FileDialog dialog, string names)
+        {
+            OnDialog<Form>(f =>
+            {
+                Field<ComboBox>(dialog, "fileNameComboBox").Text = names;
+                Field<Button>(dialog, "openSaveButton").PerformClick();
+            }, f => f == Field<Form>(dialog, "form"));
+        }
+
+        static string[] Children(TreeNode node)
+        {
+            return node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+        }
+
+        [Fact]
+        public void ObjectsAreAddedAppendedClonedExportedImportedDeletedRenamedAndReordered()
+        {
+            WithDeviceWindow((link, main, form) =>
+            {
+                TreeView tree = Tree(form);
+                Func<TreeNode> points = () => tree.Nodes[2];
+                tree.SelectedNode = points();
+                Click(form, "toolbuttonAdd");
+                Assert.Equal(new[] { "Input 1", "Input 2", "Input 3", "Input" }, Children(points()));
+                Assert.Same(points().Nodes[3], tree.SelectedNode);
+                Click(form, "menuitemClone");
+                Assert.Equal(5, points().Nodes.Count);
+                Click(form, "menuitemDelete");
+                Assert.Equal(new[] { "Input 1", "Input 2", "Input 3", "Input" }, Children(points()));
+
+                // Rename in the tree, then move up and down, drag, previous and next.
+                points().Nodes[3].BeginEdit();
+                Field<TextBox>(tree, "edit_text_box").Text = "Pump";
+                points().Nodes[3].EndEdit(false);
+                Assert.Equal("Pump", points().Nodes[3].Text);
+                tree.SelectedNode = points().Nodes[3];
+                Click(form, "toolbuttonMoveItemUp");
+                Click(form, "toolbuttonMoveItemUp");
+                Assert.Equal(new[] { "Input 1", "Pump", "Input 2", "Input 3" }, Children(points()));
+                Click(form, "toolbuttonMoveItemDown");
+                Assert.Equal(new[] { "Input 1", "Input 2", "Pump", "Input 3" }, Children(points()));
+                Rectangle target = points().Nodes[0].Bounds;
+                Point drop = tree.PointToScreen(new Point(target.X + 5, target.Y + target.Height / 2));
+                typeof(ConfigurationForm).GetMethod("treeviewConfig_DragDrop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(form, new object[] { tree, new DragEventArgs(new DataObject(points().Nodes[2]), 0, drop.X, drop.Y, DragDropEffects.Move, DragDropEffects.Move) });
+                Assert.Equal(new[] { "Pump", "Input 1", "Input 2", "Input 3" }, Children(points()));
+                Assert.Equal(new[] { "Pump", "Input 1", "Input 2", "Input 3" }, Field<Configuration>(form, "configuration").ObjectsBySection(200).Select(o => o.Caption));
+                tree.SelectedNode = points().Nodes[1];
+                Click(form, "toolbuttonMoveNext");
+                Assert.Same(points().Nodes[2], tree.SelectedNode);
+                Click(form, "toolbuttonMovePrevious");
+                Assert.Same(points().Nodes[1], tree.SelectedNode);
+
+                // Export the data points to a file, append it, and append it again from the template dialog.
+                string file = Path.Combine(dir, "points" + ConfigurationForm.FileExtension);
+                tree.SelectedNode = points();
+                SaveFileDialog save = Field<SaveFileDialog>(form, "dialogSaveFile");
+                save.InitialDirectory = dir;
+                OnFileDialog(save, file);
+                Click(form, "menuitemExport");
+                Configuration exported = new Configuration(Globals.GetConfDefinition(2));
+                byte[] binary = File.ReadAllBytes(file);
+                exported.FromBinary(binary, 0, binary.Length);
+                Assert.Equal(new[] { "Pump", "Input 1", "Input 2", "Input 3" }, exported.Objects.Select(o => o.Caption));
+                OpenFileDialog open = Field<OpenFileDialog>(form, "dialogOpenFile");
+                open.InitialDirectory = dir;
+                OnFileDialog(open, file);
+                Click(form, "menuitemAppend");
+                Assert.Equal(8, tree.Nodes[2].Nodes.Count);
+                string templates = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationForm.TemplatesFolderName);
+                bool made = !Directory.Exists(templates);
+                Directory.CreateDirectory(templates);
+                try
+                {
+                    File.Copy(file, Path.Combine(templates, "cfgtest-points" + ConfigurationForm.FileExtension), true);
+                    OnFileDialog(open, Path.Combine(templates, "cfgtest-points" + ConfigurationForm.FileExtension));
+                    Click(form, "menuitemAppendTemplate");
+                    Assert.Equal(templates, open.InitialDirectory);
+                }
+                finally
+                {
+                    File.Delete(Path.Combine(templates, "cfgtest-points" + ConfigurationForm.FileExtension));
+                    if (made)
+                        Directory.Delete(templates);
+                }
+                Assert.Equal(12, tree.Nodes[2].Nodes.Count);
+
+                // Import data points from text as the grid copies it with headers; a refused value is listed.
+                string text = Path.Combine(dir, "points.txt");
+                File.WriteAllLines(text, new[] { "\tId\tCaption\tName", "\t20\tFan\tF1", "\t0\tValve\tV1" });
+                OpenFileDialog import = Field<OpenFileDialog>(form, "ImportDataPoints_OpenFileDialog");
+                import.InitialDirectory = dir;
+                OnFileDialog(import, text);
+                Func<string> message = CloseNextMessageBoxText();
+                Click(form, "inporMenuItem");
+                Assert.Equal(string.Format(K2configStrings("ImportError_Format"), 3, "Id", string.Format(K2configStrings("Validation_Range_Format"), 1, 65535)), message());
+                Assert.Equal(new[] { "Fan", "Valve" }, Children(tree.Nodes[2]).Skip(12));
+                Assert.Equal(20u, ((ConfObject)tree.Nodes[2].Nodes[12].Tag).Id);
+                Assert.Equal("1", Grid(form)[0, 0].Value);
             });
         }
     }

@@ -419,11 +419,12 @@ namespace K2config
             ObjectMoved(obj);
         }
 
-        /// <summary>Appends the objects of configuration files (of this definition) chosen in the dialog.</summary>
+        /// <summary>Appends the objects of configuration files (of this definition) chosen in the dialog, opened in the given folder where there is one.</summary>
         private void AppendFiles(string initialDirectory)
         {
             this.dialogOpenFile.Filter = Evrivik.Utils.CreateDialogFilter(Strings.Configurations, "*" + FileExtension, true, true);
-            this.dialogOpenFile.InitialDirectory = initialDirectory;
+            if (Directory.Exists(initialDirectory))
+                this.dialogOpenFile.InitialDirectory = initialDirectory;
             if (this.dialogOpenFile.ShowDialog(this) != DialogResult.OK)
                 return;
             try
@@ -790,7 +791,7 @@ namespace K2config
 
         private void menuitemAppend_Click(object sender, EventArgs e)
         {
-            AppendFiles(string.Empty);
+            AppendFiles(null);
         }
 
         private void menuitemClone_Click(object sender, EventArgs e)
