@@ -312,5 +312,27 @@ namespace Evrivik.Tests
                 Assert.Equal("1", Grid(form)[0, 0].Value);
             });
         }
+
+        [Fact]
+        public void ValidationListsTheErrorsOfTheActiveObjects()
+        {
+            WithDeviceWindow((link, main, form) =>
+            {
+                Func<string> message = CloseNextMessageBoxText();
+                Click(form, "menuitemValidate");
+                Assert.Equal(K2configStrings("MessageConfigurationValid"), message());
+
+                // Values out of range as a file from elsewhere may hold them; the inactive data point is not validated.
+                Configuration configuration = Field<Configuration>(form, "configuration");
+                Set(configuration.Objects[1], "Id", "40");
+                Set(configuration.Objects[2], "Id", "0");
+                Set(configuration.Objects[3], "Id", "0");
+                message = CloseNextMessageBoxText();
+                Click(form, "menuitemValidate");
+                Assert.Equal(string.Join(Environment.NewLine,
+                    string.Format(K2configStrings("ValidationError_Format"), "Transfer", "Id", string.Format(K2configStrings("Validation_Range_Format"), 1, 32)),
+                    string.Format(K2configStrings("ValidationError_Format"), "Input 1", "Id", string.Format(K2configStrings("Validation_Range_Format"), 1, 65535))), message());
+            });
+        }
     }
 }
