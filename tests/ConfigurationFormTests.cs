@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Evrivik.Config5;
+using Evrivik.Config5.Templates;
 using Evrivik.Protocols;
 using K2config;
 using Xunit;
@@ -333,6 +334,82 @@ namespace Evrivik.Tests
                     string.Format(K2configStrings("ValidationError_Format"), "Transfer", "Id", string.Format(K2configStrings("Validation_Range_Format"), 1, 32)),
                     string.Format(K2configStrings("ValidationError_Format"), "Input 1", "Id", string.Format(K2configStrings("Validation_Range_Format"), 1, 65535))), message());
             });
+        }
+
+        /// <summary>A library of item templates: a text box for the data point's caption and its activation check box, and a link for the RTU's notes.</summary>
+        static void SaveLibrary(string file, string caption)
+        {
+            ConfigurationTemplateList list = new ConfigurationTemplateList { Type = ConfigurationTemplateListType.Items, Caption = caption, Name = caption };
+            ConfigurationTemplate dataPoint = new ConfigurationTemplate(list, 2, 4, 1) { Width = 300, Height = 200 };
+            dataPoint.Controls.Add(new ConfigurationTemplateParameterControl(dataPoint) { ParameterName = "Caption", X = 10, Y = 10, Width = 150, Height = 24 });
+            dataPoint.Controls.Add(new ConfigurationTemplateItemControl(dataPoint) { DefinitionType = 2, SectionAddress = 4, ItemId = 1, X = 10, Y = 50, Width = 150, Height = 24 });
+            list[2, 4, 1] = dataPoint;
+            ConfigurationTemplate rtu = new ConfigurationTemplate(list, 2, 0, 1) { Width = 300, Height = 200 };
+            rtu.Controls.Add(new ConfigurationTemplateParameterControl(rtu) { ParameterName = "Notes", X = 10, Y = 10, Width = 150, Height = 24 });
+            list[2, 0, 1] = rtu;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            ConfigurationTemplatesManager.Save(file, list);
+        }
+
+        [Fact]
+        public void TemplateViewShowsTheItemWithASystemOrPersonalLibraryAndItsEditsReachTheGrid()
+        {
+            string system = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationForm.TemplatesFolderName);
+            bool made = !Directory.Exists(system);
+            string systemFile = Path.Combine(system, "cfgtest-system" + ConfigurationTemplatesManager.FileExtension);
+            try
+            {
+                SaveLibrary(systemFile, "System");
+                SaveLibrary(Path.Combine(dir, ConfigurationForm.TemplatesFolderName, "personal" + ConfigurationTemplatesManager.FileExtension), "Personal");
+                WithDeviceWindow((link, main, form) =>
+                {
+                    TreeView tree = Tree(form);
+                    ToolStripDropDownButton templates = Field<ToolStripDropDownButton>(form, "buttonTemplates");
+                    Assert.Equal(new[] { "None", "-", "System", "-", "Personal" }, templates.DropDownItems.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? "-" : i.Text));
+                    ConfigurationTemplateWorkspace workspace = Field<ConfigurationTemplateWorkspace>(form, "panelWorkspace");
+
+                    templates.DropDownItems[4].PerformClick();
+                    tree.SelectedNode = tree.Nodes[2].Nodes[0];
+                    Assert.True(Field<Panel>(form, "panelConfiguration").Visible);
+                    Assert.False(Grid(form).Visible);
+                    ConfigurationTemplateTextBoxPanel caption = workspace.Controls.OfType<ConfigurationTemplateTextBoxPanel>().Single();
+                    Assert.Equal("Input 1", caption.TextBox.Text);
+                    caption.TextBox.Text = "Pump";
+                    Assert.Equal("Pump", tree.Nodes[2].Nodes[0].Text);
+                    Assert.Equal("Pump", Grid(form)[1, 0].Value);
+                    Assert.True(form.IsModified);
+                    ConfigurationTemplateCheckBoxPanel active = workspace.Controls.OfType<ConfigurationTemplateCheckBoxPanel>().Single();
+                    Assert.NotNull(active.CheckBox.OnIcon);
+                    Assert.True(active.CheckBox.Checked);
+                    active.CheckBox.Checked = false;
+                    Assert.Equal(new[] { "2", "2" }, Status(form, "GlobalDisabled", "SectionDisabled"));
+
+                    // The system library's RTU template: the notes are a custom value, edited in a dialog of the window.
+                    templates.DropDownItems[2].PerformClick();
+                    tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                    ConfigurationTemplateLinkLabelPanel notes = workspace.Controls.OfType<ConfigurationTemplateLinkLabelPanel>().Single();
+                    Assert.Equal(string.Empty, notes.Value);
+                    OnDialog<Form>(dialog =>
+                    {
+                        dialog.Controls.OfType<TextBox>().Single().Text = "north side";
+                        ((Button)dialog.AcceptButton).PerformClick();
+                    }, dialog => dialog.Text == "Notes");
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(notes.LinkLabel, new object[] { new LinkLabelLinkClickedEventArgs(notes.LinkLabel.Links[0]) });
+                    Assert.Equal("north side", notes.Value);
+                    Assert.Equal("north side", ((ConfObject)tree.Nodes[0].Nodes[0].Tag).Values[105].TextValue);
+
+                    templates.DropDownItems[0].PerformClick();
+                    Assert.True(Grid(form).Visible);
+                    Assert.Null(workspace.Template);
+                });
+            }
+            finally
+            {
+                File.Delete(systemFile);
+                if (made)
+                    Directory.Delete(system);
+            }
         }
     }
 }
