@@ -146,6 +146,14 @@ namespace Evrivik.Tests
             Field<ToolStripItem>(form, item).PerformClick();
         }
 
+        /// <summary>Clicks an item of the tree's menu, opened on the selected node as the user opens it.</summary>
+        static void MenuClick(ConfigurationForm form, string item)
+        {
+            Field<ContextMenuStrip>(form, "menuConfig").Show(Tree(form), Point.Empty);
+            Click(form, item);
+            Field<ContextMenuStrip>(form, "menuConfig").Close();
+        }
+
         /// <summary>Types the text into a cell as the user does: begin editing, type, end editing.</summary>
         static void Type(DataGridView grid, int column, int row, string text)
         {
@@ -410,6 +418,83 @@ namespace Evrivik.Tests
                 if (made)
                     Directory.Delete(system);
             }
+        }
+
+        [Fact]
+        public void TreeAndHiddenParametersShowOnDemand()
+        {
+            WithDeviceWindow((link, main, form) =>
+            {
+                TreeView tree = Tree(form);
+                tree.SelectedNode = tree.Nodes[2];
+                Click(form, "toolbuttonShowTree");
+                Assert.False(tree.Visible);
+                Assert.False(Field<Splitter>(form, "splitter").Visible);
+                Click(form, "toolbuttonShowTree");
+                Assert.True(tree.Visible);
+
+                DataGridViewColumn mask = Grid(form).Columns["TransferMask"];
+                Assert.False(mask.Visible);
+                Click(form, "toolbuttonShowHiddenParameters");
+                Assert.True(mask.Visible);
+                tree.SelectedNode = tree.Nodes[2].Nodes[0];
+                Assert.True(Grid(form).Columns["TransferMask"].Visible);
+                Click(form, "toolbuttonShowHiddenParameters");
+                Assert.False(Grid(form).Columns["TransferMask"].Visible);
+            });
+        }
+
+        [Fact]
+        public void DeviceReadsAnObjectActivatesAndCancelsATransferAndDataPointsAndTransfersAreEdited()
+        {
+            WithDeviceWindow((link, main, form) =>
+            {
+                TreeView tree = Tree(form);
+                ContextMenuStrip menu = Field<ContextMenuStrip>(form, "menuConfig");
+                // The device's copy of the first data point changes; reading it brings the change.
+                Configuration device = new Configuration(Globals.GetConfDefinition(2));
+                byte[] binary = link.Device.Binaries[PacketL7.IOA_Configuration];
+                device.FromBinary(binary, 0, binary.Length);
+                Set(device.Objects[2], "Caption", "Boiler");
+                link.Device.Binaries[PacketL7.IOA_Configuration] = device.ToBinary();
+                tree.SelectedNode = tree.Nodes[2].Nodes[0];
+                menu.Show(tree, Point.Empty);
+                Assert.True(Field<ToolStripMenuItem>(form, "menuitemReadDevice").Enabled);
+                Assert.False(Field<ToolStripMenuItem>(form, "menuitemActivateTransfer").Enabled);
+                menu.Close();
+                MenuClick(form, "menuitemReadDevice");
+                Assert.True(WaitFor(() => tree.Nodes[2].Nodes[0].Text == "Boiler"), "read: " + tree.Nodes[2].Nodes[0].Text);
+                Assert.True(form.IsModified);
+
+                // Transfers: activation and cancelling go to the device with the transfer's Id.
+                tree.SelectedNode = tree.Nodes[1].Nodes[0];
+                Func<string> message = CloseNextMessageBoxText();
+                MenuClick(form, "menuitemActivateTransfer");
+                Assert.True(WaitFor(() => message() != null));
+                Assert.Equal(string.Format(K2configStrings("ActionDone_Format"), Field<ToolStripMenuItem>(form, "menuitemActivateTransfer").Text), message());
+                Assert.Equal(1u, link.Device.DataPoints[PacketL7.IOA_ActivateTransfer].CounterValue);
+                message = CloseNextMessageBoxText();
+                MenuClick(form, "menuitemCancelTransfer");
+                Assert.True(WaitFor(() => message() != null));
+                Assert.Equal(1u, link.Device.DataPoints[PacketL7.IOA_CancelTransfer].CounterValue);
+
+                // A data point's transfers are the bits of its mask; a data point is activated and deactivated.
+                tree.SelectedNode = tree.Nodes[2].Nodes[0];
+                OnDialog<Form>(dialog =>
+                {
+                    CheckedListBox list = dialog.Controls.OfType<CheckedListBox>().Single();
+                    Assert.Equal(new object[] { "Transfer" }, list.Items.Cast<object>());
+                    list.SetItemChecked(0, true);
+                    ((Button)dialog.AcceptButton).PerformClick();
+                }, dialog => dialog.Text == Field<ToolStripMenuItem>(form, "menuitemEditTransfers").Text);
+                MenuClick(form, "menuitemEditTransfers");
+                Assert.Equal(1ul, ((ConfObject)tree.Nodes[2].Nodes[0].Tag).Values[209].ULongValue);
+                MenuClick(form, "activateDeactivateDP");
+                Assert.False(((ConfObject)tree.Nodes[2].Nodes[0].Tag).IsActive);
+                Assert.Equal(new[] { "2", "2" }, Status(form, "GlobalDisabled", "SectionDisabled"));
+                MenuClick(form, "activateDeactivateDP");
+                Assert.Equal(new[] { "1", "1" }, Status(form, "GlobalDisabled", "SectionDisabled"));
+            });
         }
     }
 }
