@@ -496,5 +496,74 @@ namespace Evrivik.Tests
                 Assert.Equal(new[] { "1", "1" }, Status(form, "GlobalDisabled", "SectionDisabled"));
             });
         }
+
+        static Configuration Parse(byte[] binary)
+        {
+            Configuration configuration = new Configuration(Globals.GetConfDefinition(binary));
+            configuration.FromBinary(binary, 0, binary.Length);
+            return configuration;
+        }
+
+        [Fact]
+        public void ConfigurationAndTemplateAreWrittenToTheChosenConnectionSavedAndAskedForOnClosing()
+        {
+            string library = Path.Combine(dir, ConfigurationForm.TemplatesFolderName, "personal" + ConfigurationTemplatesManager.FileExtension);
+            SaveLibrary(library, "Personal");
+            WithDeviceWindow((link, main, form) =>
+            {
+                DataGridView grid = Grid(form);
+                Tree(form).SelectedNode = Tree(form).Nodes[2];
+                Type(grid, 1, 0, "Pump");
+
+                // The write goes to the connection chosen in the toolbar, here a second one to the same device.
+                Connection second = ActiveConnectionsForm.Instance.Connect(link.Connection.InitializationSettings);
+                Assert.True(WaitFor(() => second.State == ConnectionState.Connected && second.IsAuthenticated));
+                ToolStripDropDownButton connections = Field<ToolStripDropDownButton>(form, "buttonConnectionWrite");
+                connections.ShowDropDown();
+                connections.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == second.Text).PerformClick();
+                Assert.Same(second, Field<Connection>(form, "connection"));
+                Func<string> message = CloseNextMessageBoxText();
+                Field<ToolStripSplitButton>(form, "toolbuttonWriteConfiguration").PerformButtonClick();
+                Assert.True(WaitFor(() => message() != null));
+                Assert.Equal(string.Format(K2configStrings("ActionDone_Format"), Field<ToolStripMenuItem>(form, "toolmenuitemWriteConfiguration").Text), message());
+                Assert.Equal("Pump", Parse(link.Device.Binaries[PacketL7.IOA_Configuration]).Objects[2].Caption);
+
+                // The template: none is chosen, then the personal library goes to the device's template file after its header.
+                message = CloseNextMessageBoxText();
+                Click(form, "toolmenuitemWriteConfigurationTemplate");
+                Assert.Equal(K2configStrings("MessageTemplateNotSelected"), message());
+                Field<ToolStripDropDownButton>(form, "buttonTemplates").DropDownItems[3].PerformClick();
+                message = CloseNextMessageBoxText();
+                Click(form, "toolmenuitemWriteConfigurationTemplate");
+                Assert.True(WaitFor(() => message() != null));
+                byte[] written = link.Device.Files[Evrivik.Devices.Eldarix.TemplateBinaryPath];
+                TemplatesBinaryHeader header = TemplatesBinaryHeader.FromBuffer(new Evrivik.Classes.BinaryBuffer(written), 0);
+                Assert.Equal(ConfigurationTemplatesManager.Load(library).Guid, header.ConfigurationTemplateGuid);
+                Assert.Equal(File.ReadAllBytes(library), written.Skip((int)header.DataOffset));
+
+                // File > Save as, then File > Save of a change; closing asks first.
+                string file = Path.Combine(dir, "saved" + ConfigurationForm.FileExtension);
+                SaveFileDialog save = Field<SaveFileDialog>(main, "dialogSaveFile");
+                save.InitialDirectory = dir;
+                OnFileDialog(save, file);
+                Field<ToolStripMenuItem>(main, "menuitemSaveAs").PerformClick();
+                Assert.Equal(file, form.FileName);
+                Assert.False(form.IsModified);
+                Assert.Equal("Pump", Parse(File.ReadAllBytes(file)).Objects[2].Caption);
+                Type(grid, 1, 0, "Fan");
+                Assert.Equal("saved" + ConfigurationForm.FileExtension + "*", form.Text);
+                Field<ToolStripMenuItem>(main, "menuitemSave").PerformClick();
+                Assert.Equal("Fan", Parse(File.ReadAllBytes(file)).Objects[2].Caption);
+
+                Type(grid, 1, 0, "Valve");
+                AnswerNextMessageBox(DialogResult.Cancel);
+                form.Close();
+                Assert.False(form.IsDisposed);
+                AnswerNextMessageBox(DialogResult.Yes);
+                form.Close();
+                Assert.True(form.IsDisposed);
+                Assert.Equal("Valve", Parse(File.ReadAllBytes(file)).Objects[2].Caption);
+            });
+        }
     }
 }
