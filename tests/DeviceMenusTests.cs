@@ -202,7 +202,7 @@ namespace Evrivik.Tests
                     Assert.Equal(new[] { "Input (100)" }, dataPoints.Nodes.Cast<TreeNode>().Select(n => n.Text));
 
                     byte[] written = ConfigurationBinary(100, "Input", 4, 1, 101, "Door", 2, 0);
-                    OnFileDialog(Field<OpenFileDialog>(form, "dialogOpenFile"), WriteFile("configuration.bin", written));
+                    OnFileDialog(Field<OpenFileDialog>(form, "dialogOpenFile"), WriteFile("configuration.cfg", written));
                     Click(Part("Configuration"), "menuitemConfigurationWrite", DialogResult.Yes);
                     Assert.Equal(written, device.Binaries[PacketL7.IOA_Configuration]);
                     Assert.Equal(2, dataPoints.Nodes.Count);

@@ -401,7 +401,7 @@ namespace K2config
                         if (completed.State == ActionState.CompletedOK && completed.ErrorCode == 0)
                             done(completed);
                         else
-                            MessageBox.Show(this, string.Format(Strings.Message_ActionFailed_Format, caption, completed.ErrorMessage), Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            MessageBox.Show(this, string.Format(Strings.ActionFailed_Format, caption, completed.ErrorMessage), Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }));
             };
             action.Connection.AddAction(action);
@@ -411,7 +411,7 @@ namespace K2config
         private void RunSetAction(EvrivikAction action, object item)
         {
             string text = ItemText(item);
-            RunAction(action, delegate { ShowResult(string.Format(Strings.Message_Done_Format, text)); });
+            RunAction(action, delegate { ShowResult(string.Format(Strings.ActionDone_Format, text)); });
         }
 
         /// <summary>Reads one value of the device and shows it, formatted.</summary>
@@ -559,19 +559,16 @@ namespace K2config
         private void WriteServiceBinary(uint ioa, object item)
         {
             ConnectionUIData data = SelectedUIData;
-            byte[] binary = AskFile(Evrivik.Utils.CreateDialogFilter(Strings.ConfigurationFiles, "*" + ConfigurationFileExtension, true, true));
+            byte[] binary = AskFile(Evrivik.Utils.CreateDialogFilter(Strings.ConfigurationFiles, "*" + ConfigurationForm.FileExtension, true, true));
             if (binary == null || !Confirm(item))
                 return;
             string text = ItemText(item);
             RunAction(data.Connection.CreateWriteServiceBinaryAction(ioa, string.Empty, binary), delegate
             {
                 KeepServiceBinary(data, ioa, binary);
-                ShowResult(string.Format(Strings.Message_Done_Format, text));
+                ShowResult(string.Format(Strings.ActionDone_Format, text));
             });
         }
-
-        /// <summary>The file extension of a service binary saved on the computer.</summary>
-        public const string ConfigurationFileExtension = ".bin";
 
         /// <summary>Asks for a user id and password and writes them as the device's user of that IOA.</summary>
         private void ChangeUser(uint ioa, object item)

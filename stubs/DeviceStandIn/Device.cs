@@ -112,7 +112,7 @@ namespace DeviceStandIn
             {
                 PacketL7Data stored = Store(value);
                 PacketL7Data mode;
-                if (DataPoints.TryGetValue(PacketL7.IOA_SpontaneousMode, out mode) && mode.DigitalValue != 0)
+                if (ServiceValues.TryGetValue(PacketL7.IOA_SpontaneousMode, out mode) && mode.DigitalValue != 0)
                     foreach (Session session in Sessions)
                         session.SendValue(stored, PacketL7.COT_Spontaneous_Value, false);
             }

@@ -160,7 +160,10 @@ namespace DeviceStandIn
             string name = packet.ValueType == PacketL7ValueType.ShortBinary ? Utils.NullStringToString(data.Data) : null;
             bool ok = true;
             byte[] file;
-            switch (data.IOA)
+            // A data point's value; the IOAs below are the device's own (service packets).
+            if (!packet.IsService)
+                device.Store(data);
+            else switch (data.IOA)
             {
                 case PacketL7.IOA_ModemState:
                     // Connection sends this without awaiting an answer.
@@ -232,15 +235,13 @@ namespace DeviceStandIn
                         uploadName = data.LongBinaryHeaderFileName;
                         upload = new MemoryStream();
                     }
-                    else if (packet.IsService)
+                    else
                     {
                         // The RTC setup record may carry a new time for the clock (ChangeDateTime, bit 0 of byte 0).
                         if (data.IOA == PacketL7.IOA_RTCSetup && (data.Data[0] & 1) != 0)
                             device.ClockOffset = Utils.EvrivikTimeToDateTime(BitConverter.ToUInt32(data.Data, 4)) - DateTime.Now;
                         device.ServiceValues[data.IOA] = data.Clone(null);
                     }
-                    else
-                        device.Store(data);
                     break;
             }
             Send(ok ? PacketL7.CreateActivationACKPacket(packet, 0) : PacketL7.CreateActivationErrorPacket(packet, 0));
@@ -315,7 +316,7 @@ namespace DeviceStandIn
         private void ReadSpecified(PacketL7 packet, uint ioa, string file)
         {
             byte[] binary = null;
-            PacketL7Data value = packet.IsService && file == null ? Measure(ioa) : null;
+            PacketL7Data value = packet.IsService ? Measure(ioa) : null;
             if (value != null)
                 value.Time = Utils.DateTimeToEvrivikTime(device.Now);
             else if (file != null ? device.Files.TryGetValue(file, out binary) : device.Binaries.TryGetValue(ioa, out binary))
@@ -369,6 +370,7 @@ namespace DeviceStandIn
                     PacketL7Data stored;
                     Packet_RTCSetup setup = device.ServiceValues.TryGetValue(ioa, out stored) ? Packet_RTCSetup.ParseFrom(stored.Data) : new Packet_RTCSetup();
                     setup.DateTime = device.Now;
+                    setup.UseActualDateTime = false;
                     value.Type = PacketL7ValueType.ShortBinary;
                     value.Data = setup.ToShortBinary();
                     break;
