@@ -209,7 +209,7 @@ namespace Evrivik.Tests
             Assert.Equal("Open", Panel<MonitoringTemplateCheckBoxPanel>(workspace).CheckBox.Text);
         }
 
-        static void Mouse(Control control, string handler, int x, int y)
+        internal static void Mouse(Control control, string handler, int x, int y)
         {
             typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });

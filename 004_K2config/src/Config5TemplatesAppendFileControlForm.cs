@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Evrivik;
-using Evrivik.Utils;
 using Evrivik.Config5.Templates;
 
 namespace K2config {

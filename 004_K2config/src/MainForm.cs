@@ -266,24 +266,32 @@ namespace K2config
 
         private bool AskArguments(string title, ref string arguments)
         {
-            using (Form form = new Form())
+            TextBox textbox = new TextBox { Text = arguments, Location = new Point(8, 28), Width = 376 };
+            using (Form form = CreateDialog(title, 94, new Label { Text = Strings.Label_Arguments, Location = new Point(8, 8), AutoSize = true }, textbox))
             {
-                TextBox textbox = new TextBox { Text = arguments, Location = new Point(8, 28), Width = 376 };
-                Button buttonOK = new Button { Text = Strings.OK, DialogResult = DialogResult.OK, Location = new Point(228, 60) };
-                Button buttonCancel = new Button { Text = Strings.Cancel, DialogResult = DialogResult.Cancel, Location = new Point(309, 60) };
-                form.Controls.AddRange(new Control[] { new Label { Text = Strings.Label_Arguments, Location = new Point(8, 8), AutoSize = true }, textbox, buttonOK, buttonCancel });
-                form.Text = title;
-                form.ClientSize = new Size(392, 94);
-                form.FormBorderStyle = FormBorderStyle.FixedDialog;
-                form.MaximizeBox = form.MinimizeBox = form.ShowInTaskbar = false;
-                form.StartPosition = FormStartPosition.CenterParent;
-                form.AcceptButton = buttonOK;
-                form.CancelButton = buttonCancel;
                 if (form.ShowDialog(this) != DialogResult.OK)
                     return false;
                 arguments = textbox.Text;
                 return true;
             }
+        }
+
+        /// <summary>A small dialog built in code, 392 pixels wide and height high: the controls, with OK and Cancel at its foot.</summary>
+        internal static Form CreateDialog(string title, int height, params Control[] controls)
+        {
+            Form form = new Form();
+            Button buttonOK = new Button { Text = Strings.OK, DialogResult = DialogResult.OK, Location = new Point(228, height - 34) };
+            Button buttonCancel = new Button { Text = Strings.Cancel, DialogResult = DialogResult.Cancel, Location = new Point(309, height - 34) };
+            form.Controls.AddRange(controls);
+            form.Controls.AddRange(new Control[] { buttonOK, buttonCancel });
+            form.Text = title;
+            form.ClientSize = new Size(392, height);
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.MaximizeBox = form.MinimizeBox = form.ShowInTaskbar = false;
+            form.StartPosition = FormStartPosition.CenterParent;
+            form.AcceptButton = buttonOK;
+            form.CancelButton = buttonCancel;
+            return form;
         }
 
         #endregion
