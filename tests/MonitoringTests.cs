@@ -144,7 +144,7 @@ namespace Evrivik.Tests
         {
             ConfigurationTemplateList monitoring = Library(ConfigurationTemplateListType.Monitoring,
                 t => new MonitoringTemplateNumericValueControl(t) { IOA = 100, Width = 160, Height = 24 });
-            string monitoringFile = Save(monitoring);
+            Save(monitoring);
             ConfigurationTemplateList settings = Library(ConfigurationTemplateListType.Application,
                 t => new ConfigurationTemplateAppendFileControl(t) { Width = 100, Height = 24 });
             settings["pump"] = new ConfigurationTemplate(settings, "pump") { Caption = "Pump" };
@@ -233,6 +233,34 @@ namespace Evrivik.Tests
                     Assert.True(WaitFor(() => data.Configuration.MonitoringTemplateGuid == Guid.Empty));
                     Assert.Equal(Guid.Empty, onDevice());
                     Assert.Equal(link.Device.Binaries[PacketL7.IOA_Configuration], data.Binaries[PacketL7.IOA_Configuration]);
+                });
+            }
+        }
+
+        [Fact]
+        public void WhatTheRightOrTheConfigurationDoesNotAllowIsRefusedWithAMessage()
+        {
+            ConfigurationTemplateList library = Library(ConfigurationTemplateListType.Monitoring);
+            Save(library);
+            using (Link link = new Link(Evrivik.Classes.AccessRight.Write))
+            {
+                ConnectionUIData data = ReadDevice(link, library.Guid, Guid.NewGuid());
+                WithMainWindow((main, connections) =>
+                {
+                    int refused = 0;
+                    Action<Action> refuse = open =>
+                    {
+                        OnDialog<Form>(box => { refused++; box.Close(); }, box => box.GetType().Name == "MessageBoxForm");
+                        open();
+                    };
+                    // The get-data form wants the top right; the settings library is not among the libraries; no configuration is read.
+                    refuse(() => GetDataForm.Open(connections, data));
+                    refuse(() => Config5TemplatesEditorForm.Open(connections, data, false));
+                    refuse(() => MonitoringForm.Open(connections, new ConnectionUIData(link.Connection)));
+                    Assert.Equal(3, refused);
+                    Assert.Equal(new Form[] { connections }, main.MdiChildren);
+                    MonitoringForm.Open(connections, data);
+                    Assert.Single(main.MdiChildren.OfType<MonitoringForm>());
                 });
             }
         }
