@@ -3,6 +3,7 @@ using System.IO;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using DeviceStandIn;
 using Evrivik.Config5;
 using Evrivik.Config5.Templates;
 using Evrivik.Protocols;
@@ -13,21 +14,8 @@ using static Evrivik.Tests.K2configUi;
 namespace Evrivik.Tests
 {
     /// <summary>The configuration window as the main window and the device menus open it, against the device stand-in.</summary>
-    public class ConfigurationFormTests : IDisposable
+    public class ConfigurationFormTests : ConnectionsWindowTests
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "k2config-configuration-" + Guid.NewGuid().ToString("N"));
-
-        public ConfigurationFormTests()
-        {
-            Directory.CreateDirectory(dir);
-            MainForm.SettingsFolder = dir;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         static void Set(ConfObject obj, string parameter, object value)
         {
             obj.Values[obj.Item.GetParameter(parameter).Id].SetValue(value);
@@ -54,26 +42,20 @@ namespace Evrivik.Tests
             return configuration.ToBinary().Concat(users.ToBinary()).ToArray();
         }
 
-        /// <summary>The stand-in holding the test configuration, and the window opened on what was read from it, as the device menus open it.</summary>
-        static void WithDeviceWindow(Action<Link, MainForm, ConfigurationForm> test)
+        /// <summary>The stand-in holding the test configuration, and the window that the connections window's Configuration > Edit opens on it.</summary>
+        void WithDeviceWindow(Action<Device, MainForm, ConfigurationForm> test)
         {
-            using (Link link = new Link())
+            using (Device device = new Device(null))
             {
-                link.Device.Binaries[PacketL7.IOA_Configuration] = TestConfiguration();
-                link.WaitForLogin();
-                byte[] binary = link.Run(link.Connection.CreateReadServiceBinaryAction(PacketL7.IOA_Configuration, null)).Data;
-                RunSta(() =>
+                device.Binaries[PacketL7.IOA_Configuration] = TestConfiguration();
+                WithDevice(device, () =>
                 {
-                    using (MainForm main = new MainForm())
-                    {
-                        main.Show();
-                        ConfigurationForm form = new ConfigurationForm(link.Connection, PacketL7.IOA_Configuration, Globals.GetConfDefinition(binary), binary, true);
-                        main.ShowDocument(form);
-                        test(link, main, form);
-                        if (!form.IsDisposed && form.IsModified)
-                            AnswerNextMessageBox(DialogResult.No);
-                        main.Close();
-                    }
+                    Item(Part("Configuration"), "menuitemConfigurationEdit").PerformClick();
+                    Assert.True(WaitFor(() => form.GetUIData(connection).ConfigurationForm != null), "Edit opened no window");
+                    ConfigurationForm window = form.GetUIData(connection).ConfigurationForm;
+                    test(device, (MainForm)form.MdiParent, window);
+                    if (!window.IsDisposed && window.IsModified)
+                        AnswerNextMessageBox(DialogResult.No);
                 });
             }
         }
@@ -116,7 +98,7 @@ namespace Evrivik.Tests
         [Fact]
         public void ConfigurationFromTheDeviceAndFromAFileShowsItsTreeGridAndStatistics()
         {
-            WithDeviceWindow((link, main, form) => AssertTree(form));
+            WithDeviceWindow((device, main, form) => AssertTree(form));
 
             string file = Path.Combine(dir, "plant" + ConfigurationForm.FileExtension);
             File.WriteAllBytes(file, TestConfiguration());
@@ -182,7 +164,7 @@ namespace Evrivik.Tests
         [Fact]
         public void GridEditsCopiesConvertsAndDeletesValuesAndRefusesWhatConfValueRefuses()
         {
-            WithDeviceWindow((link, main, form) =>
+            WithDeviceWindow((device, main, form) =>
             {
                 TreeView tree = Tree(form);
                 DataGridView grid = Grid(form);
@@ -237,7 +219,7 @@ namespace Evrivik.Tests
         [Fact]
         public void ObjectsAreAddedAppendedClonedExportedImportedDeletedRenamedAndReordered()
         {
-            WithDeviceWindow((link, main, form) =>
+            WithDeviceWindow((device, main, form) =>
             {
                 TreeView tree = Tree(form);
                 Func<TreeNode> points = () => tree.Nodes[2];
@@ -289,7 +271,7 @@ namespace Evrivik.Tests
                 OnFileDialog(open, file);
                 Click(form, "menuitemAppend");
                 Assert.Equal(8, tree.Nodes[2].Nodes.Count);
-                string templates = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationForm.TemplatesFolderName);
+                string templates = DeviceTemplates.SystemFolder;
                 bool made = !Directory.Exists(templates);
                 Directory.CreateDirectory(templates);
                 try
@@ -325,7 +307,7 @@ namespace Evrivik.Tests
         [Fact]
         public void ValidationListsTheErrorsOfTheActiveObjects()
         {
-            WithDeviceWindow((link, main, form) =>
+            WithDeviceWindow((device, main, form) =>
             {
                 Func<string> message = CloseNextMessageBoxText();
                 Click(form, "menuitemValidate");
@@ -362,14 +344,14 @@ namespace Evrivik.Tests
         [Fact]
         public void TemplateViewShowsTheItemWithASystemOrPersonalLibraryAndItsEditsReachTheGrid()
         {
-            string system = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationForm.TemplatesFolderName);
+            string system = DeviceTemplates.SystemFolder;
             bool made = !Directory.Exists(system);
             string systemFile = Path.Combine(system, "cfgtest-system" + ConfigurationTemplatesManager.FileExtension);
             try
             {
                 SaveLibrary(systemFile, "System");
-                SaveLibrary(Path.Combine(dir, ConfigurationForm.TemplatesFolderName, "personal" + ConfigurationTemplatesManager.FileExtension), "Personal");
-                WithDeviceWindow((link, main, form) =>
+                SaveLibrary(Path.Combine(DeviceTemplates.PersonalFolder, "personal" + ConfigurationTemplatesManager.FileExtension), "Personal");
+                WithDeviceWindow((device, main, form) =>
                 {
                     TreeView tree = Tree(form);
                     ToolStripDropDownButton templates = Field<ToolStripDropDownButton>(form, "buttonTemplates");
@@ -423,7 +405,7 @@ namespace Evrivik.Tests
         [Fact]
         public void TreeAndHiddenParametersShowOnDemand()
         {
-            WithDeviceWindow((link, main, form) =>
+            WithDeviceWindow((device, main, form) =>
             {
                 TreeView tree = Tree(form);
                 tree.SelectedNode = tree.Nodes[2];
@@ -447,16 +429,16 @@ namespace Evrivik.Tests
         [Fact]
         public void DeviceReadsAnObjectActivatesAndCancelsATransferAndDataPointsAndTransfersAreEdited()
         {
-            WithDeviceWindow((link, main, form) =>
+            WithDeviceWindow((device, main, form) =>
             {
                 TreeView tree = Tree(form);
                 ContextMenuStrip menu = Field<ContextMenuStrip>(form, "menuConfig");
                 // The device's copy of the first data point changes; reading it brings the change.
-                Configuration device = new Configuration(Globals.GetConfDefinition(2));
-                byte[] binary = link.Device.Binaries[PacketL7.IOA_Configuration];
-                device.FromBinary(binary, 0, binary.Length);
-                Set(device.Objects[2], "Caption", "Boiler");
-                link.Device.Binaries[PacketL7.IOA_Configuration] = device.ToBinary();
+                Configuration changed = new Configuration(Globals.GetConfDefinition(2));
+                byte[] binary = device.Binaries[PacketL7.IOA_Configuration];
+                changed.FromBinary(binary, 0, binary.Length);
+                Set(changed.Objects[2], "Caption", "Boiler");
+                device.Binaries[PacketL7.IOA_Configuration] = changed.ToBinary();
                 tree.SelectedNode = tree.Nodes[2].Nodes[0];
                 menu.Show(tree, Point.Empty);
                 Assert.True(Field<ToolStripMenuItem>(form, "menuitemReadDevice").Enabled);
@@ -472,11 +454,11 @@ namespace Evrivik.Tests
                 MenuClick(form, "menuitemActivateTransfer");
                 Assert.True(WaitFor(() => message() != null));
                 Assert.Equal(string.Format(K2configStrings("ActionDone_Format"), Field<ToolStripMenuItem>(form, "menuitemActivateTransfer").Text), message());
-                Assert.Equal(1u, link.Device.ServiceValues[PacketL7.IOA_ActivateTransfer].CounterValue);
+                Assert.Equal(1u, device.ServiceValues[PacketL7.IOA_ActivateTransfer].CounterValue);
                 message = CloseNextMessageBoxText();
                 MenuClick(form, "menuitemCancelTransfer");
                 Assert.True(WaitFor(() => message() != null));
-                Assert.Equal(1u, link.Device.ServiceValues[PacketL7.IOA_CancelTransfer].CounterValue);
+                Assert.Equal(1u, device.ServiceValues[PacketL7.IOA_CancelTransfer].CounterValue);
 
                 // A data point's transfers are the bits of its mask; a data point is activated and deactivated.
                 tree.SelectedNode = tree.Nodes[2].Nodes[0];
@@ -507,26 +489,26 @@ namespace Evrivik.Tests
         [Fact]
         public void ConfigurationAndTemplateAreWrittenToTheChosenConnectionSavedAndAskedForOnClosing()
         {
-            string library = Path.Combine(dir, ConfigurationForm.TemplatesFolderName, "personal" + ConfigurationTemplatesManager.FileExtension);
+            string library = Path.Combine(DeviceTemplates.PersonalFolder, "personal" + ConfigurationTemplatesManager.FileExtension);
             SaveLibrary(library, "Personal");
-            WithDeviceWindow((link, main, form) =>
+            WithDeviceWindow((device, main, form) =>
             {
                 DataGridView grid = Grid(form);
                 Tree(form).SelectedNode = Tree(form).Nodes[2];
                 Type(grid, 1, 0, "Pump");
 
                 // The write goes to the connection chosen in the toolbar, here a second one to the same device.
-                Connection second = ActiveConnectionsForm.Instance.Connect(link.Connection.InitializationSettings);
+                Connection second = ActiveConnectionsForm.Instance.Connect(connection.InitializationSettings);
                 Assert.True(WaitFor(() => second.State == ConnectionState.Connected && second.IsAuthenticated));
                 ToolStripDropDownButton connections = Field<ToolStripDropDownButton>(form, "buttonConnectionWrite");
                 connections.ShowDropDown();
-                connections.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == second.Text).PerformClick();
+                connections.DropDownItems.Cast<ToolStripItem>().Last().PerformClick();
                 Assert.Same(second, Field<Connection>(form, "connection"));
                 Func<string> message = CloseNextMessageBoxText();
                 Field<ToolStripSplitButton>(form, "toolbuttonWriteConfiguration").PerformButtonClick();
                 Assert.True(WaitFor(() => message() != null));
                 Assert.Equal(string.Format(K2configStrings("ActionDone_Format"), Field<ToolStripMenuItem>(form, "toolmenuitemWriteConfiguration").Text), message());
-                Assert.Equal("Pump", Parse(link.Device.Binaries[PacketL7.IOA_Configuration]).Objects[2].Caption);
+                Assert.Equal("Pump", Parse(device.Binaries[PacketL7.IOA_Configuration]).Objects[2].Caption);
 
                 // The template: none is chosen, then the personal library goes to the device's template file after its header.
                 message = CloseNextMessageBoxText();
@@ -536,7 +518,7 @@ namespace Evrivik.Tests
                 message = CloseNextMessageBoxText();
                 Click(form, "toolmenuitemWriteConfigurationTemplate");
                 Assert.True(WaitFor(() => message() != null));
-                byte[] written = link.Device.Files[Evrivik.Devices.Eldarix.TemplateBinaryPath];
+                byte[] written = device.Files[Evrivik.Devices.Eldarix.TemplateBinaryPath];
                 TemplatesBinaryHeader header = TemplatesBinaryHeader.FromBuffer(new Evrivik.Classes.BinaryBuffer(written), 0);
                 Assert.Equal(ConfigurationTemplatesManager.Load(library).Guid, header.ConfigurationTemplateGuid);
                 Assert.Equal(File.ReadAllBytes(library), written.Skip((int)header.DataOffset));

@@ -504,6 +504,13 @@ namespace K2config
         }
 
         /// <summary>Keeps a service binary read from or written to the device; the configuration's gives the data points.</summary>
+        public void KeepServiceBinary(Connection connection, uint ioa, byte[] binary)
+        {
+            ConnectionUIData data = GetUIData(connection);
+            if (data != null)
+                KeepServiceBinary(data, ioa, binary);
+        }
+
         private void KeepServiceBinary(ConnectionUIData data, uint ioa, byte[] binary)
         {
             data.Binaries[ioa] = binary;
@@ -876,14 +883,55 @@ namespace K2config
             this.menuitemGetData.Enabled = AccessRightsChecker.HasGetDataForm(SelectedAccessRight);
         }
 
-        private void menuitemMonitoringShow_Click(object sender, EventArgs e) { }
-        private void menuitemMonitoringEditTemplate_Click(object sender, EventArgs e) { }
-        private void menuitemMonitoringChangeTemplate_Click(object sender, EventArgs e) { }
-        private void menuitemMonitoringRemoveTemplate_Click(object sender, EventArgs e) { }
-        private void menuitemGetData_Click(object sender, EventArgs e) { }
-        private void menuitemSettingsEditTemplate_Click(object sender, EventArgs e) { }
-        private void menuitemSettingsChangeTemplate_Click(object sender, EventArgs e) { }
-        private void menuitemSettingsRemoveTemplate_Click(object sender, EventArgs e) { }
+        /// <summary>Runs open with the selected connection's data once its configuration is read (read first where it is not).</summary>
+        private void WithConfiguration(MethodInvoker<ConnectionUIData> open)
+        {
+            ConnectionUIData data = SelectedUIData;
+            if (data.Configuration != null)
+                open(data);
+            else
+                ReadServiceBinary(data, PacketL7.IOA_Configuration, delegate { open(data); });
+        }
+
+        private void menuitemMonitoringShow_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => MonitoringForm.Open(this, data));
+        }
+
+        private void menuitemMonitoringEditTemplate_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => Config5TemplatesEditorForm.Open(this, data, true));
+        }
+
+        private void menuitemMonitoringChangeTemplate_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => DeviceTemplates.Change(this, data, true));
+        }
+
+        private void menuitemMonitoringRemoveTemplate_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => DeviceTemplates.Remove(this, data, true));
+        }
+
+        private void menuitemGetData_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => GetDataForm.Open(this, data));
+        }
+
+        private void menuitemSettingsEditTemplate_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => Config5TemplatesEditorForm.Open(this, data, false));
+        }
+
+        private void menuitemSettingsChangeTemplate_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => DeviceTemplates.Change(this, data, false));
+        }
+
+        private void menuitemSettingsRemoveTemplate_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(data => DeviceTemplates.Remove(this, data, false));
+        }
 
         #endregion
 

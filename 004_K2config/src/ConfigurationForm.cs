@@ -27,8 +27,6 @@ namespace K2config
         /// template tests name the file an append-file control links to "*.cfg").
         /// </summary>
         public const string FileExtension = ".cfg";
-        /// <summary>The folder of template libraries (*.templx): beside K2config.exe (system) and in the settings folder (personal).</summary>
-        public const string TemplatesFolderName = "Templates";
         /// <summary>The parameters of a data point whose bits name its transfers: bit n, the transfer with Id n + 1.</summary>
         private const string TransferMaskPrefix = "TransferMask";
         private const string DockSettingsParamFileName = "FileName";
@@ -472,16 +470,6 @@ namespace K2config
 
         #region Templates
 
-        private static string SystemTemplatesFolder
-        {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TemplatesFolderName); }
-        }
-
-        private static string PersonalTemplatesFolder
-        {
-            get { return Path.Combine(MainForm.SettingsFolder, TemplatesFolderName); }
-        }
-
         /// <summary>
         /// The template libraries of items (system ones before the personal separator, personal
         /// ones at the end); the one the configuration names is chosen.
@@ -490,8 +478,8 @@ namespace K2config
         {
             this.buttonTemplates.Enabled = this.useTemplates;
             this.menuitemTemplateNone.Checked = true;
-            this.templatesManager.AddDirectory(SystemTemplatesFolder, this.toolseparatorPersonalTemplates);
-            this.templatesManager.AddDirectory(PersonalTemplatesFolder, null);
+            this.templatesManager.AddDirectory(DeviceTemplates.SystemFolder, this.toolseparatorPersonalTemplates);
+            this.templatesManager.AddDirectory(DeviceTemplates.PersonalFolder, null);
             foreach (ConfigurationTemplateListInformation information in this.templatesManager[ConfigurationTemplateListType.Items])
             {
                 ToolStripMenuItem item = new ToolStripMenuItem(information.Caption, null, ConfigurationTemplate_Click);
@@ -567,7 +555,7 @@ namespace K2config
             string message = null;
             if (!IsOnline)
                 message = Strings.MessageNoConnection;
-            else if (!HasWriteRight(this.connection.AccessRight))
+            else if (!HasWriteRight(ActiveConnectionsForm.Instance.GetAccessRight(this.connection).AccessRight))
                 message = Strings.MessageNoAccessRight;
             if (message != null)
                 MessageBox.Show(this, message, Strings.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -686,7 +674,7 @@ namespace K2config
         /// <summary>Whether File > Save to device can write: an online connection with the right to write this binary.</summary>
         public bool IsDeviceSaveable
         {
-            get { return IsOnline && HasWriteRight(this.connection.AccessRight); }
+            get { return IsOnline && HasWriteRight(ActiveConnectionsForm.Instance.GetAccessRight(this.connection).AccessRight); }
         }
 
         public void DeviceSave()
@@ -786,7 +774,7 @@ namespace K2config
         /// <summary>Appends a configuration file from the system templates folder.</summary>
         private void menuitemAppendTemplate_Click(object sender, EventArgs e)
         {
-            AppendFiles(SystemTemplatesFolder);
+            AppendFiles(DeviceTemplates.SystemFolder);
         }
 
         private void menuitemAppend_Click(object sender, EventArgs e)
@@ -1166,9 +1154,17 @@ namespace K2config
         {
             if (!CheckWriteConnection())
                 return;
-            EvrivikAction action = this.connection.CreateWriteServiceBinaryAction(ServiceIOA, string.Empty, this.configuration.ToBinary());
+            Connection connection = this.connection;
+            byte[] binary = this.configuration.ToBinary();
+            EvrivikAction action = connection.CreateWriteServiceBinaryAction(ServiceIOA, string.Empty, binary);
             action.Caption = this.toolmenuitemWriteConfiguration.Text;
-            RunDeviceAction(action, ShowActionResult);
+            RunDeviceAction(action, delegate(EvrivikAction written)
+            {
+                // The connection's menus take what the device holds now.
+                if (written.State == ActionState.CompletedOK)
+                    ActiveConnectionsForm.Instance.KeepServiceBinary(connection, ServiceIOA, binary);
+                ShowActionResult(written);
+            });
         }
 
         /// <summary>

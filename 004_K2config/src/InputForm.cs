@@ -40,7 +40,7 @@ namespace K2config
         }
 
         /// <summary>A fixed dialog with the content above its OK and Cancel buttons.</summary>
-        private static Form CreateDialog(string title, Control content, int contentHeight)
+        internal static Form CreateDialog(string title, Control content, int contentHeight)
         {
             Form form = new Form();
             Button buttonOK = new Button { Text = Strings.OK, DialogResult = DialogResult.OK };
