@@ -351,5 +351,78 @@ namespace Evrivik.Tests
                     Assert.EndsWith("0", text);
                 });
         }
+
+        static Evrivik.SPL.ASM.Compiler CompileSPL(string source)
+        {
+            Evrivik.SPL.ASM.Compiler compiler = new Evrivik.SPL.ASM.Compiler();
+            Assert.True(compiler.Compile(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(source))));
+            return compiler;
+        }
+
+        const string SPLSource = "ACTION Heat, 1\nstart:\n    MOV W1, 100\n    JMP start\nENDACTION\n";
+
+        [Fact]
+        public void SPLSourceIsReadAndShownThenEditedCompiledAndWrittenBackOrRefusedWithItsLine()
+        {
+            Device device = new Device(null);
+            device.Files[Eldarix.SPLMainSourcePath] = CompileSPL(SPLSource).ZippedSource.ToArray();
+            using (device)
+                WithDevice(device, () =>
+                {
+                    Item(Part("SPLSource"), "menuitemSPLSourceRead").PerformClick();
+                    Assert.True(WaitFor(() => form.MdiParent.MdiChildren.OfType<TextForm>().Any()));
+                    Assert.Equal(SPLSource, AllControls(form.MdiParent.MdiChildren.OfType<TextForm>().Single()).OfType<TextBox>().Single().Text);
+
+                    Item(Part("SPLSource"), "menuitemSPLSourceEdit").PerformClick();
+                    SPLSourceForm editor = form.MdiParent.MdiChildren.OfType<SPLSourceForm>().Single();
+                    TextBox text = AllControls(editor).OfType<TextBox>().Single();
+                    string changed = SPLSource.Replace("MOV W1, 100", "MOV W1, 200");
+                    text.Text = changed;
+                    editor.Activate();
+                    string done = null;
+                    OnMessageBox(t => done = t);
+                    ToolStripMenuItem saveToDevice = ((ToolStripMenuItem)form.MdiParent.MainMenuStrip.Items[0]).DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == K2configStrings("Menu_FileSaveToDevice"));
+                    saveToDevice.PerformClick();
+                    Assert.True(WaitFor(() => done != null), "nothing was written");
+                    Evrivik.SPL.ASM.Compiler expected = CompileSPL(changed);
+                    Assert.Equal(expected.Code.ToArray(), device.Files["0:/spl/main.spx"]);
+                    Assert.Equal(expected.Resource.ToArray(), device.Files["0:/spl/main.spr"]);
+                    Assert.Equal(changed, System.Text.Encoding.UTF8.GetString(Evrivik.Utils.UnzipFile(device.Files[Eldarix.SPLMainSourcePath], "main.spa").ToArray()));
+
+                    text.Text = changed.Replace("JMP start", "JMP nowhere");
+                    string refused = null;
+                    OnMessageBox(t => refused = t);
+                    saveToDevice.PerformClick();
+                    Assert.True(WaitFor(() => refused != null));
+                    Assert.StartsWith(string.Format(K2configStrings("CompileError_Format"), 4, string.Empty), refused);
+                    Assert.Equal(changed, System.Text.Encoding.UTF8.GetString(Evrivik.Utils.UnzipFile(device.Files[Eldarix.SPLMainSourcePath], "main.spa").ToArray()));
+                });
+        }
+
+        [Fact]
+        public void TheSettingsLibraryTheConfigurationNamesOrOneChosenIsWrittenToTheDevicesTemplateFile()
+        {
+            Evrivik.Config5.Templates.ConfigurationTemplateList named = new Evrivik.Config5.Templates.ConfigurationTemplateList { Type = Evrivik.Config5.Templates.ConfigurationTemplateListType.Configuration, Name = "Named" };
+            Evrivik.Config5.Templates.ConfigurationTemplateList chosen = new Evrivik.Config5.Templates.ConfigurationTemplateList { Type = Evrivik.Config5.Templates.ConfigurationTemplateListType.Configuration, Name = "Chosen" };
+            Directory.CreateDirectory(DeviceTemplates.PersonalFolder);
+            string namedFile = Path.Combine(DeviceTemplates.PersonalFolder, "named.templx"), chosenFile = Path.Combine(dir, "chosen.templx");
+            Evrivik.Config5.Templates.ConfigurationTemplatesManager.Save(namedFile, named);
+            Evrivik.Config5.Templates.ConfigurationTemplatesManager.Save(chosenFile, chosen);
+            Configuration configuration = new Configuration(Globals.GetConfDefinition(ConfDefinition.EldarixConfiguration)) { ConfigurationTemplateGuid = named.Guid };
+            Device device = new Device(null);
+            device.Binaries[PacketL7.IOA_Configuration] = configuration.ToBinary();
+            Func<Guid> written = () => Evrivik.Config5.Templates.TemplatesBinaryHeader.FromBuffer(new BinaryBuffer(device.Files[Eldarix.TemplateBinaryPath]), 0).ConfigurationTemplateGuid;
+            using (device)
+                WithDevice(device, () =>
+                {
+                    Click(Part("Configuration"), "menuitemConfigurationWriteTemplatesAuto");
+                    Assert.Equal(named.Guid, written());
+                    byte[] file = device.Files[Eldarix.TemplateBinaryPath];
+                    Assert.Equal(File.ReadAllBytes(namedFile), file.Skip(file.Length - (int)new System.IO.FileInfo(namedFile).Length));
+                    OnFileDialog(Field<OpenFileDialog>(form, "dialogOpenFile"), chosenFile);
+                    Click(Part("Configuration"), "menuitemConfigurationWriteTemplatesManual");
+                    Assert.Equal(chosen.Guid, written());
+                });
+        }
     }
 }

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Evrivik;
 using Evrivik.Classes;
 using Evrivik.Config5;
+using Evrivik.Config5.Templates;
 using Evrivik.Devices;
 using Evrivik.Encoding;
 using Evrivik.Protocols;
@@ -982,8 +983,42 @@ namespace K2config
             WriteServiceBinary(ioa, sender);
         }
 
-        private void menuitemConfigurationWriteTemplatesAuto_Click(object sender, EventArgs e) { }
-        private void menuitemConfigurationWriteTemplatesManual_Click(object sender, EventArgs e) { }
+        /// <summary>Writes the settings library that the device's configuration names to the device's template file.</summary>
+        private void menuitemConfigurationWriteTemplatesAuto_Click(object sender, EventArgs e)
+        {
+            WithConfiguration(delegate(ConnectionUIData data)
+            {
+                string fileName;
+                ConfigurationTemplateList list = DeviceTemplates.Load(this, data, false, out fileName);
+                if (list != null)
+                    WriteTemplateFile(data.Connection, list.Guid, fileName, sender);
+            });
+        }
+
+        /// <summary>Writes a library the user picks to the device's template file.</summary>
+        private void menuitemConfigurationWriteTemplatesManual_Click(object sender, EventArgs e)
+        {
+            this.dialogOpenFile.Filter = Evrivik.Utils.CreateDialogFilter(Strings.TemplateLibraries, "*" + ConfigurationTemplatesManager.FileExtension, true, true);
+            this.dialogOpenFile.FileName = string.Empty;
+            if (this.dialogOpenFile.ShowDialog(this) != DialogResult.OK)
+                return;
+            ConfigurationTemplateList list;
+            try
+            {
+                list = ConfigurationTemplatesManager.Load(this.dialogOpenFile.FileName);
+            }
+            catch (Exception ex)
+            {
+                ExceptionForm.Show(this, ex, false);
+                return;
+            }
+            WriteTemplateFile(SelectedConnection, list.Guid, this.dialogOpenFile.FileName, sender);
+        }
+
+        private void WriteTemplateFile(Connection connection, Guid guid, string libraryFile, object item)
+        {
+            RunSetAction(connection.CreateWriteServiceBinaryAction(PacketL7.IOA_FileTransfer, Eldarix.TemplateBinaryPath, DeviceTemplates.CreateTemplateFile(guid, libraryFile)), item);
+        }
 
         private void contextmenuUsers_Opening(object sender, CancelEventArgs e)
         {
@@ -1339,8 +1374,34 @@ namespace K2config
 
         #region SPL source, data flash
 
-        private void menuitemSPLSourceEdit_Click(object sender, EventArgs e) { }
-        private void menuitemSPLSourceRead_Click(object sender, EventArgs e) { }
+        /// <summary>Reads the device's SPL source (the zipped source the SPL compiler makes) into the connection's sources; then runs read with it.</summary>
+        private void ReadSPLSource(ConnectionUIData data, MethodInvoker<SPLSourceInformation> read)
+        {
+            string remote = Eldarix.SPLMainSourcePath;
+            RunAction(data.Connection.CreateReadServiceBinaryAction(PacketL7.IOA_FileTransfer, remote), delegate(EvrivikAction action)
+            {
+                // Each connection's sources are unzipped into a temporary folder of their own.
+                string folder = Path.Combine(Path.GetTempPath(), "K2config", data.Connection.Guid.ToString("N"));
+                read(data.SPLSources.Merge(remote, new BinaryBuffer(action.Data), folder));
+            });
+        }
+
+        /// <summary>Opens the source in the editor, read from the device first where it has not been.</summary>
+        private void menuitemSPLSourceEdit_Click(object sender, EventArgs e)
+        {
+            ConnectionUIData data = SelectedUIData;
+            SPLSourceInformation information = data.SPLSources[FileInfo.GetFileName(Eldarix.SPLMainSourcePath)];
+            if (information != null)
+                ShowDocument(new SPLSourceForm(information));
+            else
+                ReadSPLSource(data, read => ShowDocument(new SPLSourceForm(read)));
+        }
+
+        /// <summary>Reads the source and shows its text.</summary>
+        private void menuitemSPLSourceRead_Click(object sender, EventArgs e)
+        {
+            ReadSPLSource(SelectedUIData, read => ShowDocument(new TextForm(string.Format(Strings.FormTextWithConnection, read.Name, SelectedConnection.Text), read.Text)));
+        }
 
         private void menuitemDataflashInformation_Click(object sender, EventArgs e)
         {

@@ -1180,15 +1180,7 @@ namespace K2config
             }
             if (!CheckWriteConnection())
                 return;
-            byte[] library = File.ReadAllBytes(this.templateInformation.Filename);
-            TemplatesBinaryHeader header = new TemplatesBinaryHeader();
-            header.ConfigurationTemplateGuid = this.templateList.Guid;
-            using (MD5 md5 = MD5.Create())
-                header.ConfigurationTemplateHash = md5.ComputeHash(library);
-            BinaryBuffer buffer = new BinaryBuffer();
-            header.WriteToBuffer(buffer, 0);
-            buffer.SetBlock(header.DataOffset, library);
-            EvrivikAction action = this.connection.CreateWriteServiceBinaryAction(PacketL7.IOA_FileTransfer, Eldarix.TemplateBinaryPath, buffer.ToArray());
+            EvrivikAction action = this.connection.CreateWriteServiceBinaryAction(PacketL7.IOA_FileTransfer, Eldarix.TemplateBinaryPath, DeviceTemplates.CreateTemplateFile(this.templateList.Guid, this.templateInformation.Filename));
             action.Caption = this.toolmenuitemWriteConfigurationTemplate.Text;
             RunDeviceAction(action, ShowActionResult);
         }

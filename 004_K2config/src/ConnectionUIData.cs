@@ -6,16 +6,19 @@ namespace K2config
 {
     /// <summary>
     /// What the device menus of one connection share: the service binaries read from the device,
-    /// its configuration and the window that edits it.
+    /// its configuration and the window that edits it, and its SPL sources.
     /// </summary>
     public class ConnectionUIData
     {
         private readonly Connection connection;
         private readonly Dictionary<uint, byte[]> binaries = new Dictionary<uint, byte[]>();
 
+        private readonly SPLSourceList splSources;
+
         public ConnectionUIData(Connection connection)
         {
             this.connection = connection;
+            this.splSources = new SPLSourceList(this) { Connection = connection };
         }
 
         public Connection Connection
@@ -34,5 +37,11 @@ namespace K2config
 
         /// <summary>The window that edits the device's configuration; null while none is open.</summary>
         public ConfigurationForm ConfigurationForm { get; set; }
+
+        /// <summary>The SPL sources read from the device.</summary>
+        internal SPLSourceList SPLSources
+        {
+            get { return this.splSources; }
+        }
     }
 }

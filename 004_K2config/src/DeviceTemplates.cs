@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Security.Cryptography;
 using System.Windows.Forms;
 using Evrivik.Classes;
 using Evrivik.Config5;
@@ -89,6 +90,23 @@ namespace K2config
                 ExceptionForm.Show(owner, ex, false);
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The device's template file (Eldarix.TemplateBinaryPath): a header naming the settings library by its Guid and
+        /// the MD5 hash of its file, then the file.
+        /// </summary>
+        public static byte[] CreateTemplateFile(Guid guid, string libraryFile)
+        {
+            byte[] library = File.ReadAllBytes(libraryFile);
+            TemplatesBinaryHeader header = new TemplatesBinaryHeader();
+            header.ConfigurationTemplateGuid = guid;
+            using (MD5 md5 = MD5.Create())
+                header.ConfigurationTemplateHash = md5.ComputeHash(library);
+            BinaryBuffer buffer = new BinaryBuffer();
+            header.WriteToBuffer(buffer, 0);
+            buffer.SetBlock(header.DataOffset, library);
+            return buffer.ToArray();
         }
 
         /// <summary>

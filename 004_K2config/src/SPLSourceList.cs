@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using SPLASM;
 using Evrivik.Classes;
 using Evrivik.Protocols;
 using System.Collections.Generic;
