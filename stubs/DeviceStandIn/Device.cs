@@ -57,21 +57,25 @@ namespace DeviceStandIn
         private TcpListener listener;
         private Socket udp;
 
-        /// <summary>A device holding the files of dataFolder (if any): "IOA.bin" is the service binary of that IOA, any other file a device file.</summary>
+        /// <summary>
+        /// A device holding the files of dataFolder (if any): "IOA.bin" is the service binary of that IOA, any other file a
+        /// device file; a file in a subfolder is on the drive the subfolder names (0/spl/main.spa is 0:/spl/main.spa).
+        /// </summary>
         public Device(string dataFolder)
         {
             // The users' serial numbers list starts empty.
             Binaries[PacketL7.IOA_SerialNumbersList] = new byte[0];
             if (dataFolder == null)
                 return;
-            foreach (string path in Directory.GetFiles(dataFolder))
+            foreach (string path in Directory.GetFiles(dataFolder, "*", SearchOption.AllDirectories))
             {
-                string name = Path.GetFileName(path);
+                string name = path.Substring(dataFolder.TrimEnd(Path.DirectorySeparatorChar).Length + 1).Replace(Path.DirectorySeparatorChar, '/');
                 uint ioa;
                 if (name.EndsWith(".bin") && uint.TryParse(Path.GetFileNameWithoutExtension(name), out ioa))
                     Binaries[ioa] = File.ReadAllBytes(path);
                 else
-                    Files[name] = File.ReadAllBytes(path);
+                    // A file in a subfolder is on the drive the subfolder names: 0/spl/main.spa is 0:/spl/main.spa.
+                    Files[name.Contains("/") ? name.Insert(name.IndexOf('/'), ":") : name] = File.ReadAllBytes(path);
             }
         }
 
@@ -105,7 +109,7 @@ namespace DeviceStandIn
             Serve(client);
         }
 
-        /// <summary>A value that changes on the device itself: kept, archived and, in spontaneous mode, sent to every peer.</summary>
+        /// <summary>A value of the device that changes, by itself or by a command: kept, archived and, in spontaneous mode, sent to every peer.</summary>
         public void SetValue(PacketL7Data value)
         {
             lock (Sync)

@@ -160,9 +160,9 @@ namespace DeviceStandIn
             string name = packet.ValueType == PacketL7ValueType.ShortBinary ? Utils.NullStringToString(data.Data) : null;
             bool ok = true;
             byte[] file;
-            // A data point's value; the IOAs below are the device's own (service packets).
+            // A data point's value changes as any value of the device does; the IOAs below are the device's own (service packets).
             if (!packet.IsService)
-                device.Store(data);
+                device.SetValue(data);
             else switch (data.IOA)
             {
                 case PacketL7.IOA_ModemState:
