@@ -388,24 +388,30 @@ namespace K2config
         #region Device actions
 
         /// <summary>
-        /// Runs an action on its connection. It completes on the connection's thread: done gets it on the
-        /// window's thread when it succeeded; a failure is shown to the user.
+        /// Adds an action to its connection. It completes on the connection's thread: completed gets it on
+        /// the window's thread (while the window has a handle).
         /// </summary>
+        public static void RunAction(Control window, EvrivikAction action, MethodInvoker<EvrivikAction> completed)
+        {
+            action.Completed += delegate(EvrivikAction done)
+            {
+                if (window.IsHandleCreated)
+                    window.BeginInvoke(completed, done);
+            };
+            action.Connection.AddAction(action);
+        }
+
+        /// <summary>Runs an action on its connection: done gets it on the window's thread when it succeeded; a failure is shown to the user.</summary>
         private void RunAction(EvrivikAction action, ActionEventHandler done)
         {
             string caption = SelectedPartText;
-            action.Completed += delegate(EvrivikAction completed)
+            RunAction(this, action, delegate(EvrivikAction completed)
             {
-                if (this.IsHandleCreated)
-                    this.BeginInvoke(new MethodInvoker(delegate
-                    {
-                        if (completed.State == ActionState.CompletedOK && completed.ErrorCode == 0)
-                            done(completed);
-                        else
-                            MessageBox.Show(this, string.Format(Strings.ActionFailed_Format, caption, completed.ErrorMessage), Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    }));
-            };
-            action.Connection.AddAction(action);
+                if (completed.State == ActionState.CompletedOK && completed.ErrorCode == 0)
+                    done(completed);
+                else
+                    MessageBox.Show(this, string.Format(Strings.ActionFailed_Format, caption, completed.ErrorMessage), Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            });
         }
 
         /// <summary>Runs a setting action; its success is shown with the item's text.</summary>
@@ -439,11 +445,16 @@ namespace K2config
         /// <summary>Asks for a file to write to the device; its bytes, or null when the user cancels or it cannot be read.</summary>
         private byte[] AskFile(string filter)
         {
+            string fileName = AskFileName(filter);
+            return fileName != null ? ReadFile(fileName) : null;
+        }
+
+        /// <summary>Asks for a file of the computer; null when the user cancels.</summary>
+        private string AskFileName(string filter)
+        {
             this.dialogOpenFile.Filter = filter;
             this.dialogOpenFile.FileName = string.Empty;
-            if (this.dialogOpenFile.ShowDialog(this) != DialogResult.OK)
-                return null;
-            return ReadFile(this.dialogOpenFile.FileName);
+            return this.dialogOpenFile.ShowDialog(this) == DialogResult.OK ? this.dialogOpenFile.FileName : null;
         }
 
         /// <summary>The bytes of a file to write to the device: a software in Intel HEX is converted; null (and an error shown) when it cannot be read.</summary>
@@ -486,9 +497,7 @@ namespace K2config
         /// <summary>Opens a document window beside this one in the main window.</summary>
         private void ShowDocument(Form form)
         {
-            form.MdiParent = this.MdiParent;
-            form.Show();
-            form.Activate();
+            ((MainForm)this.MdiParent).ShowDocument(form);
         }
 
         /// <summary>
@@ -998,21 +1007,20 @@ namespace K2config
         /// <summary>Writes a library the user picks to the device's template file.</summary>
         private void menuitemConfigurationWriteTemplatesManual_Click(object sender, EventArgs e)
         {
-            this.dialogOpenFile.Filter = Evrivik.Utils.CreateDialogFilter(Strings.TemplateLibraries, "*" + ConfigurationTemplatesManager.FileExtension, true, true);
-            this.dialogOpenFile.FileName = string.Empty;
-            if (this.dialogOpenFile.ShowDialog(this) != DialogResult.OK)
+            string fileName = AskFileName(Evrivik.Utils.CreateDialogFilter(Strings.TemplateLibraries, "*" + ConfigurationTemplatesManager.FileExtension, true, true));
+            if (fileName == null)
                 return;
             ConfigurationTemplateList list;
             try
             {
-                list = ConfigurationTemplatesManager.Load(this.dialogOpenFile.FileName);
+                list = ConfigurationTemplatesManager.Load(fileName);
             }
             catch (Exception ex)
             {
                 ExceptionForm.Show(this, ex, false);
                 return;
             }
-            WriteTemplateFile(SelectedConnection, list.Guid, this.dialogOpenFile.FileName, sender);
+            WriteTemplateFile(SelectedConnection, list.Guid, fileName, sender);
         }
 
         private void WriteTemplateFile(Connection connection, Guid guid, string libraryFile, object item)

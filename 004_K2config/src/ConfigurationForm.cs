@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using Evrivik;
@@ -565,12 +564,7 @@ namespace K2config
         /// <summary>Runs an action on the connection; completed runs on the window's thread (the connection's events come from its own).</summary>
         private void RunDeviceAction(EvrivikAction action, MethodInvoker<EvrivikAction> completed)
         {
-            action.Completed += delegate(EvrivikAction done)
-            {
-                if (this.IsHandleCreated)
-                    this.BeginInvoke(completed, done);
-            };
-            this.connection.AddAction(action);
+            ActiveConnectionsForm.RunAction(this, action, completed);
         }
 
         private void ShowActionResult(EvrivikAction action)

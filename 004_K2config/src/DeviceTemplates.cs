@@ -148,20 +148,16 @@ namespace K2config
             byte[] binary = data.Configuration.ToBinary();
             SetGuid(data.Configuration, monitoring, old);
             EvrivikAction action = data.Connection.CreateSendConfigurationAction(binary);
-            action.Completed += delegate(EvrivikAction completed)
+            ActiveConnectionsForm.RunAction(owner, action, delegate(EvrivikAction completed)
             {
-                owner.BeginInvoke(new MethodInvoker(delegate
+                if (completed.State != ActionState.CompletedOK)
                 {
-                    if (completed.State != ActionState.CompletedOK)
-                    {
-                        MessageBox.Show(owner, completed.ErrorMessage, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return;
-                    }
-                    ActiveConnectionsForm.Instance.KeepServiceBinary(data.Connection, PacketL7.IOA_Configuration, binary);
-                    MessageBox.Show(owner, done, Strings.Information, MessageBoxButtons.OK, MessageBoxIcon.Information);
-                }));
-            };
-            data.Connection.AddAction(action);
+                    MessageBox.Show(owner, completed.ErrorMessage, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+                ActiveConnectionsForm.Instance.KeepServiceBinary(data.Connection, PacketL7.IOA_Configuration, binary);
+                MessageBox.Show(owner, done, Strings.Information, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            });
         }
 
         /// <summary>A dialog listing the libraries by caption, the current one selected; null when cancelled.</summary>

@@ -71,12 +71,7 @@ namespace K2config
             DeviceDataPoint point = (DeviceDataPoint)item.Tag;
             item.SubItems[ColumnValue].Text = item.SubItems[ColumnTime].Text = string.Empty;
             EvrivikAction action = this.data.Connection.CreateGetDataAction(false, point.Address);
-            action.Completed += delegate(EvrivikAction completed)
-            {
-                if (this.IsHandleCreated)
-                    this.BeginInvoke(new MethodInvoker(delegate { ShowValue(item, point, completed); }));
-            };
-            this.data.Connection.AddAction(action);
+            ActiveConnectionsForm.RunAction(this, action, completed => ShowValue(item, point, completed));
         }
 
         private void ShowValue(ListViewItem item, DeviceDataPoint point, EvrivikAction action)

@@ -102,18 +102,13 @@ namespace K2config
         /// <summary>Runs the action; when it ends, the window says how (done is shown on success) and runs completed.</summary>
         private void Run(EvrivikAction action, string done, MethodInvoker completed)
         {
-            action.Completed += delegate(EvrivikAction ended)
+            ActiveConnectionsForm.RunAction(this, action, delegate(EvrivikAction ended)
             {
-                if (this.IsHandleCreated)
-                    this.BeginInvoke(new MethodInvoker(delegate
-                    {
-                        bool ok = ended.State == ActionState.CompletedOK;
-                        this.labelStatus.Text = ok ? done : ended.ErrorMessage;
-                        if (ok && completed != null)
-                            completed();
-                    }));
-            };
-            this.data.Connection.AddAction(action);
+                bool ok = ended.State == ActionState.CompletedOK;
+                this.labelStatus.Text = ok ? done : ended.ErrorMessage;
+                if (ok && completed != null)
+                    completed();
+            });
         }
 
         /// <summary>Spontaneous data come on the connection's thread; the panels take them on the window's.</summary>

@@ -100,18 +100,13 @@ namespace K2config
         private void Write(string remote, BinaryBuffer data, MethodInvoker done)
         {
             EvrivikAction action = Connection.CreateWriteServiceBinaryAction(PacketL7.IOA_FileTransfer, remote, data.ToArray());
-            action.Completed += delegate(EvrivikAction completed)
+            ActiveConnectionsForm.RunAction(this, action, delegate(EvrivikAction completed)
             {
-                if (this.IsHandleCreated)
-                    this.BeginInvoke(new MethodInvoker(delegate
-                    {
-                        if (completed.State == ActionState.CompletedOK && completed.ErrorCode == 0)
-                            done();
-                        else
-                            MessageBox.Show(this, string.Format(Strings.ActionFailed_Format, remote, completed.ErrorMessage), Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    }));
-            };
-            Connection.AddAction(action);
+                if (completed.State == ActionState.CompletedOK && completed.ErrorCode == 0)
+                    done();
+                else
+                    MessageBox.Show(this, string.Format(Strings.ActionFailed_Format, remote, completed.ErrorMessage), Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            });
         }
     }
 }
