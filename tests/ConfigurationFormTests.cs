@@ -229,14 +229,21 @@ namespace Evrivik.Tests
                 Assert.Same(points().Nodes[3], tree.SelectedNode);
                 Click(form, "menuitemClone");
                 Assert.Equal(5, points().Nodes.Count);
+                ConfObject clone = (ConfObject)tree.SelectedNode.Tag;
                 Click(form, "menuitemDelete");
                 Assert.Equal(new[] { "Input 1", "Input 2", "Input 3", "Input" }, Children(points()));
+                // The grid and the toolbar show what is selected now, not the deleted object.
+                ConfObject selected = tree.SelectedNode != null ? tree.SelectedNode.Tag as ConfObject : null;
+                Assert.DoesNotContain(Grid(form).Rows.Cast<DataGridViewRow>(), row => row.Tag == clone);
+                Assert.Equal(selected != null ? selected.Caption : string.Empty, Field<ToolStripItem>(form, "toolbuttonItem").Text);
 
                 // Rename in the tree, then move up and down, drag, previous and next.
+                tree.SelectedNode = points().Nodes[3];
                 points().Nodes[3].BeginEdit();
                 Field<TextBox>(tree, "edit_text_box").Text = "Pump";
                 points().Nodes[3].EndEdit(false);
                 Assert.Equal("Pump", points().Nodes[3].Text);
+                Assert.Equal("Pump", Field<ToolStripItem>(form, "toolbuttonItem").Text);
                 tree.SelectedNode = points().Nodes[3];
                 Click(form, "toolbuttonMoveItemUp");
                 Click(form, "toolbuttonMoveItemUp");

@@ -253,14 +253,16 @@ namespace Evrivik.Tests
                     Assert.StartsWith("00000000  000102030405060708090A0B0C0D0E0F", log);
                     Assert.Contains("00000010  10111213", log);
                     Click(Part("SystemLog"), "menuitemSystemLogEraseAll", DialogResult.Yes);
-                    Assert.False(device.Binaries.ContainsKey(PacketL7.IOA_SystemLog));
+                    Assert.Empty(device.Binaries[PacketL7.IOA_SystemLog]);
 
                     Item(Part("SystemVariables"), "menuitemSystemVariablesRead").PerformClick();
                     SystemVariablesForm variables = form.MdiParent.MdiChildren.OfType<SystemVariablesForm>().Single();
                     Assert.Same(connection, variables.Connection);
                     Assert.True(WaitFor(() => Field<DataGridView>(variables, "gridData").Rows.Count == 2));
                     Click(Part("SystemVariables"), "menuitemSystemVariablesEraseAll", DialogResult.Yes);
-                    Assert.False(device.Binaries.ContainsKey(PacketL7.IOA_SystemVariables));
+                    // Refresh shows the erased list empty.
+                    Field<ToolStripButton>(variables, "buttonRefresh").PerformClick();
+                    Assert.True(WaitFor(() => Field<DataGridView>(variables, "gridData").Rows.Count == 0), "Refresh kept the erased variables");
                 });
         }
 

@@ -114,6 +114,8 @@ namespace K2config
         private void FillTree()
         {
             this.treeviewConfig.BeginUpdate();
+            // Nothing stays selected: Mono keeps a removed node as the selected one.
+            this.treeviewConfig.SelectedNode = null;
             this.treeviewConfig.Nodes.Clear();
             this.treeviewConfig.ImageList = Globals.ImlData.Images;
             foreach (ConfSection section in this.configuration.Definition.Sections)
@@ -247,6 +249,8 @@ namespace K2config
             TreeNode node = FindObjectNode(obj);
             if (node != null)
                 UpdateObjectNode(node);
+            if (obj == SelectedObject)
+                this.toolbuttonItem.Text = obj.Caption;
             foreach (DataGridViewRow row in this.gridData.Rows)
                 if (row.Tag == obj)
                     UpdateRow(row);
@@ -394,6 +398,8 @@ namespace K2config
             FillTree();
             if (selected != null)
                 SelectObject(selected);
+            else
+                ShowSelection();
         }
 
         /// <summary>An object moved within its section: the tree takes its new order.</summary>
@@ -1118,6 +1124,12 @@ namespace K2config
         }
 
         private void treeviewConfig_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            ShowSelection();
+        }
+
+        /// <summary>The toolbar, the grid, the template view and the status bar show the selected node.</summary>
+        private void ShowSelection()
         {
             ConfSection section = SelectedSection;
             ConfObject obj = SelectedObject;

@@ -197,11 +197,12 @@ namespace DeviceStandIn
                 case PacketL7.IOA_FormatDrive:
                     device.Files.Clear();
                     break;
+                // An erased system log or variables list is an empty one.
                 case PacketL7.IOA_EraseAll_SystemLog:
-                    device.Binaries.Remove(PacketL7.IOA_SystemLog);
+                    device.Binaries[PacketL7.IOA_SystemLog] = new byte[0];
                     break;
                 case PacketL7.IOA_EraseAll_SystemVariables:
-                    device.Binaries.Remove(PacketL7.IOA_SystemVariables);
+                    device.Binaries[PacketL7.IOA_SystemVariables] = new byte[0];
                     break;
                 case PacketL7.IOA_EraseOne_SystemVariable:
                     EraseSystemVariable(Convert.ToUInt32(data.Value));
