@@ -616,14 +616,14 @@ namespace Evrivik.Classes
 			// name is not checked, and children without a name attribute are skipped.
 			for (XmlNode secNode = node.FirstChild; secNode != null; secNode = secNode.NextSibling)
 			{
-				XmlAttribute attr = secNode.Attributes["name"];
+				XmlAttribute attr = (secNode.Attributes != null) ? secNode.Attributes["name"] : null;
 				if (attr != null)
 				{
 					string secName = attr.Value;
 
 					for (XmlNode prmNode = secNode.FirstChild; prmNode != null; prmNode = prmNode.NextSibling)
 					{
-						attr = prmNode.Attributes["name"];
+						attr = (prmNode.Attributes != null) ? prmNode.Attributes["name"] : null;
 						if (attr != null)
 						{
 							string paramName = attr.Value;
