@@ -66,7 +66,12 @@ namespace Evrivik.Protocols {
                             if ((MaxBufferSize - bufferEnd) >= bytes) {
                                 Array.Copy(tempBuffer, 0, buffer, bufferEnd, bytes);
                                 bufferEnd += bytes;
-                                bytesToRead = bufferEnd - bufferStart;
+                                bytesToRead += bytes;
+                                // Unread data that the new chunk overwrote is dropped.
+                                if (bytesToRead > MaxBufferSize) {
+                                    bytesToRead = MaxBufferSize;
+                                    bufferStart = (bufferEnd >= MaxBufferSize) ? 0 : bufferEnd;
+                                }
                             }
                             else {
                                 // Wrap case. Example: bufferEnd 260000 and 8192 bytes read. The
@@ -368,7 +373,12 @@ namespace Evrivik.Protocols {
                             if ((MaxBufferSize - bufferEnd) >= bytes) {
                                 Array.Copy(tempBuffer, 0, buffer, bufferEnd, bytes);
                                 bufferEnd += bytes;
-                                bytesToRead = bufferEnd - bufferStart;
+                                bytesToRead += bytes;
+                                // Unread data that the new chunk overwrote is dropped.
+                                if (bytesToRead > MaxBufferSize) {
+                                    bytesToRead = MaxBufferSize;
+                                    bufferStart = (bufferEnd >= MaxBufferSize) ? 0 : bufferEnd;
+                                }
                             }
                             else {
                                 int aux = MaxBufferSize - bufferEnd;
@@ -534,6 +544,7 @@ namespace Evrivik.Protocols {
                     // socket.
                     stream = new System.Net.Sockets.NetworkStream(socket, true);
                     wasOpened = true;
+                    stopThread = false;
                     thread = new Thread(Reader);
                     thread.IsBackground = true;
                     thread.Start();
@@ -608,11 +619,12 @@ namespace Evrivik.Protocols {
             bufferEnd = 0;
             bytesToRead = 0;
 
-            // If the bind fails (for example, the port is in use), the exception escapes the
-            // thread before the try block.
-            System.Net.Sockets.UdpClient udpServer = new System.Net.Sockets.UdpClient(port);
+            // If the bind fails (for example, the port is in use), the reader ends and the device
+            // reports a lost connection.
+            System.Net.Sockets.UdpClient udpServer = null;
             System.Net.IPEndPoint sender = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
             try {
+                udpServer = new System.Net.Sockets.UdpClient(port);
                 while (stopThread == false) {
                     if ((udpServer.Available > 0)) {
                             byte[] aux = null;
@@ -624,7 +636,12 @@ namespace Evrivik.Protocols {
                                     bytes = aux.Length;
                                     Array.Copy(aux, 0, buffer, bufferEnd, bytes);
                                     bufferEnd += bytes;
-                                    bytesToRead = bufferEnd - bufferStart;
+                                    bytesToRead += bytes;
+                                    // Unread data that the new datagram overwrote is dropped.
+                                    if (bytesToRead > MaxBufferSize) {
+                                        bytesToRead = MaxBufferSize;
+                                        bufferStart = (bufferEnd >= MaxBufferSize) ? 0 : bufferEnd;
+                                    }
                             }
                             else {
                                 int aux2 = MaxBufferSize - bufferEnd;
@@ -655,7 +672,9 @@ namespace Evrivik.Protocols {
             stopThread = true;
             lock (syncObject) {
                 try {
-                    udpServer.Close();
+                    if (udpServer != null) {
+                        udpServer.Close();
+                    }
                     // Closing udpClient and then setting it to null makes IsOpen false, so later
                     // calls report a lost connection.
                     udpClient.Close();
@@ -803,6 +822,7 @@ namespace Evrivik.Protocols {
                 udpClient.Connect(address, port);
 
                 wasOpened = true;
+                stopThread = false;
                 thread = new Thread(Reader);
                 thread.IsBackground = true;
                 thread.Start();
