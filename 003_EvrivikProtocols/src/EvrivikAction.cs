@@ -321,6 +321,7 @@ namespace Evrivik.Protocols
                 // every other path leaves on the first pass.
                 do
                 {
+                    leaveProcess = false;
                     switch (this.Current.Type)
                     {
                         case Layer7ActionType.ReceiveActivationAck:
