@@ -451,6 +451,7 @@ namespace Evrivik.Protocols
 		/// </summary>
 		public void Open()
 		{
+			Boolean created = false;
 			try
 			{
 				if (!FTD2XXDevice.IsFTD2XXLibraryPresent)
@@ -460,6 +461,7 @@ namespace Evrivik.Protocols
 				if (this.ftdi == null)
 				{
 					this.ftdi = new FTDI();
+					created = true;
 					FTDI.FT_STATUS status = this.ftdi.OpenByLocation(this.ftdiLocationId);
 					if (status != FTDI.FT_STATUS.FT_OK)
 						throw new Exception(String.Format("FTDI.OpenByLocation({0}) error {1}", this.ftdiLocationId, status));
@@ -486,13 +488,29 @@ namespace Evrivik.Protocols
 					// as a lost connection.
 					this.wasOpened = true;
 
+					this.stopThread = false;
 					this.thread = new Thread(this.Reader);
 					this.thread.IsBackground = true;
 					this.thread.Start();
+					created = false;
 				}
 			}
 			catch (Exception exception)
 			{
+				if (created)
+				{
+					lock (this.syncFtdi)
+					{
+						try
+						{
+							this.ftdi.Close();
+						}
+						catch
+						{
+						}
+						this.ftdi = null;
+					}
+				}
 				throw new ConnectionException(exception.Message, exception);
 			}
 		}
