@@ -258,13 +258,16 @@ namespace Evrivik.Protocols
                 // other queued packet is sent.
                 if (PacketNeedAck == null)
                 {
-                    if (SendPackets.Count > 0)
+                    lock (SendPackets.SyncRoot)
                     {
-                        pair = SendPackets.Dequeue() as PacketL2Pair;
-                    }
-                    else
-                    {
-                        pair = null;
+                        if (SendPackets.Count > 0)
+                        {
+                            pair = SendPackets.Dequeue() as PacketL2Pair;
+                        }
+                        else
+                        {
+                            pair = null;
+                        }
                     }
                     if (pair != null && pair.First != null && ChildLayer != null)
                     {
@@ -750,18 +753,18 @@ namespace Evrivik.Protocols
                                                     s.DestinationPhysicalAddress = packet.DestinationPhysicalAddress;
                                                     s.SourcePhysicalAddress = packet.SourcePhysicalAddress;
                                                     s.Layer2Protocol = packet.Layer2Protocol;
-                                                    // In Evrivik mode every packet with a layer 2 or
-                                                    // layer 3 header is treated as foreign and only
-                                                    // raised as intercepted; otherwise the destination
+                                                    // In Evrivik mode packets with a layer 2 or
+                                                    // layer 3 header are accepted without an address
+                                                    // check; otherwise the destination
                                                     // must equal this node's own source address.
-                                                    ignore |= (RFiType == Layer2RFiType.Evrivik) || (s.DestinationPhysicalAddress != SourcePhysicalAddress);
+                                                    ignore |= (RFiType != Layer2RFiType.Evrivik) && (s.DestinationPhysicalAddress != SourcePhysicalAddress);
                                                 }
                                                 if (packet.IsLayer3Header)
                                                 {
                                                     s.DestinationLogicalAddress = packet.DestinationLogicalAddress;
                                                     s.SourceLogicalAddress = packet.SourceLogicalAddress;
                                                     s.Layer3Protocol = packet.Layer3Protocol;
-                                                    ignore |= (RFiType == Layer2RFiType.Evrivik) || (s.DestinationLogicalAddress != SourceLogicalAddress);
+                                                    ignore |= (RFiType != Layer2RFiType.Evrivik) && (s.DestinationLogicalAddress != SourceLogicalAddress);
                                                 }
                                             }
                                         }
