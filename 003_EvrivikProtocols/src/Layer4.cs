@@ -370,7 +370,8 @@ namespace Evrivik.Protocols
 								{
 									// A setup packet carries a 1-byte receive window followed by a
 									// 4-byte timeout. It is applied only when it is exactly 5
-									// bytes long, and its id is not recorded as received.
+									// bytes long, and its id is recorded as received and confirmed
+									// at once.
 									if (packet.DataLength == 5)
 									{
 										BinaryBuffer buffer = new BinaryBuffer(packet.Data);
@@ -378,6 +379,14 @@ namespace Evrivik.Protocols
 										CurrentMaxReceivedPacketsCount = buffer.GetByte(0);
 										CurrentMaxTimeout = buffer.GetUInt32(1);
 									}
+									lastReceivedId = packet.Id;
+									lastReceivedPacketTicks = Environment.TickCount;
+
+									packet = new PacketL4();
+									packet.Control = PacketL4.CTR_Ack;
+									packet.Id = lastReceivedId;
+									packet.Type = PacketL4.ACK_Ok;
+									AckPackets.Enqueue(new PacketL4Pair(packet, pair.Second));
 								}
 								else
 								{
