@@ -450,7 +450,7 @@ namespace Evrivik.Protocols {
         }
         
         // Calculate CRC
-        this.computedCrc16 = CRC16.Get(ms, (this.UsePreamble ? this.PreambleLength + 1 : 1), ms.Length);
+        this.computedCrc16 = CRC16.Get(ms, (this.UsePreamble ? this.PreambleLength + 1 : 1), ms.Length - (this.UsePreamble ? this.PreambleLength + 1 : 1));
         writer.Write(this.computedCrc16);
         
         return ms.ToArray();
