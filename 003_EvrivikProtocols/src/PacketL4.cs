@@ -211,7 +211,7 @@ namespace Evrivik.Protocols {
         int accessright = 0;
         uint functions = 0;
 
-        if (control == CTR_Data) {
+        if (control == CTR_Data || control == CTR_Setup) {
           // Datablock
           if (reader.BaseStream.CanSeek) {
             data = new byte[reader.BaseStream.Length - 2];
