@@ -643,9 +643,8 @@ namespace Evrivik.Protocols
             if ((Type != PacketL7ValueType.LongBinaryFragment) && (Type != PacketL7ValueType.GetData)) // State and Time are not placed in the ProtocolInfo part.
             {
                 buffer.SetUInt16(buffer.Size, (ushort)(State & 0xffff));
-                // Unlike Type, COA and IOASize, this reads packet directly, so it needs a packet
-                // to be attached.
-                if (packet.TimeStampPresent)
+                // A detached item has no packet timestamp flag, so no time bytes are written.
+                if ((packet != null) && packet.TimeStampPresent)
                     buffer.SetUInt32(buffer.Size, Time);
             }
             return buffer.ToArray();
