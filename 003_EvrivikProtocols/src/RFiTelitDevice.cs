@@ -264,7 +264,10 @@ namespace Evrivik.Protocols
 				// More carriage returns than expected also release the waiter, because the count
 				// may go below zero.
 				if (AwaitedCRCount <= 0)
-					ATRequestWait.Set();
+				{
+					try { ATRequestWait.Set(); }
+					catch (ObjectDisposedException) { }
+				}
 			}
 			else
 			{
@@ -423,52 +426,56 @@ namespace Evrivik.Protocols
 		void Initialization()
 		{
 			this.IsInitialization = true;
+			try
+			{
+				CultureInfo provider = CultureInfo.InvariantCulture;
 
-			CultureInfo provider = CultureInfo.InvariantCulture;
+				// The pause before +++ and after ATR leave the modem idle time around those commands.
+				// Shortening them changes the timing the modem sees.
+				Thread.Sleep(100);
+				// +++ has no carriage return but still waits for one carriage return in the reply.
+				SendATRequest("+++", "OK", 100);
 
-			// The pause before +++ and after ATR leave the modem idle time around those commands.
-			// Shortening them changes the timing the modem sees.
-			Thread.Sleep(100);
-			// +++ has no carriage return but still waits for one carriage return in the reply.
-			SendATRequest("+++", "OK", 100);
+				SendATRequest("ATR\r", "OK", 500);
+				Thread.Sleep(200);
 
-			SendATRequest("ATR\r", "OK", 500);
-			Thread.Sleep(200);
+				// Waits for two carriage-return-terminated lines: the first is stored as the firmware
+				// version and the second as the bootloader version.
+				String[] split = SendATRequest("AT/V\r", 2, 100).TrimEnd().Split('\r');
+				if (split.Length >= 1)
+					this.VersionFirmware = split[0];
+				if (split.Length >= 2)
+					this.VersionBootloader = split[1];
+				this.SerialNumber = SendATRequest("ATS192?\r", 1, 100).TrimEnd();
 
-			// Waits for two carriage-return-terminated lines: the first is stored as the firmware
-			// version and the second as the bootloader version.
-			String[] split = SendATRequest("AT/V\r", 2, 100).TrimEnd().Split('\r');
-			if (split.Length >= 1)
-				this.VersionFirmware = split[0];
-			if (split.Length >= 2)
-				this.VersionBootloader = split[1];
-			this.SerialNumber = SendATRequest("ATS192?\r", 1, 100).TrimEnd();
+				// All numbers are formatted with the invariant culture, so the modem always receives
+				// ASCII digits.
+				SendATRequest(String.Format(provider, "ATS252={0}\r", this.settings.PhysicalAddress), "OK", 100);
+				SendATRequest("ATS256=0\r", "OK", 100);
 
-			// All numbers are formatted with the invariant culture, so the modem always receives
-			// ASCII digits.
-			SendATRequest(String.Format(provider, "ATS252={0}\r", this.settings.PhysicalAddress), "OK", 100);
-			SendATRequest("ATS256=0\r", "OK", 100);
-
-			SendATRequest(String.Format(provider, "ATS206={0}\r", this.settings.Subband), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS201={0}\r", this.settings.RFSpeed), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS200={0}\r", this.settings.Channel), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS202={0}\r", this.settings.RFPower), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS255={0}\r", this.settings.RFFlags), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS280={0}\r", this.settings.AESKey), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS220={0}\r", this.settings.Mode), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS240={0}\r", this.settings.LPMode), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS243={0}\r", this.settings.WORPeriod), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS245={0}\r", this.settings.WORDuration), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS247={0}\r", this.settings.WORTimeout), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS204={0}\r", this.settings.PLLong), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS207={0}\r", this.settings.PLShort), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS223={0}\r", this.settings.TXNumRetries), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS226={0}\r", this.settings.TXLBT), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS227={0}\r", this.settings.TXRndTime), "OK", 100);
-			SendATRequest(String.Format(provider, "ATS214={0}\r", this.settings.TXTimeout), "OK", 100);
-			SendATRequest("ATO\r", "OK", 100);
-
-			this.IsInitialization = false;
+				SendATRequest(String.Format(provider, "ATS206={0}\r", this.settings.Subband), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS201={0}\r", this.settings.RFSpeed), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS200={0}\r", this.settings.Channel), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS202={0}\r", this.settings.RFPower), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS255={0}\r", this.settings.RFFlags), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS280={0}\r", this.settings.AESKey), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS220={0}\r", this.settings.Mode), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS240={0}\r", this.settings.LPMode), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS243={0}\r", this.settings.WORPeriod), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS245={0}\r", this.settings.WORDuration), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS247={0}\r", this.settings.WORTimeout), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS204={0}\r", this.settings.PLLong), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS207={0}\r", this.settings.PLShort), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS223={0}\r", this.settings.TXNumRetries), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS226={0}\r", this.settings.TXLBT), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS227={0}\r", this.settings.TXRndTime), "OK", 100);
+				SendATRequest(String.Format(provider, "ATS214={0}\r", this.settings.TXTimeout), "OK", 100);
+				SendATRequest("ATO\r", "OK", 100);
+			}
+			finally
+			{
+				this.IsInitialization = false;
+			}
 		}
 
 		/// <summary>
