@@ -226,14 +226,16 @@ namespace Evrivik.Protocols
         /// </summary>
 		public void Stop()
 		{
-			if (this.IsActive)
+			System.Threading.Thread transferThread = this.thread;
+
+			if (transferThread != null)
 			{
 				// On this signal the transfer thread sends CAN, records Canceled and raises
 				// TransferEnd, all before Join returns.
 				this.stopThread.Set();
 
-				if (this.thread.IsAlive)
-					this.thread.Join();
+				if (transferThread.IsAlive && transferThread != System.Threading.Thread.CurrentThread)
+					transferThread.Join();
 
 				this.thread = null;
 				this.stopThread.Close();
