@@ -453,8 +453,9 @@ namespace Evrivik.Config5.Templates
                         string imagename = att.Value;
                         System.IO.MemoryStream ms = new MemoryStream(System.Convert.FromBase64String(imageNode.InnerText));
                         Image image = new Bitmap(ms);
-                        // The stream is closed right after the Bitmap is built from it.
-                        ms.Close();
+                        // The Bitmap keeps reading from its stream, so the stream is kept alive on
+                        // the image's Tag, as ConfigurationTemplatesManager does.
+                        image.Tag = ms;
                         // A repeated name overwrites the earlier image.
                         this.Images[imagename] = image;
                         }
