@@ -103,7 +103,7 @@ namespace K2config
 
 		public bool SetCurrentLine(bool setOn)
 		{
-			if (setOn && Type == DebuggerMarkType.None)
+			if (setOn && Type == DebuggerMarkType.Breakpoint)
 			{
 				Type = DebuggerMarkType.BreakpointAndCurrentLine;
 				return true;
