@@ -87,10 +87,9 @@ namespace Evrivik.Classes
 			int Counter;
 
       int i = Name.LastIndexOf("_");      
-      // Without an index check like the one in the caption version, a name with no underscore
-      // gives i = -1 and the whole name is parsed, so "5" becomes an empty base with counter 5 and
-      // produces "_5".
-      if (int.TryParse(Name.Substring(i+1), out Counter)) {
+      // A name with no underscore gives i = -1, so the index is checked before the trailing
+      // number is split off.
+      if ((i >= 0) && int.TryParse(Name.Substring(i+1), out Counter)) {
 	      Name = Name.Substring(0, i);
 			} else {
 	      Counter = 1;
@@ -720,7 +719,7 @@ namespace Evrivik.Classes
         return (Enum != null) ? Enum.Id : 0;
 			}
       set {
-        if ((value != 0) && (Definition != null)) {
+        if ((value != 0) && (Definition != null) && (Definition.EnumList != null)) {
           Enum = Definition.EnumList.GetById(value);
         } else {
           Enum = null;
