@@ -225,7 +225,7 @@ namespace Evrivik.Classes
                 case BinaryParameterType.Mac:
                     // IP and MAC values are already text from GetValue and skip the parameter's
                     // encoding.
-                    return GetValue(Parameter).ToString();
+                    return (string)GetValue(Parameter);
                 default:
                     return Parameter.EncodeString(GetValue(Parameter));
             }
