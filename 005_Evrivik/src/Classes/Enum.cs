@@ -109,7 +109,7 @@ namespace Evrivik.Classes
         {
             // The next value is one above the largest, because values are kept in ascending order.
             // Example: values 0, 3, 7 give 8. An empty list gives 0.
-            if (values.Count == 0)
+            if (Values.Count == 0)
             {
                 return 0;
             }
@@ -122,7 +122,7 @@ namespace Evrivik.Classes
         public void SetValueCaption(
             int Value, int LanguageId, string Caption, int CurrentLanguageId)
         {
-            values[Value].SetCaption(LanguageId, Caption, CurrentLanguageId);
+            Values[Value].SetCaption(LanguageId, Caption, CurrentLanguageId);
             if (LanguageId == CurrentLanguageId)
             {
                 values.ComboItems.Sort();
