@@ -192,6 +192,7 @@ namespace Evrivik.Classes
             try
             {
                 values.Remove(Value.Value);
+                comboItems.RemoveAll(delegate(EnumValue item) { return item.Value == Value.Value; });
             }
             finally
             {
@@ -205,7 +206,9 @@ namespace Evrivik.Classes
             rwlock.AcquireWriterLock(-1);
             try
             {
+                int removedValue = values.Ids[Index];
                 values.RemoveAt(Index);
+                comboItems.RemoveAll(delegate(EnumValue item) { return item.Value == removedValue; });
             }
             finally
             {
