@@ -114,7 +114,7 @@ namespace Evrivik.Classes
                 {
                     // Compares id by id and value by value using Equals. Both lists are ordered by
                     // id, so equal content compares position for position.
-                    if ((List.Ids[i] != Ids[i]) || (!List.At(i).Equals(At(i))))
+                    if ((List.Ids[i] != Ids[i]) || (!object.Equals(List.At(i), At(i))))
                     {
                         return false;
                     }
