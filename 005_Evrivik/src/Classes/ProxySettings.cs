@@ -151,7 +151,7 @@ namespace Evrivik.Classes
         {
             get
             {
-                return new Uri(String.Format("{0}:{1}/", Host, Port));
+                return new UriBuilder(Uri.UriSchemeHttp, Host, Port, "/").Uri;
             }
         }
 
