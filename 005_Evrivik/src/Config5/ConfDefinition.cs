@@ -235,9 +235,9 @@ namespace Evrivik.Config5
             // suffix ertekenek lekerese
 			int suffix_s = Name.LastIndexOf("_");
 			// A trailing "_<number>" is treated as a suffix. With no underscore, LastIndexOf
-			// returns -1 and the whole name is parsed, so a purely numeric name like "12" becomes
-			// an empty base with suffix 12.
-			if (Int32.TryParse(Name.Substring(suffix_s + 1), out suffix))
+			// returns -1 and the whole name is kept as the base, so a purely numeric name like
+			// "12" starts with suffix 1.
+			if (suffix_s >= 0 && Int32.TryParse(Name.Substring(suffix_s + 1), out suffix))
 				// volt suffix resz a Name-ben
 				Name = Name.Substring(0, suffix_s);
 			else
