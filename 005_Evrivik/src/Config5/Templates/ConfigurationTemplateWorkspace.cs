@@ -840,7 +840,15 @@ namespace Evrivik.Config5.Templates
 										  }
 									 }
 								}
-						  } catch {
+						  } catch (Exception ex) {
+								// Show the value the configuration actually holds and report the error.
+								BeginPopulate();
+								try {
+									 editPanel.Value = value.GetValue();
+								} finally {
+									 EndPopulate();
+								}
+								MessageBox.Show(this, ex.Message, string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Error);
 						  }
 
 					 }
