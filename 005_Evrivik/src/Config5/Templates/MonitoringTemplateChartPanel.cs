@@ -130,7 +130,7 @@ namespace Evrivik.Config5.Templates
                     DataSeries.Points.RemoveAt(0);
                     recalc = true;
                 }
-                if (recalc)
+                if (recalc && DataSeries.Points.Count > 0)
                 {
                     Chart.ResetAutoValues();
                     // After trimming, the X axis is pinned to the first and last remaining points
