@@ -102,9 +102,17 @@ namespace Evrivik.Controls
 		private void SetValidValue(ComboBox combobox, int value)
 		{
 			List<KeyValuePair<int, string>> enumList = (List<KeyValuePair<int, string>>)combobox.DataSource;
-			// The value is only clamped to the first..last key, not snapped to a listed one. A
-			// subband of 4 stays in 0..10 but matches no entry; 12 becomes 10.
-			combobox.SelectedValue = Math.Min(enumList[enumList.Count - 1].Key, Math.Max(enumList[0].Key, value));
+			// The keys are listed in ascending order. The value is moved down to the nearest listed
+			// key, or up to the first one. A subband of 4 becomes 2; 12 becomes 10.
+			int listed = enumList[0].Key;
+			foreach(KeyValuePair<int, string> item in enumList)
+			{
+				if(item.Key <= value)
+				{
+					listed = item.Key;
+				}
+			}
+			combobox.SelectedValue = listed;
 		}
 		
 		public void SetData(RFiTelitCommSettings settings)
