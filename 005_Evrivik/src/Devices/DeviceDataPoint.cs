@@ -222,9 +222,9 @@ namespace Evrivik.Devices
             {
                 DispScaleDivisionDecimal = DefaultDispScaleDivisionDecimal;
             }
-            // Floor here differs from the double version for negatives. For example, with step 1,
-            // -1.2 gives floor(-1.7) = -2.
-            return Math.Floor((value + Math.Sign(value) * DispScaleDivisionDecimal / 2.0m) / DispScaleDivisionDecimal) * DispScaleDivisionDecimal;
+            // Floor is applied to the magnitude as in the double version. For example, with step 1,
+            // -1.2 gives -floor(1.7) = -1.
+            return Math.Sign(value) * (Math.Floor((Math.Sign(value) * value + DispScaleDivisionDecimal / 2.0m) / DispScaleDivisionDecimal) * DispScaleDivisionDecimal);
         }
 
 
