@@ -57,9 +57,21 @@ namespace Evrivik.Devices
         public override bool Remove(DeviceDataPoint obj)
         {
             datapointsEx.Remove(GetGuid(obj.Address, obj.Type));
-            // Removes the address entry even if it pointed to another type's point at the same
-            // address, so FindDataPoint(Address) may then return null.
-            datapoints.Remove(obj.Address);
+            // Removes the address entry only if it pointed to this point's type, and then hands it
+            // to another remaining point at the same address, if any.
+            DeviceDataPoint current;
+            if (datapoints.TryGetValue(obj.Address, out current) && current.Type == obj.Type)
+            {
+                datapoints.Remove(obj.Address);
+                foreach (DeviceDataPoint other in datapointsEx.Values)
+                {
+                    if (other.Address == obj.Address)
+                    {
+                        datapoints.Add(obj.Address, other);
+                        break;
+                    }
+                }
+            }
             return base.Remove(obj);
         }
 
