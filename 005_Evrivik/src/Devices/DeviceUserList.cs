@@ -12,13 +12,16 @@ namespace Evrivik.Devices
 
         public override void Add(IDeviceUser obj)
         {
-            // The base call may still drop the user on a duplicate Id after its login has been
-            // registered here.
+            // The base call may drop the user on a duplicate Id; its login is registered here
+            // only if the user was kept.
             if (!userLogins.ContainsKey(obj.Login))
             {
                 base.Add(obj);
-                userLogins.Add(obj.Login, obj);
-                objects.Sort(this);
+                if (objects.Contains(obj))
+                {
+                    userLogins.Add(obj.Login, obj);
+                    objects.Sort(this);
+                }
             }
         }
 
