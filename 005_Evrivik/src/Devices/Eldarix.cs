@@ -261,7 +261,7 @@ namespace Evrivik.Devices
                         string textval;
                         if (configuration.Objects[o].Item.Parameters[textText.Id] != null) textval = configuration.Objects[o].Values[textText.Id].TextValue;
                         else if (configuration.Objects[o].Item.Parameters[textLongText.Id] != null) textval = configuration.Objects[o].Values[textLongText.Id].TextValue;
-                        else break;
+                        else continue;
 
                         config.Texts.Add(new DeviceText(active, (uint)(tidlongval & 0xFFFFFFFF), textval));
                     }
