@@ -195,6 +195,9 @@ namespace Evrivik.Devices
             // Bipolar -> unipolar but bipolar format is set, test only ranges
             else if (newtype == ADConverterType.Unipolar && type == ADConverterType.Bipolar)
             {
+                // Measure the new max against the bipolar ranges
+                GetADConverter(GetADConverterMin(type, range), max, out newtype, out newrange);
+
                 // Is new range bigger than
                 if (newrange > range)
                 {
