@@ -30,7 +30,7 @@ namespace Evrivik.Encryption
             byte[] buffer = System.Text.Encoding.Default.GetBytes(text + "x"); //Some magical character :)
 
             byte[] chars = new byte[length];
-            chars[1] = 0;
+            chars[0] = 0;
 
             int nCounter = 1;
             int c = 0;
