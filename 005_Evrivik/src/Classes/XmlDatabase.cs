@@ -436,7 +436,11 @@ namespace Evrivik.Classes
                 // Default value, visibility and range check are written only when non-empty. On
                 // load, a missing element reads back as an empty string, so empty and absent
                 // round-trip the same.
-                if (!string.IsNullOrEmpty(item.DefaultValues[parameter.Id])) SetChildNode(parameterNode, NodeValueName, item.DefaultValues[parameter.Id], true);
+                string defaultValue = item.DefaultValues[parameter.Id];
+                // A float default is held in the current culture (ConfItem.AddParameter) and is
+                // written in the invariant culture that loading parses.
+                if (parameter.Type == ConfParameterType.Float && !string.IsNullOrEmpty(defaultValue)) defaultValue = Double.Parse(defaultValue).ToString(CultureInfo.InvariantCulture);
+                if (!string.IsNullOrEmpty(defaultValue)) SetChildNode(parameterNode, NodeValueName, defaultValue, true);
                 if (!string.IsNullOrEmpty(item.VisibilityConditions[parameter.Id])) SetChildNode(parameterNode, NodeVisibilityConditionName, item.VisibilityConditions[parameter.Id], true);
                 if (!string.IsNullOrEmpty(item.RangeCheckConditions[parameter.Id])) SetChildNode(parameterNode, NodeRangeCheckConditionName, item.RangeCheckConditions[parameter.Id], true);
                 parametersNode.AppendChild(parameterNode);
