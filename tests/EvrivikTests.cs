@@ -234,6 +234,7 @@ namespace Evrivik.Tests
             Assert.True(temperature.IsArchived);
             Assert.Equal("C", temperature.Unit);
             Assert.Equal(21.5.ToString("0.0"), temperature.ValueToString(21.46, null, null));
+            Assert.Equal((-5.0).ToString("0.0"), temperature.ValueToString(-5L, null, null));
             DeviceDataPoint clock = device.DataPoints.FindObjectId(3);
             Assert.False(clock.IsActive);
             Assert.Equal(ValueFormat.AsTime, clock.Format);

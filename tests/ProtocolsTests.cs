@@ -60,6 +60,36 @@ namespace Evrivik.Tests
         }
 
         [Fact]
+        public void ASetupPacketIsTakenInOrderAndTheDataAfterItGoesUp()
+        {
+            // A peer with a window above one sends a setup packet (window 2, timeout 100 ms) before its data.
+            List<byte[]> handedUp = new List<byte[]>();
+            using (Layer4 layer4 = new Layer4(new Recorder(new List<byte[]>()), new Recorder(handedUp)))
+            {
+                layer4.AppendBytes(new PacketL4 { Control = PacketL4.CTR_Setup, Id = 0, Data = new byte[] { 2, 100, 0, 0, 0 } }.ToBytes(), null);
+                layer4.AppendBytes(new PacketL4 { Control = PacketL4.CTR_Data, Id = 1, Data = new byte[] { 7, 8 } }.ToBytes(), null);
+                Assert.True(SpinWait.SpinUntil(() => { lock (handedUp) return handedUp.Count > 0; }, 10000), "the data after the setup packet was not handed up");
+            }
+            Assert.Equal(new byte[] { 7, 8 }, Assert.Single(handedUp));
+        }
+
+        [Fact]
+        public void AReadThatMeetsAnotherPacketWaitsOnForItsAnswer()
+        {
+            using (Connection connection = new Connection())
+            {
+                EvrivikAction read = connection.CreateReadSystemLogAction(1, DateTime.MinValue, DateTime.MaxValue);
+                Assert.True(read.ProcessPacket(new PacketL7(2) { COT = PacketL7.COT_Activation_ACK }, null));
+                // A spontaneous value, neither the log nor its end, is not the read's.
+                System.Threading.Tasks.Task<bool> other = System.Threading.Tasks.Task.Run(() => read.ProcessPacket(new PacketL7(2) { COT = PacketL7.COT_Spontaneous_Value, ValueType = PacketL7ValueType.Counter }, null));
+                Assert.True(other.Wait(10000), "the read hung on another packet");
+                Assert.False(other.Result);
+                Assert.True(read.ProcessPacket(new PacketL7(2) { COT = PacketL7.COT_Activation_Cancelled }, null));
+                Assert.Equal(ActionState.CompletedOK, read.State);
+            }
+        }
+
+        [Fact]
         public void LoginCredentialsAreScrambledAndTheAccessValueMapsToAnAccessRight()
         {
             PacketL4 login = new PacketL4 { Control = PacketL4.CTR_Authorization, UserName = "42", Password = "secret" };
