@@ -566,7 +566,7 @@ namespace Evrivik.Protocols
                     // COT 7 accepts the activation step. If this step carries a long-binary
                     // header, that header's value is taken as the total upload size before the
                     // step moves on.
-                    if (Packet.COT == 7)
+                    if (Packet.COT == PacketL7.COT_Activation_ACK)
                     {
                         if (Current.Packet != null && Current.Packet.ValueType == PacketL7ValueType.LongBinaryHeader && Current.Packet.Data.Count > 0)
                         {
@@ -577,7 +577,7 @@ namespace Evrivik.Protocols
                         MoveToNextSubAction(ActionState.CompletedOK);
                         return true;
                     }
-                    else if ((Packet.COT & 64) == 64)
+                    else if ((Packet.COT & PacketL7.COT_ErrorBit) == PacketL7.COT_ErrorBit)
                     {
                         ErrorCode = Error_Activation;
                         ErrorMessage = string.Format(Strings.ErrorActivation, Packet.COT);
@@ -634,7 +634,7 @@ namespace Evrivik.Protocols
 						}
 						return true;
                     }
-                    else if ((Packet.COT & 64) == 64)
+                    else if ((Packet.COT & PacketL7.COT_ErrorBit) == PacketL7.COT_ErrorBit)
                     {
                         ErrorCode = Error_Activation;
                         ErrorMessage = string.Format(Strings.ErrorActivation, Packet.COT);
@@ -659,12 +659,12 @@ namespace Evrivik.Protocols
                 {
                     // COT 10 ends this step. Until then, every COT 5 packet adds more data and
                     // restarts the step's timeout. Packets with any other COT are left unhandled.
-                    if (Packet.COT == 10)
+                    if (Packet.COT == PacketL7.COT_Activation_Cancelled)
                     {
                         MoveToNextSubAction(ActionState.CompletedOK);
                         return true;
                     }
-                    else if (Packet.COT == 5)
+                    else if (Packet.COT == PacketL7.COT_Requested_Value)
 					{
 						Current.Ticks = Environment.TickCount;
 						foreach (PacketL7Data data in Packet.Data)

@@ -1572,7 +1572,7 @@ namespace Evrivik.Protocols
                 Packet.ValueType = PacketL7ValueType.Counter;
             else
                 Packet.ValueType = PacketL7ValueType.LongBinaryHeader;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -1593,7 +1593,7 @@ namespace Evrivik.Protocols
                 Packet.DataPointType = PacketL7DataPointType.Command;
                 Packet.TimeStampPresent = false;
                 Packet.ValueType = PacketL7ValueType.LongBinaryFragment;
-                Packet.COT = 13;
+                Packet.COT = PacketL7.COT_File_Transfer;
                 Packet.COA = 0;
                 PacketData = new PacketL7Data(Packet);
                 PacketData.IOA = IOA;
@@ -1611,7 +1611,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.LongBinaryFragment;
-            Packet.COT = 13;
+            Packet.COT = PacketL7.COT_File_Transfer;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -1675,7 +1675,7 @@ namespace Evrivik.Protocols
                 RFNPacket.DataPointType = PacketL7DataPointType.Command;
                 RFNPacket.TimeStampPresent = false;
                 RFNPacket.ValueType = PacketL7ValueType.ShortBinary;
-                RFNPacket.COT = 6;
+                RFNPacket.COT = PacketL7.COT_Activation;
                 RFNPacket.COA = 0;
                 PacketL7Data RFNData = new PacketL7Data(RFNPacket);
                 RFNData.IOA = 65;
@@ -1690,7 +1690,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 54;
+            Packet.COT = PacketL7.COT_Command_Read_Actual_Specified_Data;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -1748,7 +1748,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Digital;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 4;
@@ -1773,7 +1773,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Counter;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 3;
@@ -1792,7 +1792,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Counter;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 2800;
@@ -1814,7 +1814,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 50;
+            Packet.COT = PacketL7.COT_Command_Read_Actual_Data;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 0;
@@ -1836,7 +1836,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 54;
+            Packet.COT = PacketL7.COT_Command_Read_Actual_Specified_Data;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -1858,7 +1858,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 54;
+            Packet.COT = PacketL7.COT_Command_Read_Actual_Specified_Data;
             Packet.COA = COA;
             foreach (uint IOA in IOAList)
             {
@@ -1883,7 +1883,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 55;
+            Packet.COT = PacketL7.COT_Command_Read_Archive_Specified_Data;
             Packet.COA = COA;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -1935,7 +1935,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.ShortBinary;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 65;
@@ -1949,7 +1949,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.ShortBinary;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA; 
@@ -1969,7 +1969,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Digital;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -1988,7 +1988,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.DoubleDigital;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -2007,7 +2007,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Analog;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -2026,7 +2026,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Counter;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -2045,7 +2045,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.LongCounter;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -2064,7 +2064,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Integer;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -2083,7 +2083,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.ShortBinary;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -2108,7 +2108,7 @@ namespace Evrivik.Protocols
                 Packet.DataPointType = PacketL7DataPointType.Command;
                 Packet.TimeStampPresent = false;
                 Packet.ValueType = PacketL7ValueType.ShortBinary;
-                Packet.COT = 6;
+                Packet.COT = PacketL7.COT_Activation;
                 Packet.COA = 0;
                 PacketL7Data PacketData = new PacketL7Data(Packet);
                 PacketData.IOA = 67;
@@ -2129,7 +2129,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.ShortBinary;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 65;
@@ -2143,7 +2143,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 54;
+            Packet.COT = PacketL7.COT_Command_Read_Actual_Specified_Data;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 68;
@@ -2166,7 +2166,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.ShortBinary;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 72;
@@ -2181,7 +2181,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Digital;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 4;
@@ -2205,7 +2205,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.Digital;
-            Packet.COT = 6;
+            Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA =  4;
@@ -2229,7 +2229,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 54;
+            Packet.COT = PacketL7.COT_Command_Read_Actual_Specified_Data;
             Packet.COA = COA;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = IOA;
@@ -2263,7 +2263,7 @@ namespace Evrivik.Protocols
             Packet.DataPointType = PacketL7DataPointType.Command;
             Packet.TimeStampPresent = false;
             Packet.ValueType = PacketL7ValueType.GetData;
-            Packet.COT = 55;
+            Packet.COT = PacketL7.COT_Command_Read_Archive_Specified_Data;
             Packet.COA = COA;
             PacketL7Data PacketData = new PacketL7Data(Packet);
             PacketData.IOA = 10;

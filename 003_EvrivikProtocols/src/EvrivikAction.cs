@@ -327,7 +327,7 @@ namespace Evrivik.Protocols
                         case Layer7ActionType.ReceiveActivationAck:
                             {
                                 // Activation Confirmation
-                                if (Packet.COT == 7)
+                                if (Packet.COT == PacketL7.COT_Activation_ACK)
                                 {
                                     // The announced file size is taken from the packet this step
                                     // holds, not the incoming one, so progress events for a send
@@ -343,7 +343,7 @@ namespace Evrivik.Protocols
                                     return true;
                                 }
                                 // Activation Error
-                                else if ((Packet.COT & 64) == 64)
+                                else if ((Packet.COT & PacketL7.COT_ErrorBit) == PacketL7.COT_ErrorBit)
                                 {
                                     this.ErrorCode = Error_Activation;
                                     this.ErrorMessage = string.Format(Strings.ErrorActivation, Packet.COT);
@@ -413,7 +413,7 @@ namespace Evrivik.Protocols
 
                                     return true;
                                 }
-                                else if ((Packet.COT & 64) == 64)
+                                else if ((Packet.COT & PacketL7.COT_ErrorBit) == PacketL7.COT_ErrorBit)
                                 {
                                     this.ErrorCode = Error_Activation;
                                     this.ErrorMessage = string.Format(Strings.ErrorActivation, Packet.COT);
@@ -434,12 +434,12 @@ namespace Evrivik.Protocols
                             }
 
                         case Layer7ActionType.ReceiveActivationCancelled:
-                            if (Packet.COT == 10)
+                            if (Packet.COT == PacketL7.COT_Activation_Cancelled)
                             {
                                 this.MoveToNextSubAction(ActionState.CompletedOK);
                                 return true;
                             }
-                            else if (Packet.COT == 5)
+                            else if (Packet.COT == PacketL7.COT_Requested_Value)
                             {
                                 this.Current.Ticks = Environment.TickCount;
                                 foreach (PacketL7Data itemData in Packet.Data)
