@@ -46,10 +46,10 @@ namespace Evrivik.K2config.Updater
                 if (semaphore != null)
                 {
                     bool ok = false;
-                    bool exists = ok = semaphore.WaitOne(TimeSpan.Zero);          // non-blocking call
+                    bool acquired = ok = semaphore.WaitOne(TimeSpan.Zero);          // non-blocking call
                     try
                     {
-                        if (exists)
+                        if (acquired)
                         {
                             int prev = semaphore.Release();
                             ok = false;
@@ -95,8 +95,7 @@ namespace Evrivik.K2config.Updater
             updater.LoadFrom(Path.Combine(updateFolder, UpdaterFileName));
             // Each section name is a file path relative to both folders. A missing list leaves
             // only updater.xml to move.
-            string[] sections = updater.ReadSections();
-            foreach (string section in sections)
+            foreach (string section in updater.ReadSections())
                 Files.Add(section);
 
 

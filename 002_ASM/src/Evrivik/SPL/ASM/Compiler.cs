@@ -102,10 +102,9 @@ namespace Evrivik.SPL.ASM
             }
             else
             {
-                // Location is the full path of the assembly file, so its directory is taken next
-                // and becomes the base path.
-                parser.CurrentPath = Assembly.GetExecutingAssembly().Location;
-                parser.CurrentPath = Path.GetFullPath(Path.GetDirectoryName(parser.CurrentPath));
+                // Location is the full path of the assembly file, so its directory becomes the base
+                // path.
+                parser.CurrentPath = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
             }
             parser.Options = this.Options;
             parser.Parse();
