@@ -77,10 +77,10 @@ namespace Evrivik.Protocols {
                                 // Wrap case. Example: bufferEnd 260000 and 8192 bytes read. The
                                 // first 2144 bytes fill the tail, the other 6048 go to the front,
                                 // and bufferEnd becomes 6048.
-                                int aux2 = MaxBufferSize - bufferEnd;
-                                Array.Copy(tempBuffer, 0, buffer, bufferEnd, aux2);
-                                bytes -= aux2;
-                                Array.Copy(tempBuffer, aux2, buffer, 0, bytes);
+                                int spaceToEnd = MaxBufferSize - bufferEnd;
+                                Array.Copy(tempBuffer, 0, buffer, bufferEnd, spaceToEnd);
+                                bytes -= spaceToEnd;
+                                Array.Copy(tempBuffer, spaceToEnd, buffer, 0, bytes);
                                 bufferEnd = bytes;
                                 // If the new write position has passed the read position, unread
                                 // data was overwritten. The read position is moved up to the write
@@ -104,11 +104,11 @@ namespace Evrivik.Protocols {
                     else {
                         // lets check the connection is alive
 						// http://msdn.microsoft.com/en-us/library/system.net.sockets.socket.poll.aspx
-                        bool part1 = socket.Poll(100, System.Net.Sockets.SelectMode.SelectRead);
+                        bool readable = socket.Poll(100, System.Net.Sockets.SelectMode.SelectRead);
                         // Poll reports readable both when data is waiting and when the peer has
                         // closed. Readable with zero bytes available is taken as a disconnect.
-                        bool part2 = (socket.Available == 0);
-                        if (part1 && part2) {
+                        bool noBytesAvailable = (socket.Available == 0);
+                        if (readable && noBytesAvailable) {
                             // disconnection
                             stopThread = true;
                         }
@@ -180,13 +180,13 @@ namespace Evrivik.Protocols {
             }
             lock (syncObject) {
                 if (bytesToRead > 0) {
-                    byte aux = buffer[bufferStart];
+                    byte value = buffer[bufferStart];
                     bufferStart++;
                     if (bufferStart >= MaxBufferSize) {
                         bufferStart = 0;
                     }
                     bytesToRead--;
-                    return aux;
+                    return value;
                 }
             }
             return -1;
@@ -224,10 +224,10 @@ namespace Evrivik.Protocols {
                     // Unread data wraps around the end of the array. Example: bufferStart 262000
                     // and 500 bytes wanted. 144 come from the tail, 356 from the front, and
                     // bufferStart becomes 356.
-                    int aux = MaxBufferSize - bufferStart;
-                    Array.Copy(this.buffer, bufferStart, buffer, offset, aux);
-                    Array.Copy(this.buffer, 0, buffer, offset + aux, bytes - aux);
-                    bufferStart = bytes - aux;
+                    int spaceToEnd = MaxBufferSize - bufferStart;
+                    Array.Copy(this.buffer, bufferStart, buffer, offset, spaceToEnd);
+                    Array.Copy(this.buffer, 0, buffer, offset + spaceToEnd, bytes - spaceToEnd);
+                    bufferStart = bytes - spaceToEnd;
                 }
                 bytesToRead -= bytes;
             }
@@ -381,10 +381,10 @@ namespace Evrivik.Protocols {
                                 }
                             }
                             else {
-                                int aux = MaxBufferSize - bufferEnd;
-                                Array.Copy(tempBuffer, 0, buffer, bufferEnd, aux);
-                                bytes -= aux;
-                                Array.Copy(tempBuffer, aux, buffer, 0, bytes);
+                                int spaceToEnd = MaxBufferSize - bufferEnd;
+                                Array.Copy(tempBuffer, 0, buffer, bufferEnd, spaceToEnd);
+                                bytes -= spaceToEnd;
+                                Array.Copy(tempBuffer, spaceToEnd, buffer, 0, bytes);
                                 bufferEnd = bytes;
                                 // If the new write position has passed the read position, the
                                 // oldest unread bytes are dropped, as in the accepted-socket
@@ -453,13 +453,13 @@ namespace Evrivik.Protocols {
             }
             lock (syncObject) {
                 if (bytesToRead > 0) {
-                    byte aux = buffer[bufferStart];
+                    byte value = buffer[bufferStart];
                     bufferStart++;
                     if (bufferStart >= MaxBufferSize) {
                         bufferStart = 0;
                     }
                     bytesToRead--;
-                    return aux;
+                    return value;
                 }
             }
             return -1;
@@ -489,10 +489,10 @@ namespace Evrivik.Protocols {
                         }
 				}
 				else {
-					int aux = MaxBufferSize - bufferStart;
-                    Array.Copy(this.buffer, bufferStart, buffer, offset, aux);
-                    Array.Copy(this.buffer, 0, buffer, offset + aux, bytes - aux);
-                    bufferStart = bytes - aux;
+					int spaceToEnd = MaxBufferSize - bufferStart;
+                    Array.Copy(this.buffer, bufferStart, buffer, offset, spaceToEnd);
+                    Array.Copy(this.buffer, 0, buffer, offset + spaceToEnd, bytes - spaceToEnd);
+                    bufferStart = bytes - spaceToEnd;
 				}
                 bytesToRead -= bytes;
             }
@@ -627,14 +627,14 @@ namespace Evrivik.Protocols {
                 udpServer = new System.Net.Sockets.UdpClient(port);
                 while (stopThread == false) {
                     if ((udpServer.Available > 0)) {
-                            byte[] aux = null;
+                            byte[] datagram = null;
                             // Receive fills sender with the source endpoint. It is not used to
                             // filter packets.
-                            aux = udpServer.Receive(ref sender);
+                            datagram = udpServer.Receive(ref sender);
                         lock (syncObject) {
-                            if ((MaxBufferSize - bufferEnd) >= aux.Length) {
-                                    bytes = aux.Length;
-                                    Array.Copy(aux, 0, buffer, bufferEnd, bytes);
+                            if ((MaxBufferSize - bufferEnd) >= datagram.Length) {
+                                    bytes = datagram.Length;
+                                    Array.Copy(datagram, 0, buffer, bufferEnd, bytes);
                                     bufferEnd += bytes;
                                     bytesToRead += bytes;
                                     // Unread data that the new datagram overwrote is dropped.
@@ -644,10 +644,10 @@ namespace Evrivik.Protocols {
                                     }
                             }
                             else {
-                                int aux2 = MaxBufferSize - bufferEnd;
-                                Array.Copy(aux, 0, buffer, bufferEnd, aux2);
-                                    bytes = aux.Length - aux2;
-                                    Array.Copy(aux, aux2, buffer, 0, bytes);
+                                int spaceToEnd = MaxBufferSize - bufferEnd;
+                                Array.Copy(datagram, 0, buffer, bufferEnd, spaceToEnd);
+                                    bytes = datagram.Length - spaceToEnd;
+                                    Array.Copy(datagram, spaceToEnd, buffer, 0, bytes);
                                     bufferEnd = bytes;
                                     // If the new write position has passed the read position, the
                                     // oldest unread bytes are dropped.
@@ -723,13 +723,13 @@ namespace Evrivik.Protocols {
             }
             lock (syncObject) {
                 if (bytesToRead > 0) {
-                    byte aux = buffer[bufferStart];
+                    byte value = buffer[bufferStart];
                     bufferStart++;
                     if (bufferStart >= MaxBufferSize) {
                         bufferStart = 0;
                     }
                     bytesToRead--;
-                    return aux;
+                    return value;
                 }
             }
             return -1;
@@ -759,10 +759,10 @@ namespace Evrivik.Protocols {
                         }
 				}
 				else {
-					int aux = MaxBufferSize - bufferStart;
-                    Array.Copy(this.buffer, bufferStart, buffer, offset, aux);
-                    Array.Copy(this.buffer, 0, buffer, offset + aux, bytes - aux);
-                    bufferStart = bytes - aux;
+					int spaceToEnd = MaxBufferSize - bufferStart;
+                    Array.Copy(this.buffer, bufferStart, buffer, offset, spaceToEnd);
+                    Array.Copy(this.buffer, 0, buffer, offset + spaceToEnd, bytes - spaceToEnd);
+                    bufferStart = bytes - spaceToEnd;
 				}
                 bytesToRead -= bytes;
             }
@@ -773,9 +773,9 @@ namespace Evrivik.Protocols {
             if (IsOpen) {
                 try {
                     // A single byte is sent as its own one-byte datagram.
-                    byte[] aux = new byte[1];
-                    aux[0] = b;
-                    udpClient.Send(aux, 1);
+                    byte[] datagram = new byte[1];
+                    datagram[0] = b;
+                    udpClient.Send(datagram, 1);
                 }
                 catch {
                     throw new ConnectionLostException();
@@ -794,9 +794,9 @@ namespace Evrivik.Protocols {
                 try {
                     // UdpClient.Send takes data from index 0, so the requested slice is first
                     // copied into its own array.
-                    byte[] aux = new byte[count];
-                    Array.Copy(buffer, offset, aux, 0, count);
-                    udpClient.Send(aux, count);
+                    byte[] datagram = new byte[count];
+                    Array.Copy(buffer, offset, datagram, 0, count);
+                    udpClient.Send(datagram, count);
                 }
                 catch {
                     throw new ConnectionLostException();

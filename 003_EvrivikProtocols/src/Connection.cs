@@ -663,22 +663,22 @@ namespace Evrivik.Protocols
 
                 this.stopThread.Reset();
 
-                object Object;
+                object threadArgument;
                 if (settings is TcpServerCommSettings)
                 {
                     thread = new Thread(Listen); 
-                    Object = settings;
+                    threadArgument = settings;
                 }
                 else
                 {
                     thread = new Thread(Communicate); 
-                    Object = device;
+                    threadArgument = device;
                 }
 
                 this.thread.IsBackground = true;
                 this.thread.CurrentCulture = Thread.CurrentThread.CurrentCulture;
                 this.thread.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
-                this.thread.Start(Object);
+                this.thread.Start(threadArgument);
             }
         }
 
@@ -880,11 +880,11 @@ namespace Evrivik.Protocols
                         {
                             switch (argument.First.COT)
                             {
-                                case 3:
+                                case PacketL7.COT_Spontaneous_Value:
                                     OnSpontaneousPacket(argument.First);
                                     break;
 
-                                case 54:
+                                case PacketL7.COT_Command_Read_Actual_Specified_Data:
                                     PacketL7 packet;
                                     if (argument.First.DataPointType == PacketL7DataPointType.Command && argument.First.ValueType == PacketL7ValueType.GetData)
                                     {
@@ -1307,7 +1307,7 @@ namespace Evrivik.Protocols
                 for (int i = offset; i < offset + count; i++)
                 {
                     byte b = data[i];
-                    if (b == 0x86 && this.parserStream.Length == 0)
+                    if (b == PacketL7.Sync && this.parserStream.Length == 0)
                     {
                         this.parserStream.Position = 0;
                         this.parserStream.WriteByte(b);
@@ -1372,7 +1372,7 @@ namespace Evrivik.Protocols
                     byte[] buffer = new byte[count];
                     Array.Copy(data, offset, buffer, 0, count);
 
-                    if (xmodem == null || !"DaltaNo_XModem_SendFile_Thread".Equals(Thread.CurrentThread.Name))
+                    if (xmodem == null || !XModem.XModemThreadName.Equals(Thread.CurrentThread.Name))
                     {
                         lock (SendData)
                         {
@@ -1547,13 +1547,13 @@ namespace Evrivik.Protocols
         public EvrivikAction CreateWriteServiceBinaryAction(uint IOA, string RemoteFilename, byte[] buffer)
         {
             EvrivikAction Action = new EvrivikAction(this);
-            if (IOA == 1)
+            if (IOA == PacketL7.IOA_Software)
                 Action.Type = ActionType.WriteSoftware;
-            else if (IOA == 2)
+            else if (IOA == PacketL7.IOA_Configuration)
                 Action.Type = ActionType.WriteConfiguration;
-            else if (IOA == 12)
+            else if (IOA == PacketL7.IOA_Users)
                 Action.Type = ActionType.WriteUsers;
-            else if (IOA == 13)
+            else if (IOA == PacketL7.IOA_Calibration)
                 Action.Type = ActionType.WriteCalibration;
             else if (IOA == 2800)
                 Action.Type = ActionType.WriteCalibration;
@@ -1624,44 +1624,44 @@ namespace Evrivik.Protocols
 
         public EvrivikAction CreateSendConfigurationAction(byte[] buffer)
         {
-            return CreateWriteServiceBinaryAction(2, string.Empty, buffer);
+            return CreateWriteServiceBinaryAction(PacketL7.IOA_Configuration, string.Empty, buffer);
         }
 
         public EvrivikAction CreateSendUsersAction(byte[] buffer)
         {
-            return CreateWriteServiceBinaryAction(12, string.Empty, buffer);
+            return CreateWriteServiceBinaryAction(PacketL7.IOA_Users, string.Empty, buffer);
         }
 
         public EvrivikAction CreateSendCalibrationAction(byte[] buffer)
         {
-            return CreateWriteServiceBinaryAction(13, string.Empty, buffer);
+            return CreateWriteServiceBinaryAction(PacketL7.IOA_Calibration, string.Empty, buffer);
         }
 
         public EvrivikAction CreateSendSoftwareAction(byte[] buffer)
         {
-            return CreateWriteServiceBinaryAction(1, string.Empty, buffer);
+            return CreateWriteServiceBinaryAction(PacketL7.IOA_Software, string.Empty, buffer);
         }
 
         public EvrivikAction CreateSendRFiSoftwareAction(byte[] buffer)
         {
-            return CreateWriteServiceBinaryAction(0xBB9, string.Empty, buffer);
+            return CreateWriteServiceBinaryAction(PacketL7.IOA_RFiSoftware, string.Empty, buffer);
         }
 
         public EvrivikAction CreateSendEepromBinaryAction(byte[] buffer)
         {
-            return CreateWriteServiceBinaryAction(24, string.Empty, buffer);
+            return CreateWriteServiceBinaryAction(PacketL7.IOA_EEPROMBinary, string.Empty, buffer);
         }
 
         public EvrivikAction CreateReadServiceBinaryAction(uint IOA, string RemoteFileName)
         {
             EvrivikAction Action = new EvrivikAction(this);
-            if (IOA == 1)
+            if (IOA == PacketL7.IOA_Software)
                 Action.Type = ActionType.ReadSoftware;
-            else if (IOA == 2)
+            else if (IOA == PacketL7.IOA_Configuration)
                 Action.Type = ActionType.ReadConfiguration;
-            else if (IOA == 12)
+            else if (IOA == PacketL7.IOA_Users)
                 Action.Type = ActionType.ReadUsers;
-            else if (IOA == 13)
+            else if (IOA == PacketL7.IOA_Calibration)
                 Action.Type = ActionType.ReadCalibration;
             else
                 Action.Type = ActionType.ReadFile;
@@ -1678,7 +1678,7 @@ namespace Evrivik.Protocols
                 RFNPacket.COT = PacketL7.COT_Activation;
                 RFNPacket.COA = 0;
                 PacketL7Data RFNData = new PacketL7Data(RFNPacket);
-                RFNData.IOA = 65;
+                RFNData.IOA = PacketL7.IOA_FileName;
                 RFNData.Data = System.Text.Encoding.Default.GetBytes(RemoteFileName + '\0');
                 RFNPacket.Data.Add(RFNData);
                 RFNAction.Packet = RFNPacket;
@@ -1706,27 +1706,27 @@ namespace Evrivik.Protocols
 
         public EvrivikAction GetDateTime()
         {
-            return CreateGetDataAction(true, 3 /*EvrivikIOA.LocalTime */);
+            return CreateGetDataAction(true, PacketL7.IOA_DateTime);
         }
 
         public EvrivikAction CreateReadConfigurationAction()
         {
-            return CreateReadServiceBinaryAction(2, null);
+            return CreateReadServiceBinaryAction(PacketL7.IOA_Configuration, null);
         }
 
         public EvrivikAction CreateReadUsersAction()
         {
-            return CreateReadServiceBinaryAction(12, null);
+            return CreateReadServiceBinaryAction(PacketL7.IOA_Users, null);
         }
 
         public EvrivikAction CreateReadCalibrationAction()
         {
-            return CreateReadServiceBinaryAction(13, null);
+            return CreateReadServiceBinaryAction(PacketL7.IOA_Calibration, null);
         }
 
         public EvrivikAction CreateReadEepromBinaryAction()
         {
-            return CreateReadServiceBinaryAction(24, null);
+            return CreateReadServiceBinaryAction(PacketL7.IOA_EEPROMBinary, null);
         }
 
         public EvrivikAction CreateReadFileHeaderAction(string RemoteFileName)
@@ -1751,7 +1751,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 4;
+            PacketData.IOA = PacketL7.IOA_Restart;
             PacketData.DigitalValue = 1;
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
@@ -1776,7 +1776,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 3;
+            PacketData.IOA = PacketL7.IOA_DateTime;
             PacketData.CounterValue = Utils.DateTimeToEvrivikTime(datetime);
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
@@ -1795,7 +1795,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 2800;
+            PacketData.IOA = PacketL7.IOA_ModemState;
             if (state)
                 PacketData.CounterValue = 0xFFFFFFFF;
             else
@@ -1938,7 +1938,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 65;
+            PacketData.IOA = PacketL7.IOA_FileName;
             PacketData.Data = System.Text.Encoding.Default.GetBytes(SourceFileName + '\0');
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
@@ -2111,7 +2111,7 @@ namespace Evrivik.Protocols
                 Packet.COT = PacketL7.COT_Activation;
                 Packet.COA = 0;
                 PacketL7Data PacketData = new PacketL7Data(Packet);
-                PacketData.IOA = 67;
+                PacketData.IOA = PacketL7.IOA_FileDelete;
                 PacketData.Data = System.Text.Encoding.Default.GetBytes(n + '\0');
                 Packet.Data.Add(PacketData);
                 LAction.Packet = Packet;
@@ -2132,7 +2132,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 65;
+            PacketData.IOA = PacketL7.IOA_FileName;
             PacketData.Data = System.Text.Encoding.Default.GetBytes(filename + '\0');
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
@@ -2146,7 +2146,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Command_Read_Actual_Specified_Data;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 68;
+            PacketData.IOA = PacketL7.IOA_FreeSpace;
             PacketData.TimeFrom = 0;
             PacketData.TimeTo = 0;
             Packet.Data.Add(PacketData);
@@ -2169,7 +2169,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 72;
+            PacketData.IOA = PacketL7.IOA_FormatDrive;
             PacketData.Data = System.Text.Encoding.Default.GetBytes(filename + '\0');
             Packet.Data.Add(PacketData);
             LAction.Timeout = 30000;
@@ -2184,7 +2184,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 4;
+            PacketData.IOA = PacketL7.IOA_Restart;
             PacketData.DigitalValue = 1;
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
@@ -2197,7 +2197,7 @@ namespace Evrivik.Protocols
 
         public EvrivikAction CreateSetBaudrateAction(int baudrateId)
         {
-            EvrivikAction action = this.SetCounterData(true, 0x12, (uint)baudrateId);
+            EvrivikAction action = this.SetCounterData(true, PacketL7.IOA_PortSpeed, (uint)baudrateId);
 
             Layer7Action LAction = new Layer7Action(action) { Type = Layer7ActionType.ReceiveActivationAck };
             PacketL7 Packet = new PacketL7(IOASize);
@@ -2208,7 +2208,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Activation;
             Packet.COA = 0;
             PacketL7Data PacketData = new PacketL7Data(Packet);
-            PacketData.IOA =  4;
+            PacketData.IOA =  PacketL7.IOA_Restart;
             PacketData.DigitalValue = 1;
             Packet.Data.Add(PacketData);
             LAction.Packet = Packet;
@@ -2246,12 +2246,12 @@ namespace Evrivik.Protocols
 
         public EvrivikAction CreateReadSystemVariablesAction()
         {
-            return GetLongBinaryData(true, 0, 0xb);
+            return GetLongBinaryData(true, 0, PacketL7.IOA_SystemVariables);
         }
 
         public EvrivikAction CreateReadSecurityLogAction()
         {
-            return GetLongBinaryData(true, 0, 0x10);
+            return GetLongBinaryData(true, 0, PacketL7.IOA_SecurityLog);
         }
 
         public EvrivikAction CreateReadSystemLogAction(uint COA, DateTime datefrom, DateTime dateto)
@@ -2266,7 +2266,7 @@ namespace Evrivik.Protocols
             Packet.COT = PacketL7.COT_Command_Read_Archive_Specified_Data;
             Packet.COA = COA;
             PacketL7Data PacketData = new PacketL7Data(Packet);
-            PacketData.IOA = 10;
+            PacketData.IOA = PacketL7.IOA_SystemLog;
             if (datefrom.CompareTo(Utils.MinEvrivikDateTime) < 0)
                 PacketData.TimeFrom = Utils.DateTimeToEvrivikTime(Utils.MinEvrivikDateTime);
             else

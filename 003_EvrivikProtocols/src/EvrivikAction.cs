@@ -98,17 +98,17 @@ namespace Evrivik.Protocols
             set
             {
 
-                bool quit = false;
+                bool changed = false;
                 lock (_syncRoot)
                 {
                     if (this.state != value)
                     {
                         this.state = value;
-                        quit = true;
+                        changed = true;
                     }
                 }
 
-                if (quit)
+                if (changed)
                     OnStateChanged();
             }
         }
@@ -314,14 +314,14 @@ namespace Evrivik.Protocols
                 if (this.Current == null)
                     return false;
 
-                bool leaveProcess = false;
+                bool processAgain = false;
 
                 // The loop repeats only after a ReceiveLongBinaryOrActivationCancelled step has
                 // been retyped, so the same packet is handled again by the concrete receive case;
                 // every other path leaves on the first pass.
                 do
                 {
-                    leaveProcess = false;
+                    processAgain = false;
                     switch (this.Current.Type)
                     {
                         case Layer7ActionType.ReceiveActivationAck:
@@ -459,11 +459,11 @@ namespace Evrivik.Protocols
                                 this.Current.Type = Layer7ActionType.ReceiveOne;
                             else
                                 this.Current.Type = Layer7ActionType.ReceiveActivationCancelled;
-                            leaveProcess = true;
+                            processAgain = true;
                             break;
                     }
                 }
-                while (leaveProcess);
+                while (processAgain);
             }
 
             return false;

@@ -393,7 +393,7 @@ namespace Evrivik.Protocols
             // directly.
             TelitPacket tp = new TelitPacket();
             // avoid sending the Telit broadcast address
-            if (packet.DestinationPhysicalAddress == 0xFFFF)
+            if (packet.DestinationPhysicalAddress == PacketL2.Address_Broadcast)
             {
                 tp.Address = 0;
             }
@@ -490,7 +490,7 @@ namespace Evrivik.Protocols
                     {
                         PacketSettings par = new PacketSettings();
                         par.SourcePhysicalAddress = SourcePhysicalAddress;
-                        par.DestinationPhysicalAddress = 0xFFFF;
+                        par.DestinationPhysicalAddress = PacketL2.Address_Broadcast;
                         par.Layer2Protocol = PacketL2.Protocol2_SEARCH_Request;
                         SendBytes(null, par);
                     }
@@ -499,7 +499,7 @@ namespace Evrivik.Protocols
                     {
                         PacketSettings par = new PacketSettings();
                         par.SourcePhysicalAddress = SourcePhysicalAddress;
-                        par.DestinationPhysicalAddress = 0xFFFF;
+                        par.DestinationPhysicalAddress = PacketL2.Address_Broadcast;
                         par.Layer2Protocol = PacketL2.Protocol2_SEARCH_Request;
                         SendBytes(null, par);
                     }
@@ -660,7 +660,7 @@ namespace Evrivik.Protocols
                                 }
                             }
                         }
-                        else if (b == 0xA5 && parserStream.Length == 0)
+                        else if (b == PacketL2.Sync && parserStream.Length == 0)
                         {
                             parserStream.Position = 0;
                             parserStream.WriteByte(b);
@@ -674,14 +674,14 @@ namespace Evrivik.Protocols
                             // The control byte must have bit 0x80 set, otherwise the frame is
                             // discarded; bit 0x40 selects a two-byte length field instead of one
                             // byte.
-                            if ((parserCTR & 0x80) != 0x80)
+                            if ((parserCTR & PacketL2.CTR_LenPresent) != PacketL2.CTR_LenPresent)
                             {
                                 parserStream.SetLength(0);
                                 parserStream.Position = 0;
                             }
                             else
                             {
-                                if ((parserCTR & 0x40) == 0x40)
+                                if ((parserCTR & PacketL2.CTR_Len2B) == PacketL2.CTR_Len2B)
                                 {
                                     parserLenSize = 2;
                                 }
@@ -717,7 +717,7 @@ namespace Evrivik.Protocols
                                 // The payload count excludes the CRC, so two more bytes are read;
                                 // a length of 5 means 7 further bytes before the frame is
                                 // complete.
-                                parserExpectedLength += 2;  // add CRC16 bytes
+                                parserExpectedLength += PacketL2.CRCSize;  // add CRC16 bytes
                             }
                         }
                         else if (parserExpectedLength > 0)
@@ -742,35 +742,35 @@ namespace Evrivik.Protocols
                                     {
                                         // check if this packet belongs to my node
                                         bool ignore = false;
-                                        PacketSettings s;
+                                        PacketSettings receivedSettings;
                                         if (packet.IsLayer2Header || packet.IsLayer3Header)
                                         {
-                                            s = new PacketSettings();
-                                            s.Received = true;
+                                            receivedSettings = new PacketSettings();
+                                            receivedSettings.Received = true;
                                             {
                                                 if (packet.IsLayer2Header)
                                                 {
-                                                    s.DestinationPhysicalAddress = packet.DestinationPhysicalAddress;
-                                                    s.SourcePhysicalAddress = packet.SourcePhysicalAddress;
-                                                    s.Layer2Protocol = packet.Layer2Protocol;
+                                                    receivedSettings.DestinationPhysicalAddress = packet.DestinationPhysicalAddress;
+                                                    receivedSettings.SourcePhysicalAddress = packet.SourcePhysicalAddress;
+                                                    receivedSettings.Layer2Protocol = packet.Layer2Protocol;
                                                     // In Evrivik mode packets with a layer 2 or
                                                     // layer 3 header are accepted without an address
                                                     // check; otherwise the destination
                                                     // must equal this node's own source address.
-                                                    ignore |= (RFiType != Layer2RFiType.Evrivik) && (s.DestinationPhysicalAddress != SourcePhysicalAddress);
+                                                    ignore |= (RFiType != Layer2RFiType.Evrivik) && (receivedSettings.DestinationPhysicalAddress != SourcePhysicalAddress);
                                                 }
                                                 if (packet.IsLayer3Header)
                                                 {
-                                                    s.DestinationLogicalAddress = packet.DestinationLogicalAddress;
-                                                    s.SourceLogicalAddress = packet.SourceLogicalAddress;
-                                                    s.Layer3Protocol = packet.Layer3Protocol;
-                                                    ignore |= (RFiType != Layer2RFiType.Evrivik) && (s.DestinationLogicalAddress != SourceLogicalAddress);
+                                                    receivedSettings.DestinationLogicalAddress = packet.DestinationLogicalAddress;
+                                                    receivedSettings.SourceLogicalAddress = packet.SourceLogicalAddress;
+                                                    receivedSettings.Layer3Protocol = packet.Layer3Protocol;
+                                                    ignore |= (RFiType != Layer2RFiType.Evrivik) && (receivedSettings.DestinationLogicalAddress != SourceLogicalAddress);
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            s = null;
+                                            receivedSettings = null;
                                         }
                                         if (!ignore)
                                         {
@@ -781,7 +781,7 @@ namespace Evrivik.Protocols
                                                     OnTelitPacketReceived(parserTelitPacket);
                                                 }
                                                 OnPacketReceived(packet);
-                                                ReceivedData.Enqueue(new PacketL2Pair(packet, s));
+                                                ReceivedData.Enqueue(new PacketL2Pair(packet, receivedSettings));
                                             }
                                         }
                                         else
@@ -901,18 +901,18 @@ namespace Evrivik.Protocols
                 switch (settings.Layer2Protocol)
                 {
                     case PacketL2.Protocol2_SEARCH_Request:
-                        packet.Layer2HeaderType = 0x30;
+                        packet.Layer2HeaderType = PacketL2.CTR_L2_LongUNI;
                         packet.DestinationPhysicalAddress = settings.DestinationPhysicalAddress;
                         packet.SourcePhysicalAddress = settings.SourcePhysicalAddress;
                         packet.Layer2Protocol = settings.Layer2Protocol;
-                        packet.Layer3HeaderType = 0;
+                        packet.Layer3HeaderType = PacketL2.CTR_L3_None;
                         break;
                     case PacketL2.Protocol2_RFi_Settings:
-                        packet.Layer2HeaderType = 0x30;
+                        packet.Layer2HeaderType = PacketL2.CTR_L2_LongUNI;
                         packet.DestinationPhysicalAddress = 0;  // No PHY
                         packet.SourcePhysicalAddress = 0;
                         packet.Layer2Protocol = settings.Layer2Protocol;
-                        packet.Layer3HeaderType = 0;
+                        packet.Layer3HeaderType = PacketL2.CTR_L3_None;
                         // RFiSettings packets ignore the caller's data and use the serialized
                         // settings, with zero addresses so no node address is involved.
                         data = settings.GetRFiSettings();
@@ -920,11 +920,11 @@ namespace Evrivik.Protocols
                         count = data.Length;
                         break;
                     case PacketL2.Protocol2_SSP:
-                        packet.Layer2HeaderType = 0x30;
+                        packet.Layer2HeaderType = PacketL2.CTR_L2_LongUNI;
                         packet.DestinationPhysicalAddress = settings.DestinationPhysicalAddress;
                         packet.SourcePhysicalAddress = settings.SourcePhysicalAddress;
                         packet.Layer2Protocol = settings.Layer2Protocol;
-                        packet.Layer3HeaderType = 5;
+                        packet.Layer3HeaderType = PacketL2.CTR_L3_LongSSP;
                         packet.DestinationLogicalAddress = settings.DestinationLogicalAddress;
                         packet.SourceLogicalAddress = settings.SourceLogicalAddress;
                         break;
@@ -940,11 +940,11 @@ namespace Evrivik.Protocols
             }
             else if (RFiType != Layer2RFiType.Evrivik)
             {
-                packet.Layer2HeaderType = 0x30;
+                packet.Layer2HeaderType = PacketL2.CTR_L2_LongUNI;
                 packet.DestinationPhysicalAddress = DestinationPhysicalAddress;
                 packet.SourcePhysicalAddress = SourcePhysicalAddress;
                 packet.Layer2Protocol = PacketL2.Protocol2_SSP;
-                packet.Layer3HeaderType = 5;
+                packet.Layer3HeaderType = PacketL2.CTR_L3_LongSSP;
                 packet.DestinationLogicalAddress = DestinationLogicalAddress;
                 packet.SourceLogicalAddress = SourceLogicalAddress;
             }

@@ -271,7 +271,6 @@ namespace Evrivik.Protocols
 		{
 			PacketL4 packet;
 			PacketL4Pair pair;
-			uint control;
 			while (!stopThread.WaitOne(TimeSpan.Zero))
 			{
 				if (ReceivedPackets.Count > 0)
@@ -289,8 +288,7 @@ namespace Evrivik.Protocols
 				{
 					OnPacketReceived(packet);
 
-					control = packet.Control;
-					switch (control)
+					switch (packet.Control)
 					{
 						case ControlCommandAuthenticateRequest:
 							break;

@@ -382,11 +382,10 @@ namespace Evrivik.Protocols {
     }
 
     protected bool CheckLength(byte[] buffer) {
-      long test = (this.MaxLength 
+      return (this.MaxLength 
                  - this.Layer2HeaderLength 
                  - this.Layer3HeaderLength 
-                 - (buffer != null ? buffer.Length : 0));
-      return (test >= 0);
+                 - (buffer != null ? buffer.Length : 0)) >= 0;
     }
 
     public int DataLength {
@@ -415,15 +414,15 @@ namespace Evrivik.Protocols {
         // Preamble
         if (this.UsePreamble) {
           for (uint i = 0; i < this.PreambleLength; i++) {
-            writer.Write((byte)this.PreambleByte);
+            writer.Write(this.PreambleByte);
           }
         }
         
         // Sync
-        writer.Write((byte)Sync);
+        writer.Write(Sync);
         
         // Control
-        writer.Write((byte)this.Control);
+        writer.Write(this.Control);
         
         // Length
         if (this.LengthSize == 1) {
@@ -436,17 +435,17 @@ namespace Evrivik.Protocols {
         
         // Address (optional)
         if (this.IsLayer2Header && this.Layer2HeaderLength > 0) {
-          writer.Write((byte[])this.Layer2Header);
+          writer.Write(this.Layer2Header);
         }
 
         // Address (optional)
         if (this.IsLayer3Header && this.Layer3HeaderLength > 0) {
-          writer.Write((byte[])this.Layer3Header);
+          writer.Write(this.Layer3Header);
         }
 
         // Payload
         if (this.DataLength > 0) {
-          writer.Write((byte[])this.data);
+          writer.Write(this.data);
         }
         
         // Calculate CRC

@@ -739,7 +739,7 @@ namespace Evrivik.Protocols
                         // present. Example: length 20, IOA size 2, timestamp present gives
                         // 20-4-2-2-4 = 8 data bytes. A negative result wraps around in the ushort
                         // cast.
-                        ushort dataBlockLength = (ushort)(packet.Length - 1 - 1 - 2 - result.IOASize - 2 - ((packet.TimeStampPresent) ? 4 : 0));
+                        ushort dataBlockLength = (ushort)(packet.Length - PacketL7.TypeSize - PacketL7.COTSize - PacketL7.COASize - result.IOASize - StateSize - ((packet.TimeStampPresent) ? 4 : 0));
                         result.Data = new byte[dataBlockLength];
                         // Read may return fewer bytes than asked; the remainder of the array stays
                         // zero and pos still advances by the full length.

@@ -7,7 +7,7 @@ namespace Evrivik.Protocols
 	{
 		private uint destinationPhysicalAddress, sourcePhysicalAddress;
 		private uint destinationLogicalAddress, sourceLogicalAddress;
-		private int layer2protocol = 5;
+		private int layer2protocol = PacketL2.Protocol2_SSP;
 		private int layer3protocol;
 		private PacketSettings.RFiInterfaceSettings rfiSettings;
 		private bool received;

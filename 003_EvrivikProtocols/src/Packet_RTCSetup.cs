@@ -43,12 +43,12 @@ namespace Evrivik.Protocols
 			BinaryBuffer b = new BinaryBuffer(Buffer, 0, PACKET_LENGTH);
 			Packet_RTCSetup result = new Packet_RTCSetup();
 
-			byte changeFlags = b.GetByte(2);
+			byte statusFlags = b.GetByte(2);
 
-			result.IsTimeZoneFromConfigurationEnabled = (changeFlags & BIT_IsTimeZoneFromConfigurationEnabled) == BIT_IsTimeZoneFromConfigurationEnabled;
-			result.IsSynchronizationFromConfigurationEnabled = (changeFlags & BIT_IsSynchronizationFromConfigurationEnabled) == BIT_IsSynchronizationFromConfigurationEnabled;
-			result.IsDaylightSavingTime = (changeFlags & BIT_IsDaylightSavingTime) == BIT_IsDaylightSavingTime;
-			result.IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled = (changeFlags & BIT_IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled) == BIT_IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled;
+			result.IsTimeZoneFromConfigurationEnabled = (statusFlags & BIT_IsTimeZoneFromConfigurationEnabled) == BIT_IsTimeZoneFromConfigurationEnabled;
+			result.IsSynchronizationFromConfigurationEnabled = (statusFlags & BIT_IsSynchronizationFromConfigurationEnabled) == BIT_IsSynchronizationFromConfigurationEnabled;
+			result.IsDaylightSavingTime = (statusFlags & BIT_IsDaylightSavingTime) == BIT_IsDaylightSavingTime;
+			result.IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled = (statusFlags & BIT_IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled) == BIT_IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled;
 
 			// The cast keeps the sign: 0xFC reads as -4, and ToShortBinary writes -4 back as 0xFC.
 			result.TimeZone = (sbyte)b.GetByte(3);
@@ -103,18 +103,18 @@ namespace Evrivik.Protocols
 
 			b.SetByte(0, changeFlags);
 
-			changeFlags = 0;
+			byte statusFlags = 0;
 
 			if (this.IsTimeZoneFromConfigurationEnabled)
-				changeFlags |= BIT_IsTimeZoneFromConfigurationEnabled;
+				statusFlags |= BIT_IsTimeZoneFromConfigurationEnabled;
 			if (this.IsSynchronizationFromConfigurationEnabled)
-				changeFlags |= BIT_IsSynchronizationFromConfigurationEnabled;
+				statusFlags |= BIT_IsSynchronizationFromConfigurationEnabled;
 			if (this.IsDaylightSavingTime)
-				changeFlags |= BIT_IsDaylightSavingTime;
+				statusFlags |= BIT_IsDaylightSavingTime;
 			if (this.IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled)
-				changeFlags |= BIT_IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled;
+				statusFlags |= BIT_IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled;
 
-			b.SetByte(2, changeFlags);
+			b.SetByte(2, statusFlags);
 
 			b.SetByte(3, (byte)this.TimeZone);
 			// UseActualDateTime starts true, also on parsed packets. While it is true the DateTime

@@ -204,9 +204,9 @@ namespace Evrivik.Protocols
 			if (settings == null) throw new ArgumentNullException("settings cannot be null");
 			// Works on a clone, so later changes to the caller's settings have no effect on this
 			// device.
-			this.settings = (RFiTelitCommSettings)((CommSettings)settings).Clone();
+			this.settings = (RFiTelitCommSettings)settings.Clone();
 
-			this.serialPort = ((SerialCommSettings)settings).GetSerialPort(false);
+			this.serialPort = settings.GetSerialPort(false);
 			this.serialPort.DataReceived += SerialPortDataReceived;
 		}
 		/// <summary>

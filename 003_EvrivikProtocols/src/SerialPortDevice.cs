@@ -24,7 +24,7 @@ namespace Evrivik.Protocols
 			
 			// Keeps a clone of the settings, so DTR and RTS used by Open do not follow later
 			// changes by the caller.
-			this.settings = (SerialCommSettings)((CommSettings)settings).Clone();
+			this.settings = (SerialCommSettings)settings.Clone();
 			
 			// The port comes from the settings and is created unopened. The handler is attached
 			// once here and so survives Close and Open.

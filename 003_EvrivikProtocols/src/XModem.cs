@@ -324,30 +324,30 @@ namespace Evrivik.Protocols
         /// <returns></returns>
 		public static UInt16 CRC_XModem(byte[] data, int offset, int count)
 		{
-			UInt16 num = 0;
-			int num2 = 0;
+			UInt16 crc = 0;
+			int bitCount = 0;
 			int index = 0;
 
 			while (--count >= 0)
 			{
-				num = (UInt16)(num ^ (UInt16)(data[offset + index++] << 8));
-				num2 = 8;
+				crc = (UInt16)(crc ^ (UInt16)(data[offset + index++] << 8));
+				bitCount = 8;
 
 				do
 				{
-					if ((num & 0x8000) != 0)
+					if ((crc & 0x8000) != 0)
 					{
-						num = (UInt16)((UInt16)(num << 1) ^ 0x1021);
+						crc = (UInt16)((UInt16)(crc << 1) ^ 0x1021);
 					}
 					else
 					{
-						num = (UInt16)(num << 1);
+						crc = (UInt16)(crc << 1);
 					}
 				}
-				while (--num2 != 0);
+				while (--bitCount != 0);
 			}
 
-			return num;
+			return crc;
 		}
 
         /// <summary>
