@@ -445,11 +445,11 @@ namespace K2config
         /// <summary>Where an object of the device's configuration is the same as one of this: by Id, or else by its place in the section.</summary>
         private ConfObject FindSameObject(Configuration device, ConfObject obj)
         {
-            int section = obj.Item.Section.Id;
+            int sectionId = obj.Item.Section.Id;
             if (obj.HasId)
-                return device.FindObject(section, obj.Id);
-            List<ConfObject> objects = device.ObjectsBySection(section);
-            int index = this.configuration.ObjectsBySection(section).IndexOf(obj);
+                return device.FindObject(sectionId, obj.Id);
+            List<ConfObject> objects = device.ObjectsBySection(sectionId);
+            int index = this.configuration.ObjectsBySection(sectionId).IndexOf(obj);
             return objects != null && index < objects.Count ? objects[index] : null;
         }
 

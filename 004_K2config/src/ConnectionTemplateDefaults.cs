@@ -259,25 +259,25 @@ namespace K2config {
 			// A fresh instance serves as the source of values, so the defaults are the type's own
 			// initial values rather than figures kept in this file. The AES key is copied by
 			// reference from this temporary object.
-			var d = new Evrivik.Classes.RFiTelitCommSettings();
-			settings.Mode = d.Mode;
-			settings.Subband = d.Subband;
-			settings.Channel = d.Channel;
-			settings.RFSpeed = d.RFSpeed;
-			settings.RFPower = d.RFPower;
-			settings.RFFlags = d.RFFlags;
-			settings.AESKey = d.AESKey;
-			settings.LPMode = d.LPMode;
-			settings.WORPeriod = d.WORPeriod;
-			settings.WORDuration = d.WORDuration;
-			settings.WORTimeout = d.WORTimeout;
-			settings.PLLong = d.PLLong;
-			settings.PLShort = d.PLShort;
-			settings.WORTxDelay = d.WORTxDelay;
-			settings.TXNumRetries = d.TXNumRetries;
-			settings.TXLBT = d.TXLBT;
-			settings.TXRndTime = d.TXRndTime;
-			settings.TXTimeout = d.TXTimeout;
+			var defaults = new Evrivik.Classes.RFiTelitCommSettings();
+			settings.Mode = defaults.Mode;
+			settings.Subband = defaults.Subband;
+			settings.Channel = defaults.Channel;
+			settings.RFSpeed = defaults.RFSpeed;
+			settings.RFPower = defaults.RFPower;
+			settings.RFFlags = defaults.RFFlags;
+			settings.AESKey = defaults.AESKey;
+			settings.LPMode = defaults.LPMode;
+			settings.WORPeriod = defaults.WORPeriod;
+			settings.WORDuration = defaults.WORDuration;
+			settings.WORTimeout = defaults.WORTimeout;
+			settings.PLLong = defaults.PLLong;
+			settings.PLShort = defaults.PLShort;
+			settings.WORTxDelay = defaults.WORTxDelay;
+			settings.TXNumRetries = defaults.TXNumRetries;
+			settings.TXLBT = defaults.TXLBT;
+			settings.TXRndTime = defaults.TXRndTime;
+			settings.TXTimeout = defaults.TXTimeout;
 		}
 
 		/// <summary>

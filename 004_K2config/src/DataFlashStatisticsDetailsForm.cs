@@ -118,16 +118,16 @@ namespace K2config
 			// Total and reserved rows carry no test, so they get an empty image and an empty
 			// result cell.
 			grid.Rows.Add(Resources.ImageEmpty, Strings.DataFlash_TotalCapacity, GetMBString(TotalCount * BlockSize), TotalCount, string.Empty);
-			bool testResult = TestShabby20Perc(BlockSize, UserBlocksShabby20Perc);
+			bool passed20 = TestShabby20Perc(BlockSize, UserBlocksShabby20Perc);
 			// Add returns the new row's index, which is used to colour that row green or red to
 			// match its result.
-			int index = grid.Rows.Add(GetTestResultImage(testResult), Strings.DataFlash_FreeCapacity20, GetMBString(UserBlocksShabby20Perc * BlockSize), UserBlocksShabby20Perc, GetTestResultString(testResult));
-			grid.Rows[index].DefaultCellStyle.ForeColor = GetTestResultForeColor(testResult);
-			bool testResult2 = TestShabby70Perc(BlockSize, UserBlocksShabby70Perc);
-			index = grid.Rows.Add(GetTestResultImage(testResult2), Strings.DataFlash_FreeCapacity70, GetMBString(UserBlocksShabby70Perc * BlockSize), UserBlocksShabby70Perc, GetTestResultString(testResult2));
-			grid.Rows[index].DefaultCellStyle.ForeColor = GetTestResultForeColor(testResult2);
-			index = grid.Rows.Add(GetTestResultImage(testResult2), Strings.DataFlash_FreeCapacityBad, GetMBString(UserBlocksUnusable * BlockSize), UserBlocksUnusable, GetTestResultString(testResult2));
-			grid.Rows[index].DefaultCellStyle.ForeColor = GetTestResultForeColor(testResult2);
+			int index = grid.Rows.Add(GetTestResultImage(passed20), Strings.DataFlash_FreeCapacity20, GetMBString(UserBlocksShabby20Perc * BlockSize), UserBlocksShabby20Perc, GetTestResultString(passed20));
+			grid.Rows[index].DefaultCellStyle.ForeColor = GetTestResultForeColor(passed20);
+			bool passed70 = TestShabby70Perc(BlockSize, UserBlocksShabby70Perc);
+			index = grid.Rows.Add(GetTestResultImage(passed70), Strings.DataFlash_FreeCapacity70, GetMBString(UserBlocksShabby70Perc * BlockSize), UserBlocksShabby70Perc, GetTestResultString(passed70));
+			grid.Rows[index].DefaultCellStyle.ForeColor = GetTestResultForeColor(passed70);
+			index = grid.Rows.Add(GetTestResultImage(passed70), Strings.DataFlash_FreeCapacityBad, GetMBString(UserBlocksUnusable * BlockSize), UserBlocksUnusable, GetTestResultString(passed70));
+			grid.Rows[index].DefaultCellStyle.ForeColor = GetTestResultForeColor(passed70);
 			grid.Rows.Add(Resources.ImageEmpty, Strings.DataFlash_ReservedCapacity, GetMBString(ReservedCount * BlockSize), ReservedCount, string.Empty);
 			if (TestDataflash(BlockSize, TotalCount, ReservedCount, UserBlocksShabby20Perc, UserBlocksShabby70Perc, UserBlocksUnusable))
 			{

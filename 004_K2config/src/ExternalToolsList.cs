@@ -80,8 +80,7 @@ namespace K2config {
       Clear();
       for (int i = 0; i < SourceList.Count; i++) {
         // Each item is cloned, so editing this list does not change the source list.
-        ExternalTool Item = SourceList[i].Clone();
-        base.Add(Item);
+        base.Add(SourceList[i].Clone());
       }
     }
   }

@@ -57,9 +57,9 @@ namespace K2config
         /// </summary>
         public static ConfDefinition GetConfDefinition(byte[] binary)
         {
-            if (binary == null || binary.Length < 4 || binary[2] != ConfDefinition.StructTypeConfiguration)
+            if (binary == null || binary.Length < 4 || binary[ConfItem.StructTypeOffset] != ConfDefinition.StructTypeConfiguration)
                 return null;
-            return GetConfDefinition(binary[3]);
+            return GetConfDefinition(binary[ConfItem.StructVersionOffset]);
         }
 
         /// <summary>The configuration definition of the given type, as the database holds it (empty when it holds none).</summary>

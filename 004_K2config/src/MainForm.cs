@@ -232,10 +232,7 @@ namespace K2config
             if (this.externalTools.Count > 0)
                 this.menuitemTools.DropDownItems.Add(new ToolStripSeparator());
             foreach (ExternalTool tool in this.externalTools)
-            {
-                ExternalTool item = tool;
-                this.menuitemTools.DropDownItems.Add(tool.Title, null, delegate { RunExternalTool(item); });
-            }
+                this.menuitemTools.DropDownItems.Add(tool.Title, null, delegate { RunExternalTool(tool); });
         }
 
         /// <summary>Edits a copy of the list; OK keeps it in tools.xml and in the menu.</summary>

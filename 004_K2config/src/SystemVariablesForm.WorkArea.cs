@@ -296,7 +296,7 @@ namespace K2config
 					break;
 
 				// Read event time.
-				DateTime d = Evrivik.Utils.EvrivikTimeToDateTime(Buffer.GetUInt32(i));
+				DateTime time = Evrivik.Utils.EvrivikTimeToDateTime(Buffer.GetUInt32(i));
 				i += 4;
 
 				// Check available space.
@@ -304,7 +304,7 @@ namespace K2config
 					break;
 
 				// Read variable ID.
-				int testHigh = Buffer.GetUInt16(i);
+				int variableId = Buffer.GetUInt16(i);
 				i += 2;
 
 				// Check available space.
@@ -313,45 +313,45 @@ namespace K2config
 
 				// Each record is 22 bytes: a 4-byte time, a 2-byte variable ID and a 16-byte value
 				// block, matching RECORD_LENGTH.
-				byte[] globalAddress = Buffer.GetBlock(i, 16);
+				byte[] valueBlock = Buffer.GetBlock(i, 16);
 
 				// Go to the next variable.
 				i += 16;
 
 				// Get current enum value.
-				EnumValue value = refEnum.Values[testHigh];
+				EnumValue value = refEnum.Values[variableId];
 
 				// Add row to the grid.
 				DataGridViewRow row = new DataGridViewRow();
 				// The ID kept in Tag is what deletion and EraseActionCompleted use to match a row
 				// to its variable.
-				row.Tag = testHigh; // Save variable ID.
+				row.Tag = variableId; // Save variable ID.
 
 				// Date of change
-				DataGridViewTextBoxCell c = new DataGridViewTextBoxCell();
-				SetCellColors(c, value);
-				c.Value = d;
-				row.Cells.Add(c);
+				DataGridViewTextBoxCell cell = new DataGridViewTextBoxCell();
+				SetCellColors(cell, value);
+				cell.Value = time;
+				row.Cells.Add(cell);
 
 				// Variable image
-				DataGridViewImageCell _ci = new DataGridViewImageCell();
-				SetCellColors(_ci, value);
-				_ci.Value = Globals.ImlData.GetImage(value.IconId);
-				row.Cells.Add(_ci);
+				DataGridViewImageCell imageCell = new DataGridViewImageCell();
+				SetCellColors(imageCell, value);
+				imageCell.Value = Globals.ImlData.GetImage(value.IconId);
+				row.Cells.Add(imageCell);
 
 				// Variable name
-				c = new DataGridViewTextBoxCell();
-				SetCellColors(c, value);
-				c.Value = value.Caption;
-				row.Cells.Add(c);
+				cell = new DataGridViewTextBoxCell();
+				SetCellColors(cell, value);
+				cell.Value = value.Caption;
+				row.Cells.Add(cell);
 
 				// Variable value
-				c = new DataGridViewTextBoxCell();
-				SetCellColors(c, value);
+				cell = new DataGridViewTextBoxCell();
+				SetCellColors(cell, value);
 				// Value bytes are decoded as little-endian using the format held by the enum
 				// value.
-				c.Value = Formats.FormatBinary(value.Data, globalAddress, EndianBitConverter.Little);
-				row.Cells.Add(c);
+				cell.Value = Formats.FormatBinary(value.Data, valueBlock, EndianBitConverter.Little);
+				row.Cells.Add(cell);
 
 				// Add row to the grid.
 				this.gridData.Rows.Add(row);
@@ -711,8 +711,7 @@ namespace K2config
 				// Try to load file.
 				try
 				{
-					BinaryBuffer b = new BinaryBuffer(fileName);
-					ParseSystemVariables(b);
+					ParseSystemVariables(new BinaryBuffer(fileName));
 
                     // Remember filename
                     this.FileName = fileName;
