@@ -450,9 +450,9 @@ namespace Evrivik.Classes
 				} 
 
 				if (parameter.Format.Contains(FormatTypes.KeyEnum)) {
-					List<string> parameters = parameter.Format[FormatTypes.KeyEnum];
-					if ((parameters != null) && (parameters.Count > 0)) {
-			      parameter.ParentParameter = this[parameters[0]];
+					List<string> enumArguments = parameter.Format[FormatTypes.KeyEnum];
+					if ((enumArguments != null) && (enumArguments.Count > 0)) {
+			      parameter.ParentParameter = this[enumArguments[0]];
 			      if (parameter.ParentParameter != null) {
 				      parameter.ParentParameter.ChildParameters.Add(parameter);
 						}

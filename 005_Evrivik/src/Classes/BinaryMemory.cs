@@ -125,7 +125,7 @@ namespace Evrivik.Classes
                         switch (parameter.AlignedSize)
                         {
                             case 4: Buffer.SetSingle(parameter.Offset, (float) val, parameter.Converter); return true;
-                            case 8: Buffer.SetDouble(parameter.Offset, (double) val, parameter.Converter); return true;
+                            case 8: Buffer.SetDouble(parameter.Offset, val, parameter.Converter); return true;
                             default: return false;
                         }
                     }

@@ -1326,9 +1326,9 @@ namespace Evrivik.Classes
             }
 
             StringBuilder strBuffer = new StringBuilder();
-            foreach (byte hardwordByte in hardware)
+            foreach (byte hardwareByte in hardware)
             {
-                strBuffer.Append(hardwordByte.ToString("X2"));
+                strBuffer.Append(hardwareByte.ToString("X2"));
             }
 
             return strBuffer.ToString();
@@ -1440,24 +1440,24 @@ namespace Evrivik.Classes
             // Each record takes MinLength + 2 = 16 bytes: one id byte, then a type byte and 14
             // data bytes that are passed on as 15 bytes.
             long pos = 0;
-            int id = 0;
+            int recordIndex = 0;
             while (pos < buffer.Size)
             {
-                int first = buffer.GetByte(pos);
+                int idByte = buffer.GetByte(pos);
                 SUID suid = new SUID(buffer.GetBlock(pos + 1, SUID.MinLength + 1));
                 // The second record, by position, is always treated as the mainboard, whatever
                 // type byte it holds.
-                if (id == 1)
+                if (recordIndex == 1)
                 {
                     suid.Type = SUID.TypeMainboard;
                 }
                 // Deleted records are skipped, and a repeated id byte replaces the earlier entry.
                 if (suid.Type != SUID.TypeDeleted)
                 {
-                    list[first] = suid;
+                    list[idByte] = suid;
                 }
                 pos += SUID.MinLength + 2;
-                id++;
+                recordIndex++;
             }
         }
 

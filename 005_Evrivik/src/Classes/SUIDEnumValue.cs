@@ -39,15 +39,15 @@ namespace Evrivik.Classes
 		/// <returns>true is the Enum match of the SUID is acceptable, false otherwise.</returns>
 		internal bool CheckSUID(SUID suid)
 		{
-			var temp = suid.ToString(true);
+			var suidText = suid.ToString(true);
 
 			// Characters of the SUID beyond the mask length are ignored, so a mask acts as a
 			// prefix pattern.
-			if (temp.Length >= Mask.Length)
+			if (suidText.Length >= Mask.Length)
 			{
 				for (var i = 0; i < Mask.Length; i++)
 				{
-					if (temp[i] != Mask[i] && Mask[i] != ANY_CHARACTER)
+					if (suidText[i] != Mask[i] && Mask[i] != ANY_CHARACTER)
 						return false;
 				}
 			} else {
@@ -55,9 +55,9 @@ namespace Evrivik.Classes
 			    // the wildcard.
 			    for (var i = 0; i < Mask.Length; i++)
 			    {
-			        if (i < temp.Length)
+			        if (i < suidText.Length)
 			        {
-			            if (temp[i] != Mask[i] && Mask[i] != ANY_CHARACTER)
+			            if (suidText[i] != Mask[i] && Mask[i] != ANY_CHARACTER)
 			                return false;
 			        }
 			        else if (Mask[i] != ANY_CHARACTER) // If we have run out of SUID and have non-X, then fail.

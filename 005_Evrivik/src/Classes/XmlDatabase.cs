@@ -1328,9 +1328,9 @@ namespace Evrivik.Classes
 
         protected LanguageRecord GetLanguageRecord(int languageId, int id)
         {
-            LanguageRecordList records = GetLanguageRecords(languageId);
+            LanguageRecordList languageRecords = GetLanguageRecords(languageId);
             LanguageRecord record;
-            if (!records.TryGetValue(id, out record))
+            if (!languageRecords.TryGetValue(id, out record))
                 record = LanguageRecord.Null;
             return record;
         }
@@ -1344,9 +1344,9 @@ namespace Evrivik.Classes
         /// <param name="description">Object description.</param>
         public void AddObjectLanguage(int languageId, int id, string caption, string description)
         {
-            LanguageRecordList records = GetLanguageRecords(languageId);
+            LanguageRecordList languageRecords = GetLanguageRecords(languageId);
             // Overwrites any existing record for the id in that language.
-            records[id] = new LanguageRecord(caption, description);
+            languageRecords[id] = new LanguageRecord(caption, description);
         }
 
         /// <summary>
@@ -1509,9 +1509,9 @@ namespace Evrivik.Classes
                 captions.Clear();
                 descriptions.Clear();
             }
-            LanguageRecordList records;
-            if (this.records.TryGetValue(languageId, out records))
-                foreach (KeyValuePair<int, LanguageRecord> pair in records)
+            LanguageRecordList languageRecords;
+            if (this.records.TryGetValue(languageId, out languageRecords))
+                foreach (KeyValuePair<int, LanguageRecord> pair in languageRecords)
                 {
                     captions[pair.Key] = pair.Value.Caption;
                     descriptions[pair.Key] = pair.Value.Description;

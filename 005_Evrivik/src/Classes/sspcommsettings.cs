@@ -524,14 +524,14 @@ namespace Evrivik.Classes
                     break;
                 }
 
-                int a = settings.GetInteger(section, paramKey, -1);
+                int actionValue = settings.GetInteger(section, paramKey, -1);
                 // Negative or missing values are skipped. A repeated action is kept only once, in
                 // the position where it first appears.
-                if (a >= 0)
+                if (actionValue >= 0)
                 {
                     try
                     {
-                        DeviceActionType action = (DeviceActionType)a;
+                        DeviceActionType action = (DeviceActionType)actionValue;
                         if (!actions.Contains(action))
                         {
                             actions.Add(action);

@@ -409,7 +409,7 @@ namespace Evrivik.Config5
 			{
 				foreach (ConfItem item in section.Items)
 				{
-					bool flag = false;
+					bool bound = false;
 					try
 					{
 						foreach (Type type in types)
@@ -427,7 +427,7 @@ namespace Evrivik.Config5
 									item.RangeCheckTestDelegate = (ConfObjectParameterTestDelegate)Delegate.CreateDelegate(typeof(ConfObjectParameterTestDelegate), method);
 								else
 									item.RangeCheckTestDelegate = null;
-								flag = true;
+								bound = true;
 							}
 						}
 					}
@@ -435,9 +435,9 @@ namespace Evrivik.Config5
 					{
 						// A failed CreateDelegate (for example a signature mismatch) clears both
 						// delegates, even if one of them was already bound.
-						flag = false;
+						bound = false;
 					}
-					if (!flag)
+					if (!bound)
 					{
 						item.VisibilityTestDelegate = null;
 						item.RangeCheckTestDelegate = null;

@@ -82,9 +82,9 @@ namespace Evrivik.Config5
         {
             get
             {
-                return this.StructType == 255 ||
-                    this.StructType == 254 ||
-                    this.StructType == 253;
+                return this.StructType == ConfDefinition.StructTypeConfiguration ||
+                    this.StructType == ConfDefinition.StructTypeTemplate ||
+                    this.StructType == ConfDefinition.StructTypeCustomData;
             }
         }
 
@@ -717,7 +717,7 @@ namespace Evrivik.Config5
             offset += ConfItem.StructOperationSize;
 
 
-            if (this.StructType == 255)
+            if (this.StructType == ConfDefinition.StructTypeConfiguration)
             {
                 this.item = null;
             }
@@ -782,7 +782,7 @@ namespace Evrivik.Config5
             // its last 2 bytes. A non-zero CRC is taken as it is and is not checked.
             if(this.crc16 == 0)
             {
-                this.crc16 = Evrivik.CRC.CRC16.Get(buffer, startOffset, this.structLen - 2);
+                this.crc16 = Evrivik.CRC.CRC16.Get(buffer, startOffset, this.structLen - ConfItem.CrcSize);
             }
             return offset;
         }
@@ -819,16 +819,16 @@ namespace Evrivik.Config5
 					value.Write(buffer, buffer.Size);
                 }
 			}
-			UInt32 tmpUInt32 = (UInt32)(buffer.Size - startOffset);
+			UInt32 sizeWithoutCrc = (UInt32)(buffer.Size - startOffset);
 			// The size so far excludes the 2-byte CRC, so it must stay at or below 65533 for the
 			// total to fit in a UInt16.
-			if (tmpUInt32 > 0xFFFD) // 0xFFFF - 2 (crc16)
+			if (sizeWithoutCrc > 0xFFFD) // 0xFFFF - 2 (crc16)
             {
                 throw new System.InvalidOperationException("Item size greater than UInt16.MaxValue");
 			}
 			else
 			{
-			     this.structLen = (UInt16)(tmpUInt32 + 2); // +crc16
+			     this.structLen = (UInt16)(sizeWithoutCrc + ConfItem.CrcSize); // +crc16
 					buffer.SetUInt16(startOffset, this.structLen);
             }
 
@@ -876,9 +876,9 @@ namespace Evrivik.Config5
                     {
                         // The clone's values are wired to the source object's ValueChanged
                         // handler, not the clone's own.
-                        ConfValue truc = value.Clone(clone, this.ValueChanged);
-                        truc.UIntValue = clone.Values[value.Parameter.Id].UIntValue;
-                        clone.values.Add(value.Parameter.Id, truc);
+                        ConfValue autoNumberValue = value.Clone(clone, this.ValueChanged);
+                        autoNumberValue.UIntValue = clone.Values[value.Parameter.Id].UIntValue;
+                        clone.values.Add(value.Parameter.Id, autoNumberValue);
                     }
                     else
                     {

@@ -267,10 +267,10 @@ namespace Evrivik.Config5
 		/// <remarks>Dovoluje nastavit ID ktore ignoruje a pri hladani sa nan ezme.</remarks>
 		public ConfParameter FindParameterDuplicate(int IgnoredId, string Name)
 		{
-			foreach (var item in parameters)
-				if (item.Id != IgnoredId
-					&& (item.Name == Name))
-					return item;
+			foreach (var parameter in parameters)
+				if (parameter.Id != IgnoredId
+					&& (parameter.Name == Name))
+					return parameter;
 			return null;
 		}
 

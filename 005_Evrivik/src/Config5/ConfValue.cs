@@ -91,7 +91,7 @@ namespace Evrivik.Config5
                 // Int64.MaxValue converted to double rounds up to 2^63, so this comparison uses >=
                 // to catch that value before Convert.ToInt64 would overflow.
                 if (v >= Int64.MaxValue) uvalue = (UInt64)Int64.MaxValue;
-                else if (v <= Int64.MinValue) uvalue = unchecked((UInt64)((Int64)Int64.MinValue));
+                else if (v <= Int64.MinValue) uvalue = unchecked((UInt64)Int64.MinValue);
                 else uvalue = (UInt64)Convert.ToInt64(v);
             }
         }
@@ -459,8 +459,8 @@ namespace Evrivik.Config5
             {
                 case ConfParameterType.None: 
                     {
-                        // 5 reports that the parameter has no type.
-                        if (ValidationInfo != null) ValidationInfo.Set(Parameter, 5); // Parameter type is not Set
+                        // StateInvalidParameter reports that the parameter has no type.
+                        if (ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateInvalidParameter); // Parameter type is not Set
                         return false;
                     }
                 case ConfParameterType.Integer:
@@ -471,19 +471,19 @@ namespace Evrivik.Config5
                                 {
                                     result = ULongValue >= 0 && ULongValue <= byte.MaxValue;
                                     // 2 reports a range violation and carries the allowed limits.
-                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, 2, byte.MinValue, byte.MaxValue);
+                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation, byte.MinValue, byte.MaxValue);
                                     break; 
                                 }
                             case 2: 
                                 {
                                     result = ULongValue >= 0 && ULongValue <= UInt16.MaxValue;
-                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, 2, UInt16.MinValue, UInt16.MaxValue);
+                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation, UInt16.MinValue, UInt16.MaxValue);
                                     break; 
                                 }
                             case 4: 
                                 {
                                     result = ULongValue >= 0 && ULongValue <= UInt32.MaxValue;
-                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, 2, uint.MinValue, uint.MaxValue);
+                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation, uint.MinValue, uint.MaxValue);
                                     break; 
                                 }
                             case 8: 
@@ -494,7 +494,7 @@ namespace Evrivik.Config5
                             default: 
                                 {
                                     result = false;
-                                    if (ValidationInfo != null) ValidationInfo.Set(Parameter, -1); // Unsupported conf value size
+                                    if (ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateUnknownError); // Unsupported conf value size
                                     break; 
                                 }
                         }
@@ -509,7 +509,7 @@ namespace Evrivik.Config5
                                     // NaN is allowed since it is written as a float NaN;
                                     // infinities fall outside the float limits and fail.
                                     result = Double.IsNaN(FloatValue) || (FloatValue >= float.MinValue && FloatValue <= float.MaxValue);
-                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, 2, float.MinValue, float.MaxValue);
+                                    if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation, float.MinValue, float.MaxValue);
                                     break; 
                                 }
                             case 8: 
@@ -520,7 +520,7 @@ namespace Evrivik.Config5
                             default: 
                                 {
                                     result = false;
-                                    if (ValidationInfo != null) ValidationInfo.Set(Parameter, -1); // Unsupported configuration value size
+                                    if (ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateUnknownError); // Unsupported configuration value size
                                     break; 
                                 }
                         }
@@ -529,13 +529,13 @@ namespace Evrivik.Config5
                 case ConfParameterType.String:
                     {
                         result = TextValue.Length <= this.Parameter.Size;
-                        if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, 2, 0, Parameter.Size);
+                        if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation, 0, Parameter.Size);
                         return result;
                     }
                 case ConfParameterType.Binary:
                     {
                         result = DataLength <= Parameter.Size;
-                        if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, 2, 0, Parameter.Size);
+                        if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation, 0, Parameter.Size);
                         return result;
                     }
             }
@@ -590,7 +590,7 @@ namespace Evrivik.Config5
                 object min, max;
                 if (!CheckRange(strmin, strmax, out min, out max))
                 {
-                    if(ValidationInfo != null) ValidationInfo.Set(Parameter, 2, min, max); // Value does not pass the test: Range required: min..max 
+                    if(ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation, min, max); // Value does not pass the test: Range required: min..max 
                     return false;
                 }
             }
@@ -606,7 +606,7 @@ namespace Evrivik.Config5
             try
             {
                 bool result = Object.Item.RangeCheckTestDelegate(Object, Parameter);
-                if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, 2); // Value does not pass the test
+                if (!result && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRangeViolation); // Value does not pass the test
                 return result;
             } catch { return true; }
         }
@@ -623,13 +623,13 @@ namespace Evrivik.Config5
                         {
                             // 3 reports a required text or binary value that is empty; other
                             // required types always pass.
-                            if (TextValue.Length <= 0 && ValidationInfo != null) ValidationInfo.Set(Parameter, 3); // Required parameter is not set
+                            if (TextValue.Length <= 0 && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRequired); // Required parameter is not set
                             return TextValue.Length > 0; 
                         }
                     case ConfParameterType.Binary:
                     case ConfParameterType.VarBinary: 
                         {
-                            if (DataLength <= 0 && ValidationInfo != null) ValidationInfo.Set(Parameter, 3); // Required parameter is not set
+                            if (DataLength <= 0 && ValidationInfo != null) ValidationInfo.Set(Parameter, ConfigurationValidationInfo.StateRequired); // Required parameter is not set
                             return DataLength > 0; 
                         }
                 }

@@ -318,7 +318,7 @@ namespace Evrivik.Config5
 
                 buffer.SetBlock(buffer.Size, data); // data
 
-				ushort length = (ushort)(buffer.Size + 2);
+				ushort length = (ushort)(buffer.Size + ConfItem.CrcSize);
 				buffer.SetUInt16(0, length); // StructLength
 				ushort crc = CRC16.Get(buffer, 0, buffer.Size);
 				buffer.SetUInt16(buffer.Size, crc); // StructCRC
@@ -374,7 +374,7 @@ namespace Evrivik.Config5
                 // length prefix in whatever form BinaryBuffer uses.
                 buffer.SetVarBlock(buffer.Size, data); // data
 
-				ushort length = (ushort)(buffer.Size + 2);
+				ushort length = (ushort)(buffer.Size + ConfItem.CrcSize);
 				buffer.SetUInt16(0, length); // StructLength
 				ushort crc = CRC16.Get(buffer, 0, buffer.Size);
 				buffer.SetUInt16(buffer.Size, crc); // StructCRC
@@ -483,9 +483,9 @@ namespace Evrivik.Config5
 				throw new ArgumentException("Invalid direction argument value.");
 			
 			//objects listabol az Object aktualis indexenek lekerese
-			int contigurationIndex = this.objects.IndexOf(Object);
+			int objectsIndex = this.objects.IndexOf(Object);
 			// ha nincs benne a konfiguracioban, nincs mit mozgatni
-			if (contigurationIndex < 0)
+			if (objectsIndex < 0)
 				return false;
 
 			// az Object szekciojanak azonositoja, ismeretlen szekcio eseten UnknownSectionId
@@ -496,35 +496,35 @@ namespace Evrivik.Config5
 			if (secObjs != null)
 			{
 				// az Object indexe a szekcio listajaban
-				int secondIndex = secObjs.IndexOf(Object);
-				if (secondIndex < 0) 
+				int sectionIndex = secObjs.IndexOf(Object);
+				if (sectionIndex < 0) 
 					return false;
 
 				// az uj indexnek a szekcio listajan belul kell lennie
-				if (secondIndex + direction < 0 || secondIndex + direction >= secObjs.Count) 
+				if (sectionIndex + direction < 0 || sectionIndex + direction >= secObjs.Count) 
 					return false;
 
 				// kiveszi a szekcio listajabol
-				secObjs.RemoveAt(secondIndex);
+				secObjs.RemoveAt(sectionIndex);
 
 				// az uj helyen eddig allo objektum, ha van ilyen
-				ConfObject near = (secondIndex+direction) < secObjs.Count ? secObjs[secondIndex+direction] : null;
+				ConfObject near = (sectionIndex+direction) < secObjs.Count ? secObjs[sectionIndex+direction] : null;
 
 				// objektum beszurasa az uj helyre
-                secObjs.Insert(secondIndex + direction, Object);
+                secObjs.Insert(sectionIndex + direction, Object);
 
 				if (near != null)
 				{
-                    // Removing first changes the indexes after contigurationIndex, so the
+                    // Removing first changes the indexes after objectsIndex, so the
                     // neighbour's index is looked up only afterwards.
-                    objects.RemoveAt(contigurationIndex);
+                    objects.RemoveAt(objectsIndex);
                     // az objects listaban a szomszed objektum ele kerul
 					int finalIndex = objects.IndexOf(near);
 					objects.Insert(finalIndex, Object);
 				}
 				else
 				{
-                    objects.RemoveAt(contigurationIndex);
+                    objects.RemoveAt(objectsIndex);
 					// a szekcio utolso eleme, ezert az objects lista vegere kerul
 					objects.Add(Object);
 				}
@@ -660,20 +660,20 @@ namespace Evrivik.Config5
             if (arguments == null || arguments.Count < 2)
                 return list;
 
-            // StructVersion beallitasa
-            int structVersion;
+            // szekcio cim beallitasa
+            int sectionAddress;
             try
             {
-                structVersion = Convert.ToInt32(arguments[0]);
+                sectionAddress = Convert.ToInt32(arguments[0]);
             }
             catch
             {
-                // csak akkor jon ide...amikor nem szam a (structVersion) parameter
+                // csak akkor jon ide...amikor nem szam a (sectionAddress) parameter
                 return list;
             }
 
-            // cim valtozos ertek beallitasa
-            int sectionDestination;
+            // struct-version szuro beallitasa
+            int structVersionFilter;
             string parameterDestination;
 
             // 3 argumentum eseten a masodik a struct-version szuro, a harmadik a parameter neve
@@ -681,26 +681,26 @@ namespace Evrivik.Config5
             {
                 try
                 {
-                    // a destination cim beallitasa
-                    sectionDestination = Convert.ToInt32(arguments[1]);
+                    // a struct-version szuro beallitasa
+                    structVersionFilter = Convert.ToInt32(arguments[1]);
                     // a parameter nevenek beallitasa
                     parameterDestination = arguments[2];
                 }
                 catch
                 {
-                    // csak akkor jon ide...amikor nem szam a (sectionDestination) parameter
+                    // csak akkor jon ide...amikor nem szam a (structVersionFilter) parameter
                     return list;
                 }
             }
             else
             {
-                sectionDestination = -1;
+                structVersionFilter = -1;
                 // 2 argumentum eseten a masodik a parameter neve
                 parameterDestination = arguments[1];
             }
 
             // szekcio definialasa
-            ConfSection sectionDef = Definition.SectionsByAddress[structVersion];
+            ConfSection sectionDef = Definition.SectionsByAddress[sectionAddress];
             if (sectionDef == null)
                 return list;
 
@@ -721,7 +721,7 @@ namespace Evrivik.Config5
                     }
 
                     // ha nincs szuro, minden struct-version megfelel
-                    if (sectionDestination == -1 || confObject.StructVersion == sectionDestination)
+                    if (structVersionFilter == -1 || confObject.StructVersion == structVersionFilter)
                     {
                         // Only objects whose item actually uses this same parameter definition are
                         // listed.
@@ -852,7 +852,7 @@ namespace Evrivik.Config5
 			buffer.SetByte(buffer.Size, 0); // reserved
 
 			// The header is 5 bytes plus the CRC, so its length field is 7.
-			ushort length = (ushort)(buffer.Size - oldPos + 2);
+			ushort length = (ushort)(buffer.Size - oldPos + ConfItem.CrcSize);
 			buffer.SetUInt16(oldPos, length);
 			ushort crc = CRC16.Get(buffer, oldPos, buffer.Size - oldPos);
 			buffer.SetUInt16(buffer.Size, crc);
@@ -966,9 +966,9 @@ namespace Evrivik.Config5
             {
                 // Assumes both entries are DictionaryEntry values with string keys; any other item
                 // throws.
-                string str1 = (x as DictionaryEntry?).Value.Key as string;
-                string str2 = (y as DictionaryEntry?).Value.Key as string;
-                return str1.CompareTo(str2);
+                string keyX = (x as DictionaryEntry?).Value.Key as string;
+                string keyY = (y as DictionaryEntry?).Value.Key as string;
+                return keyX.CompareTo(keyY);
                 
             }
 
@@ -1002,7 +1002,7 @@ namespace Evrivik.Config5
 		public int State;
 
 		public ConfigurationValidationInfo()
-			: this(null, null, 0)
+			: this(null, null, StateOK)
 		{
 		}
 		public ConfigurationValidationInfo(ConfObject Object, ConfParameter Parameter, int State, params object[] Arguments)

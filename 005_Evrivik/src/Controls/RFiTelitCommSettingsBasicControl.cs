@@ -127,7 +127,7 @@ namespace Evrivik.Controls
 				this.SetValidValue(this.comboboxPower, settings.RFPower);
 				this.textboxAESKey.Text = settings.AESKey;
 				// Only bit 3 (value 8) of RFFlags is shown to the user.
-				this.checkboxUseAESEncryption.Checked = (settings.RFFlags & 8) == 8;
+				this.checkboxUseAESEncryption.Checked = (settings.RFFlags & RFiTelitCommSettings.Flag_AES) == RFiTelitCommSettings.Flag_AES;
 				this.SetValidValue(this.numericWORTimeout, settings.WORTimeout);
 				this.checkboxPromiscuousMode.Checked = settings.PromiscuousMode;
 			}
@@ -155,7 +155,7 @@ namespace Evrivik.Controls
 				}
 				else
 				{
-					settings.RFFlags = 245;
+					settings.RFFlags = RFiTelitCommSettings.Default_RFFlags;
 				}
 				settings.WORTimeout = Convert.ToInt32(this.numericWORTimeout.Value);
 				settings.PromiscuousMode = this.checkboxPromiscuousMode.Checked;

@@ -166,20 +166,20 @@ namespace Evrivik.Devices
             string type = suid.ToString();
 
             // Find available type
-            foreach(DeviceInformationRelation i in this.relations)
+            foreach(DeviceInformationRelation relation in this.relations)
             {
                 // Relations are tested in load order and the first matching mask wins.
-                if (suid.CheckMask(i.SUIDMask))
+                if (suid.CheckMask(relation.SUIDMask))
                 {
                     DeviceInformation information;
-                    if (!this.list.TryGetValue(i.InformationName, out information))
+                    if (!this.list.TryGetValue(relation.InformationName, out information))
                     {
                         // Associated information is not found
                         information = this.DefaultInformation;
                     }
 
                     // Return desired type
-                    return new DeviceType(i.Caption, i.ImageName, information);
+                    return new DeviceType(relation.Caption, relation.ImageName, information);
                 }
             }
 
@@ -426,28 +426,28 @@ namespace Evrivik.Devices
                         if (suid2)
                         {
                             // The suid2 layout is 4+2+4+12 = 22 mask characters.
-                            mask.Append(this.GetMaskElement(mapping, "product", 4));
-                            mask.Append(this.GetMaskElement(mapping, "series", 2));
-                            mask.Append(this.GetMaskElement(mapping, "order", 4));
-                            mask.Append(this.GetMaskElement(mapping, "hardware", 12));
+                            mask.Append(this.GetMaskElement(mapping, "product", SUID.MaxProductLength));
+                            mask.Append(this.GetMaskElement(mapping, "series", SUID.MaxSeriesLength));
+                            mask.Append(this.GetMaskElement(mapping, "order", SUID.MaxOrderLength));
+                            mask.Append(this.GetMaskElement(mapping, "hardware", SUID.MaxHardwareLength));
                         }
 						else if (suid3)
 						{
 							// The suid3 layout is 4 + a fixed "00" + 8 = 14 characters, so its
 							// subtype position always has to match zero.
-							mask.Append(this.GetMaskElement(mapping, "product", 4));
+							mask.Append(this.GetMaskElement(mapping, "product", SUID.MaxProductLength));
 							mask.Append("00");
-							mask.Append(this.GetMaskElement(mapping, "ordernumber", 8));
+							mask.Append(this.GetMaskElement(mapping, "ordernumber", SUID.MaxOrderNumberLength));
 						}
                         else
                         {
                             // The default layout is 4+2+2+2+4 = 14 characters, the same length as
                             // suid3, so the two layouts are told apart only by their contents.
-                            mask.Append(this.GetMaskElement(mapping, "product", 4));
-                            mask.Append(this.GetMaskElement(mapping, "subtype", 2));
-                            mask.Append(this.GetMaskElement(mapping, "major", 2));
-                            mask.Append(this.GetMaskElement(mapping, "minor", 2));
-                            mask.Append(this.GetMaskElement(mapping, "release", 4));
+                            mask.Append(this.GetMaskElement(mapping, "product", SUID.MaxProductLength));
+                            mask.Append(this.GetMaskElement(mapping, "subtype", SUID.MaxSubTypeLength));
+                            mask.Append(this.GetMaskElement(mapping, "major", SUID.MaxMajorLength));
+                            mask.Append(this.GetMaskElement(mapping, "minor", SUID.MaxMinorLength));
+                            mask.Append(this.GetMaskElement(mapping, "release", SUID.MaxReleaseLength));
                         }
 
                         DeviceInformationRelation relation = new DeviceInformationRelation();

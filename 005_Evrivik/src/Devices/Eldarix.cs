@@ -188,15 +188,15 @@ namespace Evrivik.Devices
             //ACTIONS
             ConfSection actionSection = configuration.Definition.SectionsByAddress[SectionActionsAddress];
             bool action = false;
-            ConfParameter actionid = null, actionLogin = null, actionCaption = null;
+            ConfParameter actionid = null, actionCode = null, actionCaption = null;
             if (actionSection != null)
             {
                 actionid = actionSection.GetParameter(ParameterActionId);
                 actionCaption = actionSection.GetParameter(ParameterActionCaption);
-                actionLogin = actionSection.GetParameter(Eldarix.ParameterActionCode);
+                actionCode = actionSection.GetParameter(Eldarix.ParameterActionCode);
                 action = (actionid != null && actionid.Type == ConfParameterType.Integer
                     && actionCaption != null && actionCaption.IsStringType
-                    && actionLogin != null && actionLogin.IsBinaryType);
+                    && actionCode != null && actionCode.IsBinaryType);
             }
             //TEXTS
             ConfSection textSection = configuration.Definition.SectionsByAddress[Eldarix.SectionTextsAddress];
@@ -250,7 +250,7 @@ namespace Evrivik.Devices
                     {
                         UInt64 aidlongval = configuration.Objects[o].Values[actionid.Id].UIntValue;
                         string captionval = configuration.Objects[o].Values[actionCaption.Id].TextValue;
-                        BinaryBuffer code = new BinaryBuffer(configuration.Objects[o].Values[actionLogin.Id].Data);
+                        BinaryBuffer code = new BinaryBuffer(configuration.Objects[o].Values[actionCode.Id].Data);
                         config.SPLActions.Add(new DeviceSPLAction(active, (uint)(aidlongval & 0xFFFFFFFF), captionval, code));
                     }
                     //Texts

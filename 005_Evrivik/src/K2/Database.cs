@@ -1190,7 +1190,7 @@ namespace Evrivik.K2
         public void LoadObjects(System.Collections.Generic.List<Object> Objects)
         {
             var reader = NewCommand(GetSelectObjects(), null).ExecuteReader();
-            var o = new System.Collections.Generic.SortedList<int, Object>();
+            var objectsById = new System.Collections.Generic.SortedList<int, Object>();
             Objects.Clear();
             Object item;
             try
@@ -1200,7 +1200,7 @@ namespace Evrivik.K2
                     item = new Object(reader.GetInt32(0), reader.GetString(1), reader.GetInt32(2),
                         reader.GetInt32(3), reader.GetString(4), reader.GetString(5));
                     Objects.Add(item);
-                    o.Add(item.Id, item);
+                    objectsById.Add(item.Id, item);
                 }
             }
             finally
@@ -1208,10 +1208,10 @@ namespace Evrivik.K2
                 CloseReader(reader);
             }
 
-            foreach (Object o1 in Objects)
+            foreach (Object obj in Objects)
             {
-                if ((o1.ParentId != 0) && o.TryGetValue(o1.ParentId, out item))
-                    o1.Parent = item;
+                if ((obj.ParentId != 0) && objectsById.TryGetValue(obj.ParentId, out item))
+                    obj.Parent = item;
             }
 
             Objects.Sort(new System.Comparison<Object>(ObjectCompare));

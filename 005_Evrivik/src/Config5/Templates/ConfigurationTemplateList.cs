@@ -300,15 +300,15 @@ namespace Evrivik.Config5.Templates
                 }
             // Keys are gathered first and removed afterwards, because removing from Images while
             // enumerating it would invalidate the enumerator.
-            List<string> tbr = new List<string>();
+            List<string> unusedImages = new List<string>();
             foreach (KeyValuePair<string, Image> kvp in this.Images)
                 {
                 if (usedimages.IndexOf(kvp.Key) < 0)
                     {
-                    tbr.Add(kvp.Key);
+                    unusedImages.Add(kvp.Key);
                     }
                 }
-            foreach (string s in tbr)
+            foreach (string s in unusedImages)
                 {
                 this.Images.Remove(s);
                 }
@@ -323,23 +323,23 @@ namespace Evrivik.Config5.Templates
             XmlDocument document = new XmlDocument();
             document.AppendChild(
                 document.CreateXmlDeclaration("1.0", "utf-8", string.Empty));
-            XmlNode nav = document.CreateElement("templatelist");
+            XmlNode templateListNode = document.CreateElement("templatelist");
             XmlAttribute att1 = document.CreateAttribute("caption");
             att1.Value = this.Caption;
-            nav.Attributes.Append(att1);
+            templateListNode.Attributes.Append(att1);
             att1 = document.CreateAttribute("name");
             att1.Value = this.Name;
-            nav.Attributes.Append(att1);
+            templateListNode.Attributes.Append(att1);
             att1 = document.CreateAttribute("description");
             att1.Value = this.Description;
-            nav.Attributes.Append(att1);
+            templateListNode.Attributes.Append(att1);
             att1 = document.CreateAttribute("guid");
             att1.Value = this.Guid.ToString();
-            nav.Attributes.Append(att1);
+            templateListNode.Attributes.Append(att1);
             att1 = document.CreateAttribute("type");
             att1.Value = this.Type.ToString();
-            nav.Attributes.Append(att1);
-            document.AppendChild(nav);
+            templateListNode.Attributes.Append(att1);
+            document.AppendChild(templateListNode);
             // The images are not written here: ConfigurationTemplatesManager keeps them as files of
             // the archive's "images" folder.
 
@@ -379,7 +379,7 @@ namespace Evrivik.Config5.Templates
                 kvp.Value.Save(templateNode);
                 templatesNode.AppendChild(templateNode);
                 }
-            nav.AppendChild(templatesNode);
+            templateListNode.AppendChild(templatesNode);
 
             //return
             return document;
@@ -495,10 +495,10 @@ namespace Evrivik.Config5.Templates
                                 {
                                 // Images are read before templates so that Load can resolve image
                                 // names against this list through SetImage.
-                                ConfigurationTemplate temp = new ConfigurationTemplate(this, definition, section, item);
-                                if (temp.Load(templateNode))
+                                ConfigurationTemplate template = new ConfigurationTemplate(this, definition, section, item);
+                                if (template.Load(templateNode))
                                     {
-                                    this[definition, section, item] = temp;
+                                    this[definition, section, item] = template;
                                     }
                                 }
                             }

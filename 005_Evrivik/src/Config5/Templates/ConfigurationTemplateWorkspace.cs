@@ -562,9 +562,9 @@ namespace Evrivik.Config5.Templates
 					 return;
 				}
 
-				foreach (ConfigurationTemplateEditPanel e in EditPanels) {
-					 if (e is MonitoringTemplateBasePanel) {
-						  MonitoringTemplateBasePanel p = e as MonitoringTemplateBasePanel;
+				foreach (ConfigurationTemplateEditPanel panel in EditPanels) {
+					 if (panel is MonitoringTemplateBasePanel) {
+						  MonitoringTemplateBasePanel p = panel as MonitoringTemplateBasePanel;
 						  if (p.IOA == ioa) {
 								// A type mismatch is skipped only when both the caller and the
 								// panel name a type. If either side is null, every panel with the
@@ -572,7 +572,7 @@ namespace Evrivik.Config5.Templates
 								if (pointType != null && p.PointType != null && pointType != p.PointType) {
 									 continue;
 								}
-								((MonitoringTemplateBasePanel)e).SetValue(value, datetime, state);
+								p.SetValue(value, datetime, state);
 						  }
 
 					 }
@@ -828,7 +828,7 @@ namespace Evrivik.Config5.Templates
 
 										  foreach (ConfigurationTemplateEditPanel panel in EditPanels) {
 												ConfObject childObject = FindConfObject(panel.TemplateControl);
-												if (panel is ConfigurationTemplateComboBoxPanel && FindConfObject(panel.TemplateControl) == obj &&
+												if (panel is ConfigurationTemplateComboBoxPanel && childObject == obj &&
 													 panel.Parameter == p) {
 													 control = (ConfigurationTemplateComboBoxPanel)panel;
 													 break;

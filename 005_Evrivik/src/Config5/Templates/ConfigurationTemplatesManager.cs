@@ -46,9 +46,9 @@ namespace Evrivik.Config5.Templates
 			Array values = Enum.GetValues(typeof(ConfigurationTemplateListType));
 			if (values != null)
 			{
-				foreach (object obj2 in values)
+				foreach (object listType in values)
 				{
-					this.typeList[(ConfigurationTemplateListType) obj2] = new List<ConfigurationTemplateListInformation>();
+					this.typeList[(ConfigurationTemplateListType) listType] = new List<ConfigurationTemplateListInformation>();
 				}
 			}
 		}
@@ -144,11 +144,11 @@ namespace Evrivik.Config5.Templates
 
 		public static ConfigurationTemplateList Load(string filename, string password)
 		{
-			using (FileStream stream2 = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+			using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
 				// The stream is opened read-only with shared reading, so other readers of the same
 				// file are not blocked.
-				return Load(stream2, password);
+				return Load(stream, password);
 			}
 		}
 
@@ -211,7 +211,7 @@ namespace Evrivik.Config5.Templates
 		public static void Save(string filename, ConfigurationTemplateList TemplateList, string password)
 		{
 			XmlDocument xmlDocument = TemplateList.CreateXmlDocument();
-			XmlDocument document2 = TemplateList.CreateInformationXmlDocument();
+			XmlDocument informationDocument = TemplateList.CreateInformationXmlDocument();
 			using (MemoryStream stream = new MemoryStream())
 			{
 				using (ZipFile file = new ZipFile())
@@ -223,7 +223,7 @@ namespace Evrivik.Config5.Templates
 					// and ToArray copies the bytes out before the next reuse.
 					stream.SetLength(0L);
 					stream.Position = 0L;
-					document2.Save(stream);
+					informationDocument.Save(stream);
 					file.AddEntry("Information.xml", stream.ToArray());
 					if (!string.IsNullOrEmpty(password))
 					{
@@ -232,25 +232,25 @@ namespace Evrivik.Config5.Templates
 					foreach (KeyValuePair<string, Image> pair in TemplateList.Images)
 					{
 						ImageFormat format = pair.Value.RawFormat;
-						string str = "jpg";
+						string extension = "jpg";
 						// Only JPEG keeps its format; every other source format, such as GIF or
 						// BMP, is re-encoded as PNG.
 						if (format.Guid == ImageFormat.Jpeg.Guid)
 						{
 							format = ImageFormat.Jpeg;
-							str = "jpg";
+							extension = "jpg";
 						}
 						else
 						{
 							format = ImageFormat.Png;
-							str = "png";
+							extension = "png";
 						}
 						stream.SetLength(0L);
 						stream.Position = 0L;
 						pair.Value.Save(stream, format);
 						// Images go in the "images" folder, which matches the folder Load searches
 						// for .png and .jpg entries.
-						file.AddEntry(string.Format("images/{0}.{1}", pair.Key, str), stream.ToArray());
+						file.AddEntry(string.Format("images/{0}.{1}", pair.Key, extension), stream.ToArray());
 					}
 					stream.SetLength(0L);
 					stream.Position = 0L;

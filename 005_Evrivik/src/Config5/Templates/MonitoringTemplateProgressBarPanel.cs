@@ -141,7 +141,7 @@ namespace Evrivik.Config5.Templates
 				return;
 			}
 			// Convert.ToInt32 rounds to the nearest even number on a tie, so 62.5 shows as 62.
-			this.ProgressBar.Value = (int)Convert.ToInt32(progress);
+			this.ProgressBar.Value = Convert.ToInt32(progress);
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace Evrivik.Config5.Templates
         /// <summary>
         /// Empty hash value (all bytes zero).
         /// </summary>
-        public static readonly byte[] EmptyHash = new byte[16];
+        public static readonly byte[] EmptyHash = new byte[SIZE_HASH];
         #endregion
 
         #region Constructors
