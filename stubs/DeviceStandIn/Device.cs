@@ -41,7 +41,7 @@ namespace DeviceStandIn
         public AccessRight AccessRight = AccessRight.Admin;
         public string UserName = "1";
         public string Password = "1234";
-        public int IOASize = 2;
+        public int IOASize = PacketL7.DefaultIOASize;
         public int Restarts;
         public uint ModemState;
         public RFiCommSettings RFiSettings;

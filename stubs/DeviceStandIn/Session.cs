@@ -528,7 +528,7 @@ namespace DeviceStandIn
 
         public ILayer ChildLayer { get { return layer4; } set { } }
 
-        public int MaxDataSegmentLength { get { return 200; } }
+        public int MaxDataSegmentLength { get { return (int)PacketL7.DefaultMaxDataSegmentLength; } }
 
         public void AppendPacket(IPacket packet, PacketSettings settings)
         {
