@@ -827,7 +827,7 @@ namespace Evrivik.Protocols
 		{
 			// The copy keeps the source's type and data. Only COT and optionally COA change.
 			PacketL7 packet = new PacketL7(Source);
-			packet.COT = PacketL7.IOA_FileCopy;
+			packet.COT = PacketL7.COT_Activation_ACK | PacketL7.COT_ErrorBit;
 			// Passing 0 keeps the source's COA, so 0 cannot be set as a new address here.
 			if (COA != 0) packet.COA = COA;
 			return packet;
