@@ -34,6 +34,11 @@ namespace Evrivik.Tests
                     Click(Part("DateTime"), "menuitemDateTimeSet");
                     Assert.InRange(device.Now, chosen, chosen.AddSeconds(10));
 
+                    // A time zone that is not in the dialog's table is kept as the device sent it.
+                    device.ServiceValues[PacketL7.IOA_RTCSetup] = new PacketL7Data(null) { Type = PacketL7ValueType.ShortBinary, Data = new Packet_RTCSetup { TimeZone = 100 }.ToShortBinary() };
+                    OnDialog<RTCSetupForm>(rtc => Field<Button>(rtc, "buttonOK").PerformClick());
+                    Click(Part("DateTime"), "menuitemRTCSetup");
+                    Assert.Equal(100, Packet_RTCSetup.ParseFrom(device.ServiceValues[PacketL7.IOA_RTCSetup].Data).TimeZone);
                     OnDialog<RTCSetupForm>(rtc =>
                     {
                         Field<ComboBox>(rtc, "comboboxTimeZone").SelectedValue = (sbyte)4;

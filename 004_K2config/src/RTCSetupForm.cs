@@ -54,9 +54,9 @@ namespace K2config {
             // Date comes from the date picker and time of day from the time picker, because each
             // picker edits only its own half.
             Packet.DateTime=pickerDate.Value.Date.Add(pickerTime.Value.TimeOfDay);
-            // The cast assumes a zone is selected. If SetData passed a key not in the table,
-            // SelectedValue can be null and the unboxing throws.
-            Packet.TimeZone=(sbyte)comboboxTimeZone.SelectedValue;
+            // A key that SetData found no match for leaves no zone selected; the packet keeps its own.
+            if(comboboxTimeZone.SelectedValue!=null)
+                Packet.TimeZone=(sbyte)comboboxTimeZone.SelectedValue;
             Packet.IsSwitchingBetweenDaylightSavingTimeAndStandardTimeEnabled=checkboxAllowSwitchingBetweenTimes.Checked;
             Packet.IsDaylightSavingTime=checkboxDaylightSavingTime.Checked;
             Packet.IsSynchronizationFromConfigurationEnabled=checkboxAllowSynchronization.Checked;
