@@ -600,6 +600,21 @@ namespace Evrivik.Tests
         }
 
         [Fact]
+        public void ADConverterGrowsToHoldBothItsOwnAndTheNewBounds()
+        {
+            ADConverterType type = ADConverterType.Unipolar;
+            ADConverterRange range = ADConverterRange.Bits8;
+            Devices.Utils.UpdateADConverter(-1, 10, ref type, ref range);
+            Assert.Equal(ADConverterType.Bipolar, type);
+            Assert.Equal(ADConverterRange.Bits12, range);
+
+            range = ADConverterRange.Bits8;
+            Devices.Utils.UpdateADConverter(0, 200, ref type, ref range);
+            Assert.Equal(ADConverterType.Bipolar, type);
+            Assert.Equal(ADConverterRange.Bits12, range);
+        }
+
+        [Fact]
         public void ParameterFormatKeysEncodeAndDecodeValues()
         {
             ConfDefinition definition = EvrivikJobTests.InputsDefinition();

@@ -184,6 +184,9 @@ namespace Evrivik.Devices
             // Unipolar -> Bipolar and unipolar format is set
             if (newtype == ADConverterType.Bipolar && type == ADConverterType.Unipolar)
             {
+                // Measure the unipolar max against the bipolar ranges (none holds a 32-bit one)
+                if (range != ADConverterRange.Bits32)
+                    GetADConverter(min, Math.Max(max, GetADConverterMax(type, range)), out newtype, out newrange);
                 type = newtype;
 
                 // Is new range bigger than
